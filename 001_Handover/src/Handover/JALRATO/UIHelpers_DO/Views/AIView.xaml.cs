@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace JALRATO.Views
+{
+    public partial class AIView : ContentView
+    {
+        public AIView()
+        {
+            InitializeComponent();
+        }
+    }
+}

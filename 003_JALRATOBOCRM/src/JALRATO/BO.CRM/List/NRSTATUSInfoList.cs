@@ -1,0 +1,167 @@
+using Csla;
+using Csla.Data;
+using JALRATO.CORE;
+using JALRATO.Database;
+using JALRATO.Helper.Extension;
+using System.Collections.Generic;
+using System;
+using System.Data;
+using System.Threading.Tasks;
+
+namespace JALRATO.BO.CRM
+{
+    [Serializable]
+    public class NRSTATUSInfoList : ReadOnlyListBase<NRSTATUSInfoList, NRSTATUSInfo>
+    {
+        #region Factory Methods
+
+        [RunLocal]
+        [Create]
+        private void Create() { }
+
+        static string _DTB = string.Empty;
+        [NonSerialized]
+        static NRSTATUSInfoList _list = null;
+        [NotUndoable, NonSerialized]
+        static object _lockObj = new object();
+
+        public static async Task<NRSTATUSInfoList> GetInfoListAsync(Dictionary<string, string> pFilters)
+        {
+            if (pFilters == null || pFilters.Count == 0)
+            {
+                if (_list == null || _DTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS)))
+                {
+                    _DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS));
+                    _list = await FetchInfoListAsync(pFilters);
+                }
+                return Helper.Transform.DataFilter.FilterInfoList<NRSTATUSInfoList>(_list, "", null);
+            }
+            else
+                return Helper.Transform.DataFilter.FilterInfoList<NRSTATUSInfoList>(await FetchInfoListAsync(pFilters), "", null);
+        }
+
+        public static NRSTATUSInfoList GetInfoList(Dictionary<string, string> pFilters)
+        {
+            if (pFilters == null || pFilters.Count == 0)
+            {
+                if (_list == null || _DTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS)))
+                {
+                    _DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS));
+                    _list = FetchInfoList(pFilters);
+                }
+                return Helper.Transform.DataFilter.FilterInfoList<NRSTATUSInfoList>(_list, "", null);
+            }
+            else
+                return Helper.Transform.DataFilter.FilterInfoList<NRSTATUSInfoList>(FetchInfoList(pFilters), "", null);
+        }
+
+        static async Task<NRSTATUSInfoList> FetchInfoListAsync(Dictionary<string, string> pFilters)
+        {
+            string lSqlText = Query.BuildSQLText(pFilters);
+            return await DataPortal.FetchAsync<NRSTATUSInfoList>(new Criteria { DB = _DTB, SqlText = lSqlText });
+        }
+
+        static NRSTATUSInfoList FetchInfoList(Dictionary<string, string> pFilters)
+        {
+            string lSqlText = Query.BuildSQLText(pFilters);
+            return DataPortal.Fetch<NRSTATUSInfoList>(new Criteria { DB = _DTB, SqlText = lSqlText });
+        }
+        #endregion
+
+        [Serializable]
+        class Criteria : CRB<Criteria>          // Inherits CriteriaBase
+        {
+            public static readonly PropertyInfo<string> SqlTextProperty = RegisterProperty<string>(c => c.SqlText, string.Empty);
+            public string SqlText
+            {
+                get { return ReadProperty(SqlTextProperty); }
+                set { LoadProperty(SqlTextProperty, value); }
+            }
+        }
+
+        [NonSerialized]
+        static Dictionary<string, NRSTATUSInfo> _dic;
+
+        public static async Task<NRSTATUSInfo> GetNRSTATUSInfoAsync(string pLineNo, bool EmptyInfo = false)
+        {
+            NRSTATUSInfo Value;
+            bool lResult = (await GetInfoDicAsync()).TryGetValue(pLineNo, out Value);
+            if (lResult)
+                return Value;
+            else
+                return EmptyInfo ? NRSTATUSInfo.EmptyNRSTATUSInfo(pLineNo) : null;
+        }
+
+        public static async Task<bool> ContainsCodeAsync(string pLineNo)
+        {
+            return (await GetInfoDicAsync()).ContainsKey(pLineNo);
+        }
+
+        internal static void InvalidateCache()
+        {
+            _list = null;
+            _dic = null;
+        }
+
+        [Serializable()]
+        private class Query
+        {
+            internal static string BuildSQLText(Dictionary<string, string> pFilters)
+            {
+                if (pFilters == null || pFilters.Count == 0) return string.Empty;
+                QD.QD lQD = QD.QD.GetSystemQD("NRSTATUS_QUERY");
+                lQD.Descriptn = "System query";
+                lQD.AnalQ0 = "NRSTATUS";
+                lQD.InsertUpdateFilterDictionary(pFilters);
+                lQD.XL_DTB = pFilters.GetSystemKey("$Entity", string.Empty);
+                lQD.AddSelectedField("*");
+                return lQD.BuildSQL("", "");
+            }
+        }
+
+        void DataPortal_Fetch(Criteria criteria)
+        {
+            _DTB = criteria.DB;
+            lock (_lockObj)
+            {
+                RaiseListChangedEvents = false;
+                IsReadOnly = false;
+
+                using (var cn = ConnectionFactory.GetDBConnection(true))
+                {
+                    using (var cm = cn.CreateSQLCommand(CommandType.Text))
+                    {
+                        cm.CommandType = CommandType.Text;
+
+                        cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_NREADSTATUS_" + _DTB : criteria.SqlText;
+                        using (var dr = new SafeDataReader(cm.ExecuteReader()))
+                        {
+                            while (dr.Read())
+                            {
+                                NRSTATUSInfo info = NRSTATUSInfo.GetNRSTATUSInfo(dr);
+                                Add(info);
+                            }
+                        }
+                    }
+                }
+
+                IsReadOnly = true;
+                RaiseListChangedEvents = true;
+            }
+        }
+
+        static async Task<Dictionary<string, NRSTATUSInfo>> GetInfoDicAsync()
+        {
+            if (_dic == null || _DTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS)))
+            {
+                NRSTATUSInfoList ic = await GetInfoListAsync(null);
+                _dic = new Dictionary<string, NRSTATUSInfo>(StringComparer.OrdinalIgnoreCase);
+                foreach (NRSTATUSInfo di in ic)
+                    if (!_dic.ContainsKey(di.ToString()))
+                        _dic.Add(di.ToString(), di);
+            }
+            return _dic;
+        }
+
+    }
+}
