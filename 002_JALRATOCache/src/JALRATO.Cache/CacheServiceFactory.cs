@@ -7,6 +7,7 @@ namespace JALRATO.Cache
     {
         ICacheService ICacheServiceFactory.GetCacheService(string pKey)
         {
+            if (pKey != null && pKey.StartsWith("F:")) return _fileCacheService ??= new LocalFile.CacheManager();
             if (_cacheService == null)
             {
                 lock (_lock)
@@ -18,8 +19,9 @@ namespace JALRATO.Cache
         }
 
         private ICacheService _MSMemCacheService;
-        private object _lock = new object();
-        private ICacheService _cacheService;
+        private ICacheService _fileCacheService;
+        private static object _lock = new object();
+        private static ICacheService _cacheService;
         private ICacheService GetMemCache()
         {
             if (_cacheService == null)

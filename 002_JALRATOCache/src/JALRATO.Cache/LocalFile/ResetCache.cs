@@ -21,7 +21,7 @@ namespace JALRATO.Cache.LocalFile
             }
             else 
             {
-                return Path.Combine(Path.GetTempPath(), "JALRATO");
+                return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "JALRATO")).FullName;
             }
         }
 

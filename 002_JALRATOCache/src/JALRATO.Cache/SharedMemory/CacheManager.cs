@@ -57,6 +57,7 @@ namespace JALRATO.Cache.SharedMemory
             await mylock.WaitAsync();
             try
             {
+                if (GetCache().TryGetValue(pKey, out result)) return (T)result;
                 var entry = await GetItemAsync();
                 if (entry != null)
                 {

@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using JALRATO;
+using JALRATO.Services.UI;
+using Xunit;
+
+// The program's services are process-wide (ServicesContainer): tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Handover.Tests
+{
+    /// <summary>Records what the program shows or runs, in place of the app's own alert and URL services.</summary>
+    public class Recorder : IAlertService, IRunURLService
+    {
+        public List<string> Messages { get; } = new List<string>();
+        public List<string> Urls { get; } = new List<string>();
+
+        public static Recorder Install()
+        {
+            var r = new Recorder();
+            ServicesContainer.Register<IAlertService>(r);
+            ServicesContainer.Register<IRunURLService>(r);
+            return r;
+        }
+
+        void IAlertService.Alert(string pMessage) => Messages.Add(pMessage);
+        void IAlertService.ShowError(Exception pException) => Messages.Add(pException.Message);
+        void IAlertService.Toast(string pMessage) => Messages.Add(pMessage);
+
+        Task IRunURLService.RunAsync(CmdArg pArg)
+        {
+            Urls.Add(pArg.Url);
+            return Task.CompletedTask;
+        }
+    }
+}
