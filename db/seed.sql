@@ -1,0 +1,2 @@
+-- What sign-in needs to reach the data: the demo entity DEMO (its tables are in schema.sql).
+-- Business data is entered through the program.

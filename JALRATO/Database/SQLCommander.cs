@@ -1,0 +1,41 @@
+using System.Data;
+using System.Threading.Tasks;
+using JALRATO.Helper.Extension;
+
+namespace JALRATO.Database
+{
+    /// <summary>Runs plain SQL on the program's database.</summary>
+    public static class SQLCommander
+    {
+        public static int GetScalarInteger(string pSql, string pDB = "")
+        {
+            using (var cn = ConnectionFactory.GetDBConnection(true))
+            using (var cm = cn.CreateSQLCommand())
+            {
+                cm.CommandText = pSql;
+                return cm.ExecuteScalar().DNz("0").ToInteger();
+            }
+        }
+
+        public static Task<int> GetScalarIntegerAsync(string pSql, string pDB = "")
+        {
+            return Task.FromResult(GetScalarInteger(pSql, pDB));
+        }
+
+        /// <summary>Runs an INSERT, UPDATE or DELETE; returns the rows affected.</summary>
+        public static int RunInsertUpdate(string pSql, string pDB = "")
+        {
+            using (var cn = ConnectionFactory.GetDBConnection(true))
+            using (var cm = cn.CreateSQLCommand())
+            {
+                cm.CommandText = pSql;
+                return cm.ExecuteNonQuery();
+            }
+        }
+
+        public static Task<int> RunInsertUpdateAsync(string pSql, string pDB = "")
+        {
+            return Task.FromResult(RunInsertUpdate(pSql, pDB));
+        }
+    }
+}

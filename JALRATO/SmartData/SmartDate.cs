@@ -1,0 +1,74 @@
+using System;
+using System.Globalization;
+
+namespace JALRATO.SmartData
+{
+    /// <summary>
+    /// A date that may be empty. Kept in the database as an int yyyymmdd (0 = empty).
+    /// From text: "T" = today, "" = empty, "yyyymmdd", or a date in the view format (dd/MM/yyyy) or ISO form.
+    /// </summary>
+    [Serializable]
+    public struct SmartDate : IComparable
+    {
+        public const string ViewFormat = "dd/MM/yyyy";
+        private readonly DateTime _date;
+        private readonly bool _hasValue;
+
+        public SmartDate(DateTime pDate)
+        {
+            _date = pDate.Date;
+            _hasValue = pDate != DateTime.MinValue;
+        }
+
+        public SmartDate(int pDBValue) : this(FromInt(pDBValue)) { }
+
+        public SmartDate(string pText) : this(Parse(pText)) { }
+
+
+        public bool IsEmpty => !_hasValue;
+
+        /// <summary>The date (DateTime.MinValue when empty).</summary>
+        public DateTime Date => _hasValue ? _date : DateTime.MinValue;
+
+        /// <summary>The date as the user sees it (empty text when empty).</summary>
+        public string Text => _hasValue ? _date.ToString(ViewFormat, CultureInfo.InvariantCulture) : string.Empty;
+
+        /// <summary>The database value: yyyymmdd, 0 when empty.</summary>
+        public int DBValue => _hasValue ? _date.Year * 10000 + _date.Month * 100 + _date.Day : 0;
+
+        public int Int => DBValue;
+
+        public SmartDate AddDays(int pDays) => _hasValue ? new SmartDate(_date.AddDays(pDays)) : this;
+
+        public override string ToString() => Text;
+
+        public int CompareTo(object obj) => obj is SmartDate d ? Date.CompareTo(d.Date) : 1;
+
+        public static DateTime FromInt(int pValue)
+        {
+            if (pValue <= 0) return DateTime.MinValue;
+            try { return new DateTime(pValue / 10000, pValue / 100 % 100, pValue % 100); }
+            catch (ArgumentOutOfRangeException) { return DateTime.MinValue; }
+        }
+
+        public static DateTime Parse(string pText)
+        {
+            var text = (pText ?? string.Empty).Trim();
+            if (text.Length == 0) return DateTime.MinValue;
+            if (text.Equals("T", StringComparison.OrdinalIgnoreCase)) return DateTime.Today;
+            if (text.Length == 8 && int.TryParse(text, out var yyyymmdd)) return FromInt(yyyymmdd);
+            if (DateTime.TryParseExact(text, new[] { ViewFormat, "d/M/yyyy", "yyyy-MM-dd", "yyyy/MM/dd", "dd/MM/yyyy HH:mm:ss" },
+                CultureInfo.InvariantCulture, DateTimeStyles.None, out var date)) return date.Date;
+            if (DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out date)) return date.Date;
+            if (int.TryParse(text, out var number)) return FromInt(number);
+            return DateTime.MinValue;
+        }
+
+        public static implicit operator SmartDate(string pText) => new SmartDate(pText);
+        public static implicit operator SmartDate(int pValue) => new SmartDate(pValue);
+        public static implicit operator SmartDate(DateTime pValue) => new SmartDate(pValue);
+        public static explicit operator string(SmartDate pValue) => pValue.Text;
+        public static explicit operator int(SmartDate pValue) => pValue.DBValue;
+        public static explicit operator DateTime(SmartDate pValue) => pValue.Date;
+    }
+}

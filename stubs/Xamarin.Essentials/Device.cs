@@ -1,0 +1,22 @@
+// Stand-in for Xamarin.Essentials DevicePlatform and Connectivity, written from the app's calls:
+// the platform names the app keys file types by, and a host that is always online.
+namespace Xamarin.Essentials
+{
+    public sealed class DevicePlatform
+    {
+        readonly string name;
+        DevicePlatform(string name) { this.name = name; }
+        public static DevicePlatform Android { get; } = new DevicePlatform("Android");
+        public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
+        public static DevicePlatform UWP { get; } = new DevicePlatform("UWP");
+        public static DevicePlatform macOS { get; } = new DevicePlatform("macOS");
+        public override string ToString() => name;
+    }
+
+    public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
+
+    public static class Connectivity
+    {
+        public static NetworkAccess NetworkAccess => NetworkAccess.Internet;
+    }
+}
