@@ -7,7 +7,7 @@ using Csla.Data;
 using JALRATO.API;
 using JALRATO.BO.Serializer;
 using JALRATO.CORE;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Database;
 using JALRATO.Exception;
 using JALRATO.Helper.Extension;

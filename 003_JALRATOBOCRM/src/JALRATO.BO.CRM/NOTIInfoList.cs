@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using JALRATO.CORE;
-using JALRATO.ServicesContainer;
+using static JALRATO.ServicesContainer;
 using JALRATO.Helper.Transform;
 using JALRATO.Helper.Extension;
 using JALRATO.QD;

@@ -18,7 +18,7 @@ using JALRATO.Rules;
 using JALRATO.Database;
 using JALRATO.Helper.Extension;
 using JALRATO.SmartData;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using Csla.Data;
 using JALRATO.Interfaces;
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Csla;
 using Csla.Data;
 
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.API;
 using JALRATO.CORE;
 using JALRATO.QD;

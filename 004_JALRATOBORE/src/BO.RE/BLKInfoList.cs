@@ -8,7 +8,7 @@ using Csla;
 using Csla.Data;
 using JALRATO.API;
 using JALRATO.CORE;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Database;
 using JALRATO.Helper.Extension;
 using JALRATO.Interfaces;

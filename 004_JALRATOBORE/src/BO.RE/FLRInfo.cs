@@ -7,7 +7,7 @@ using Csla;
 using Csla.Data;
 using JALRATO.Helper.Extension;
 using JALRATO.CORE;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Database;
 using JALRATO.SmartData;
 using JALRATO.QD;

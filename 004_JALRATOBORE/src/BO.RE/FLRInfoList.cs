@@ -11,7 +11,7 @@ using JALRATO.CORE;
 using JALRATO.Database;
 using JALRATO.QD;
 using JALRATO.Interfaces;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.API;
 
 namespace JALRATO.BO.RE

@@ -9,7 +9,7 @@ using JALRATO.QD;
 using JALRATO.Helper;
 using JALRATO.SmartData;
 using JALRATO.API;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Database;
 using JALRATO.Helper.Transform;
 using JALRATO.Helper.Extension;

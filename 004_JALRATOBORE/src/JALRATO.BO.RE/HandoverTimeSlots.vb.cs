@@ -10,7 +10,7 @@ namespace JALRATO.BO.RE
 
     using JALRATO.BO.CRM;
     using JALRATO.CORE.Annotation;
-    using JALRATO.Ctx;
+    using static JALRATO.Ctx;
     using JALRATO.Database;
     using JALRATO.Helper;
     using JALRATO.Helper.Extension;

@@ -1,6 +1,6 @@
 using Handover.Localization;
 using JALRATO;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Helper;
 using JALRATO.Helper.DataExchange;
 using JALRATO.Helper.Extension;

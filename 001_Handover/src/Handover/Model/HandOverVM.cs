@@ -7,7 +7,7 @@ using Csla.Core;
 using JALRATO.BO.CRM;
 using JALRATO.BO.RE;
 using JALRATO.CORE;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Helper;
 using JALRATO.Helper.Extension;
 using JALRATO.Services;

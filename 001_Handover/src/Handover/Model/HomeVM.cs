@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Csla;
 using JALRATO.CORE;
 using JALRATO.ViewModel;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.BO.RE;
 
 namespace Handover.Model

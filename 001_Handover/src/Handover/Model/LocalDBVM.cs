@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Csla;
 using JALRATO;
 using JALRATO.CORE;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.ViewModel;
 using JALRATO.BO.PS;
 using JALRATO.Helper;

@@ -8,7 +8,7 @@ using JALRATO.Interfaces;
 using JALRATO.Helper.Extension;
 using JALRATO.Helper.Transform;
 using JALRATO.Helper;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.BO.PS;
 using Xamarin.Forms.Xaml;
 using System.Linq;

@@ -2,7 +2,7 @@ using System.Data;
 using JALRATO.Helper.Extension;
 using System.Collections.Generic;
 using Csla;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using Csla.Data;
 using JALRATO.SmartData;
 using System;

@@ -6,7 +6,7 @@ using Csla;
 using Csla.Data;
 using System;
 using JALRATO.Database;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using Csla.Reflection;
 using System.Threading.Tasks;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Linq.Expressions;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Helper;
 using JALRATO.Helper.Extension;
 using Csla;

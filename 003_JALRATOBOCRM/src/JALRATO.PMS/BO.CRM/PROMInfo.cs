@@ -24,7 +24,7 @@ using JALRATO.Helper.Extension;
 using JALRATO.Helper.Rule;
 using JALRATO.Interfaces;
 using JALRATO.QD;
-using JALRATO.ServicesContainer;
+using static JALRATO.ServicesContainer;
 using JALRATO.SmartData;
 using JALRATO.SmartData.Convert;
 using JALRATO.Cachings;

@@ -18,7 +18,7 @@ using JALRATO.Helper;
 using JALRATO.Helper.Exceptions;
 using JALRATO.Database;
 using JALRATO.Helper.Extension;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Interfaces;
 using JALRATO.Services.UI;
 using JALRATO.Services;

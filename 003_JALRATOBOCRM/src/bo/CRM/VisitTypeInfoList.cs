@@ -13,7 +13,7 @@ using JALRATO.Helper.Extension;
 using JALRATO.Helper.Transform;
 using JALRATO.CORE.Services;
 using JALRATO.API;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Services;
 using BO = JALRATO.BO.CRM;
 

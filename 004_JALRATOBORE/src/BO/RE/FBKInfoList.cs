@@ -7,7 +7,7 @@ using Csla;
 using Csla.Configuration;
 using Csla.Data;
 using JALRATO.API;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.CORE;
 using JALRATO.Database;
 using JALRATO.Error;

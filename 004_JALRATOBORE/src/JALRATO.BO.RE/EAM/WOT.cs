@@ -10,7 +10,7 @@ using Csla.Data ;
 
 using JALRATO.Interfaces ;
 using JALRATO.CORE ;
-using JALRATO.ServicesContainer ;
+using static JALRATO.ServicesContainer ;
 using JALRATO.Helper ;
 using JALRATO.Helper.Transform ;
 using JALRATO.Helper.Extension ;

@@ -10,7 +10,7 @@ namespace JALRATO.BO.RE
 	using JALRATO.CORE.Services;
 	using JALRATO.API;
 	using JALRATO.CORE.Common;
-	using JALRATO.Ctx;
+	using static JALRATO.Ctx;
 	using JALRATO.Helper.Extension;
 	using JALRATO.Helper.Transform;
 

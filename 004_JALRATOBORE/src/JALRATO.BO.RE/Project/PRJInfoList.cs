@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Csla;
 using Csla.Data;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Database;
 using JALRATO.Helper.Extension;
 using Csla.Reflection;

@@ -1,7 +1,7 @@
 using Csla;
 using JALRATO.Helper.Extension;
 using JALRATO.Helper.Transform;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.CORE;
 using JALRATO.QD;
 using JALRATO.Database;

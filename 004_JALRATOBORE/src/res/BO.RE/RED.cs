@@ -5,7 +5,7 @@ using Csla.Rules.CommonRules;
 using JALRATO.API;
 using JALRATO.CORE;
 using JALRATO.CORE.Annotation;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Database;
 using JALRATO.Helper;
 using JALRATO.Helper.Exceptions;

@@ -12,7 +12,7 @@ using JALRATO.BO;
 using JALRATO.CORE;
 using JALRATO.Interfaces;
 using JALRATO.BO.Helper;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.BO.RE;
 using JALRATO.Database;
 using JALRATO.API;

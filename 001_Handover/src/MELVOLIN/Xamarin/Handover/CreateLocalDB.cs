@@ -3,7 +3,7 @@ using JALRATO.BO.EAM;
 using JALRATO.BO.LA;
 using JALRATO.BO.PS;
 using JALRATO.BO.RE;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Helper;
 using JALRATO.Helper.Extension;
 using JALRATO.Interfaces;

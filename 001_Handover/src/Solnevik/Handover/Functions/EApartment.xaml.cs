@@ -12,7 +12,7 @@ using JALRATO;
 using JALRATO.CORE;
 using JALRATO.Helper.Extension;
 using JALRATO.Services;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.UI;
 using JALRATO.Interfaces;
 using JALRATO.ViewModel;

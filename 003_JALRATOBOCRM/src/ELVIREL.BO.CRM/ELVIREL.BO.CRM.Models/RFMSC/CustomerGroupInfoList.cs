@@ -14,7 +14,7 @@ using JALRATO.Services;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using JALRATO.ServicesContainer;
+using static JALRATO.ServicesContainer;
 
 namespace JALRATO.BO.CRM
 {

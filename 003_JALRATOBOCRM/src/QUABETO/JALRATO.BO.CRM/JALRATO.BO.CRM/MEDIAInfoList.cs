@@ -6,7 +6,7 @@ using Csla;
 using Csla.Data;
 using Csla.Security;
 using Csla.Serialization;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.CORE;
 using JALRATO.Database;
 using JALRATO.Helper.Extension;

@@ -5,7 +5,7 @@ using Csla;
 using Csla.Data;
 using Csla.Serialization;
 using JALRATO.CORE;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using Csla.Rules;
 using JALRATO.Helper.Extension;
 

@@ -8,7 +8,7 @@ using System.Collections.Concurrent;
 using JALRATO.CORE;
 using JALRATO.API;
 using System.Threading;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Helper.Extension;
 
 namespace JALRATO.BO.CRM

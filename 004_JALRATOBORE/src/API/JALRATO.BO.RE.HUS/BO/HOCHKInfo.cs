@@ -7,7 +7,7 @@ using Csla.Data;
 
 using JALRATO.API;
 using JALRATO.CORE;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Database;
 using JALRATO.Helper;
 using JALRATO.Helper.Extension;

@@ -9,7 +9,7 @@ using Csla.Security;
 using JALRATO.BO.CRM;
 using JALRATO.CORE;
 using JALRATO.CORE.Services;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.DAL.RE;
 using JALRATO.ENTITIES.Common;
 using JALRATO.Interfaces;

@@ -7,7 +7,7 @@ using Csla;
 using Csla.Security;
 using JALRATO.BO.CRM;
 using JALRATO.CORE;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.DAL.RE;
 using JALRATO.ENTITIES.Common;
 using JALRATO.Helper.Extension;

@@ -1,6 +1,6 @@
 using Csla;
 using Csla.Serialization.Mobile;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Helper.Extension;
 using JALRATO.Interfaces;
 using JALRATO.SmartData;

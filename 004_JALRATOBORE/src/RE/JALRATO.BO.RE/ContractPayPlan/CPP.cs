@@ -9,7 +9,7 @@ using Csla;
 using Csla.Data;
 
 using JALRATO.UI;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.CORE;
 using JALRATO.Helper;
 using JALRATO.Database;

@@ -6,7 +6,7 @@ using Csla.Data;
 using Csla.Serialization;
 using System.Threading.Tasks;
 using JALRATO.CORE;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Database;
 using JALRATO.Helper;
 using JALRATO.Helper.Extension;

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using JALRATO.BO.CRM;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using Pcl.Data;
 using JALRATO.Interfaces;
 using System.Linq;

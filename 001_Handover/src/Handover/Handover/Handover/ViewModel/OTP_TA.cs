@@ -13,7 +13,7 @@ using JALRATO.Cloud.Members;
 using JALRATO.Cloud.Table;
 using JALRATO.Bash;
 using JALRATO.Services.UI;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using Xamarin.Essentials;
 using JALRATO.Helper.Exceptions;
 using System.Net.Http;

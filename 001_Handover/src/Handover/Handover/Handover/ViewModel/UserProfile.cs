@@ -8,7 +8,7 @@ using JALRATO.Set.FileSys;
 using JALRATO.Cloud.Members;
 using JALRATO.Helper.Exceptions;
 using JALRATO.Helper.Extension;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Services.UI;
 using System.Net.Http;
 using Newtonsoft.Json;

@@ -2,7 +2,7 @@ using Csla;
 using Handover.Helpers;
 using Handover.Localization;
 using JALRATO.Bo.Common.UserManagement;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Frm;
 using JALRATO.Helper;
 using JALRATO.Helper.Extension;

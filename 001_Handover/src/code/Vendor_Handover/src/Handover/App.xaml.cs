@@ -17,7 +17,7 @@ using JALRATO.Services.Storage;
 using JALRATO.UI.Themes;
 using System.Linq;
 using JALRATO.View.BindingConverters;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using Xamarin.Essentials;
 using System.Net.Http;
 

@@ -1,5 +1,5 @@
 using JALRATO.CORE;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Helper;
 using JALRATO.Helper.Extension;
 using JALRATO.Interfaces;

@@ -19,7 +19,7 @@ using JALRATO.Helper.Exceptions;
 using JALRATO.Interfaces;
 using System.ComponentModel;
 using JALRATO.UI.Base;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using System.Data;
 using JALRATO.Services;
 using System.Resources;

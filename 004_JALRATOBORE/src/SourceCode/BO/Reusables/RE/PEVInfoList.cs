@@ -8,7 +8,7 @@ using Csla.Serialization.Mobile;
 using JALRATO.CORE;
 using JALRATO.QD;
 using JALRATO.Database;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using System.Data;
 using JALRATO.Helper.Extension;
 using Csla.Data;

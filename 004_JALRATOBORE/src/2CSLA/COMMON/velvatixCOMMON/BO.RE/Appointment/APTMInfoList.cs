@@ -6,7 +6,7 @@ using System.Data;
 using System.Threading.Tasks; 
 using JALRATO.API;
 using JALRATO.CORE;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Database;
 using JALRATO.DataExchange.DataPortal;
 using JALRATO.GM; 

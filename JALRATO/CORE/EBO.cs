@@ -1,0 +1,74 @@
+using System;
+using System.Reflection;
+using Csla;
+using JALRATO.Interfaces;
+
+namespace JALRATO.CORE
+{
+    /// <summary>
+    /// The base of the editable business objects: an object belongs to an entity, whose code ends its table names
+    /// (<see cref="GetDTB"/>), and documents can be linked to it (<see cref="IDocLink"/>).
+    /// </summary>
+    [Serializable]
+    public abstract class EBO<T> : BusinessBase<T>, IDocLink where T : EBO<T>
+    {
+        private string _entityCode;
+
+        /// <summary>The command of the product's API that serves this kind of object (none: the database is used).</summary>
+        public const string APICommand = "";
+
+        /// <summary>The entity whose tables hold the data of <typeparamref name="T"/>.</summary>
+        public static string GetDTB() => Ctx.EntityInfo.GetMasterEntityCode(typeof(T));
+
+        /// <summary>The entity this object belongs to.</summary>
+        public string EntityCode => string.IsNullOrEmpty(_entityCode) ? GetDTB() : _entityCode;
+
+        protected void SetEntity(string pEntityCode)
+        {
+            _entityCode = pEntityCode;
+        }
+
+        /// <summary>Sets what every new object starts with: the current entity.</summary>
+        protected virtual void SetDefaultValues()
+        {
+            _entityCode = GetDTB();
+        }
+
+        /// <summary>The property whose value identifies this object in a document link (none: its text).</summary>
+        protected virtual string DocLinkField() => null;
+
+        string IDocLink.GetDocType() => typeof(T).ToString();
+
+        string IDocLink.GetDocLinkRef()
+        {
+            var field = DocLinkField();
+            var key = string.IsNullOrEmpty(field) ? ToString() : GetType().GetProperty(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(this)?.ToString();
+            return $"{((IDocLink)this).GetDocType()}#{key}";
+        }
+
+        /// <summary>A property's value as the database keeps it (a smart type gives its DBValue).</summary>
+        protected object ReadPropertyConvert<F>(PropertyInfo<F> pProperty)
+        {
+            object value = ReadProperty(pProperty);
+            var dbValue = value?.GetType().GetProperty("DBValue");
+            return dbValue != null ? dbValue.GetValue(value) : value;
+        }
+    }
+
+    /// <summary>The base of the criteria objects: <see cref="DB"/> is the entity to read, by default the current one.</summary>
+    [Serializable]
+    public abstract class CRB<T> : CriteriaBase<T> where T : CRB<T>
+    {
+        public static readonly PropertyInfo<string> DBProperty = RegisterProperty<string>(c => c.DB);
+
+        public string DB
+        {
+            get
+            {
+                var db = ReadProperty(DBProperty);
+                return string.IsNullOrEmpty(db) ? Ctx.EntityInfo.CurrentBECode : db;
+            }
+            set => LoadProperty(DBProperty, value);
+        }
+    }
+}
