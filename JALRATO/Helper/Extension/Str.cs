@@ -40,6 +40,12 @@ namespace JALRATO.Helper.Extension
             return new string(chars);
         }
 
+        /// <summary>The text made safe inside a quoted SQL string.</summary>
+        public static string PreventSQLInjection(this string pText)
+        {
+            return (pText ?? string.Empty).Replace("'", "''");
+        }
+
         /// <summary>The file name of a path.</summary>
         public static string FileName(this string pPath)
         {

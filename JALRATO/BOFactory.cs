@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+
+namespace JALRATO
+{
+    /// <summary>
+    /// Business objects by class name: the class's own static factory methods (<c>ExistsAsync</c>, <c>Get{X}Async</c>,
+    /// <c>New{X}Async</c>, <c>{X}InfoList.GetInfoListAsync</c>) are called, their parameters filled from a dictionary by name
+    /// ("pCode" takes the value of "Code").
+    /// </summary>
+    public static class BOFactory
+    {
+        /// <summary>The class of a full name, searched in the program's assemblies; null when none has it.</summary>
+        public static Type GetClassType(this string pClassName, bool pIgnoreCase = false)
+        {
+            if (string.IsNullOrWhiteSpace(pClassName)) return null;
+            return AppDomain.CurrentDomain.GetAssemblies()
+                .Select(a => a.GetType(pClassName.Trim(), false, pIgnoreCase))
+                .FirstOrDefault(t => t != null);
+        }
+
+        private static string ParameterKey(string pName) => pName.Length > 1 && pName[0] == 'p' && char.IsUpper(pName[1]) ? pName.Substring(1) : pName;
+
+        private static object[] Arguments(MethodInfo pMethod, IDictionary<string, string> pValues)
+        {
+            return pMethod.GetParameters().Select(p =>
+            {
+                var key = pValues.Keys.FirstOrDefault(k => k.Equals(ParameterKey(p.Name), StringComparison.OrdinalIgnoreCase));
+                if (key != null) return pValues[key];
+                return p.HasDefaultValue ? p.DefaultValue : (p.ParameterType == typeof(string) ? string.Empty : null);
+            }).ToArray();
+        }
+
+        private static async Task<object> CallAsync(Type pType, string pMethod, IDictionary<string, string> pValues)
+        {
+            var method = pType.GetMethods(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(m => m.Name == pMethod)
+                ?? throw new MissingMethodException(pType.ToString(), pMethod);
+            var result = method.Invoke(null, Arguments(method, pValues));
+            if (result is Task task)
+            {
+                await task;
+                return task.GetType().GetProperty("Result")?.GetValue(task);
+            }
+            return result;
+        }
+
+        /// <summary>The object the values name by key: fetched when it exists, else new; the other values are set on it.</summary>
+        public static async Task<object> CreateBOIfNotExistsAsync(string pClassName, Dictionary<string, string> pValues)
+        {
+            var type = GetClassType(pClassName) ?? throw new TypeLoadException(pClassName);
+            var exists = (bool)await CallAsync(type, "ExistsAsync", pValues);
+            var bo = await CallAsync(type, (exists ? "Get" : "New") + type.Name + "Async", pValues);
+            var keys = type.GetMethod("ExistsAsync").GetParameters().Select(p => ParameterKey(p.Name)).ToList();
+            foreach (var value in pValues.Where(v => !keys.Contains(v.Key, StringComparer.OrdinalIgnoreCase)))
+            {
+                var property = type.GetProperty(value.Key, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                if (property?.SetMethod?.IsPublic == true) property.SetValue(bo, value.Value);
+            }
+            return bo;
+        }
+
+        /// <summary>The list of a class (or of its info list) with filters.</summary>
+        public static Task<object> GetInfoListAsync(string pClassName, Dictionary<string, string> pFilters)
+        {
+            var type = GetClassType(pClassName);
+            var listType = type != null && type.Name.EndsWith("InfoList") ? type : GetClassType(pClassName + "InfoList")
+                ?? throw new TypeLoadException(pClassName + "InfoList");
+            return CallListAsync(listType, pFilters ?? new Dictionary<string, string>());
+        }
+
+        private static async Task<object> CallListAsync(Type pListType, Dictionary<string, string> pFilters)
+        {
+            var method = pListType.GetMethod("GetInfoListAsync", new[] { typeof(Dictionary<string, string>) });
+            var task = (Task)method.Invoke(null, new object[] { pFilters });
+            await task;
+            return task.GetType().GetProperty("Result").GetValue(task);
+        }
+
+        /// <summary>A new, empty object of a class, made through the class's data portal.</summary>
+        public static object CreateSample(Type pType)
+        {
+            var create = typeof(Csla.DataPortal).GetMethod(nameof(Csla.DataPortal.Create));
+            return create.MakeGenericMethod(pType).Invoke(null, new object[] { Array.Empty<object>() });
+        }
+    }
+}
