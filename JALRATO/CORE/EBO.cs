@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Csla;
+using Csla.Rules.CommonRules;
 using JALRATO.Interfaces;
 
 namespace JALRATO.CORE
@@ -32,6 +33,19 @@ namespace JALRATO.CORE
         protected virtual void SetDefaultValues()
         {
             _entityCode = GetDTB();
+        }
+
+        /// <summary>The rules its class schema declares ([Rule] attributes: required fields, patterns).</summary>
+        protected override void AddBusinessRules()
+        {
+            base.AddBusinessRules();
+            foreach (var field in ClassSchema<T>._fieldList.Values)
+            {
+                var property = FieldManager.GetRegisteredProperty(field.PropertyName);
+                if (property == null) continue;
+                if (field.Required) BusinessRules.AddRule(new Required(property));
+                if (!string.IsNullOrEmpty(field.RegexPattern)) BusinessRules.AddRule(new RegExMatch(property, field.RegexPattern));
+            }
         }
 
         /// <summary>The property whose value identifies this object in a document link (none: its text).</summary>

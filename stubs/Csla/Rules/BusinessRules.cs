@@ -144,9 +144,14 @@ namespace Csla.Rules
         public void AddRule(IBusinessRule rule)
         {
             if (rule == null) throw new ArgumentNullException(nameof(rule));
-            if (_registering != null) _registering.Add(rule);
-            else lock (_lock) TypeRules().Add(rule);
+            var rules = _registering ?? TypeRules();
+            lock (_lock) if (!rules.Any(r => SameRule(r, rule))) rules.Add(rule);
         }
+
+        /// <summary>A common rule added twice for the same property (by a base class and by its subclass) counts once.</summary>
+        private static bool SameRule(IBusinessRule a, IBusinessRule b)
+            => a.GetType() == b.GetType() && a.PrimaryProperty != null && a.PrimaryProperty.Name == b.PrimaryProperty?.Name
+               && (a is CommonRules.Required || (a is CommonRules.RegExMatch ra && ra.Expression == ((CommonRules.RegExMatch)b).Expression));
 
         private List<IBusinessRule> TypeRules()
         {
