@@ -59,3 +59,6 @@ namespace JALRATO.SmartData.OnChanges { }
 namespace JALRATO.UI { }
 namespace JALRATO.UI.Base { }
 namespace SmartData.Extension { }
+namespace JALRATO.BO.EAM { }
+namespace JALRATO.Helper.Extension.CslaExtension { }
+namespace JALRATO.LightFramework { }

@@ -62,6 +62,13 @@ namespace JALRATO
             return bo;
         }
 
+        /// <summary>The list a URL names: "ClassName?Key=Value&amp;..." (the class or its info list, the parameters its filters).</summary>
+        public static Task<object> GetInfoListAsync(string pUrl)
+        {
+            var arg = new CmdArg(pUrl);
+            return GetInfoListAsync(arg.ShortCut, arg.GetDictionary());
+        }
+
         /// <summary>The list of a class (or of its info list) with filters.</summary>
         public static Task<object> GetInfoListAsync(string pClassName, Dictionary<string, string> pFilters)
         {

@@ -644,7 +644,7 @@ namespace JALRATO.BO.RE
         {
             if (await ExistsAsync(pEventType))
             {
-                ExceptionThower.BusinessRuleStop(string.Format(Voca.Translate("CreateAlreadyExists"), Reflect.LanletecCommandDesc(this.GetType())));
+                ExceptionThower.BusinessRuleStop(string.Format(Voca.Translate("CreateAlreadyExists"), this.GetType().LanletecCommandDesc()));
             }
             EVT p = this.Clone();
             p.DTB = GetDTB();

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Text;
 using Csla;
 using Csla.Data;
+using DataMapper = Csla.Data.DataMapper;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel;
 
@@ -68,7 +69,7 @@ namespace JALRATO.BO.RE
         public string EventDate
         {
             //Get standard converions for filter view
-            get { return ReadProperty(EventDateProperty)?.DateViewFormat(); }
+            get { return ReadProperty(EventDateProperty).DateViewFormat(); }
             private set => LoadPropertyConvert(EventDateProperty, value);
         }
 
@@ -227,7 +228,7 @@ namespace JALRATO.BO.RE
 
         public string EvDate1
         {
-            get { return ReadProperty(EvDate1Property)?.DateViewFormat(); }
+            get { return ReadProperty(EvDate1Property).DateViewFormat(); }
             private set => LoadPropertyConvert(EvDate1Property, value);
         }
 
@@ -235,7 +236,7 @@ namespace JALRATO.BO.RE
 
         public string EvDate2
         {
-            get { return ReadProperty(EvDate2Property)?.DateViewFormat(); }
+            get { return ReadProperty(EvDate2Property).DateViewFormat(); }
             private set => LoadPropertyConvert(EvDate2Property, value);
         }
 
@@ -243,7 +244,7 @@ namespace JALRATO.BO.RE
 
         public string EvDate3
         {
-            get { return ReadProperty(EvDate3Property)?.DateViewFormat(); }
+            get { return ReadProperty(EvDate3Property).DateViewFormat(); }
             private set => LoadPropertyConvert(EvDate3Property, value);
         }
 
@@ -251,7 +252,7 @@ namespace JALRATO.BO.RE
 
         public string EvDate4
         {
-            get { return ReadProperty(EvDate4Property)?.DateViewFormat(); }
+            get { return ReadProperty(EvDate4Property).DateViewFormat(); }
             private set => LoadPropertyConvert(EvDate4Property, value);
         }
 
@@ -259,7 +260,7 @@ namespace JALRATO.BO.RE
 
         public string EvDate5
         {
-            get { return ReadProperty(EvDate5Property)?.DateViewFormat(); }
+            get { return ReadProperty(EvDate5Property).DateViewFormat(); }
             private set => LoadPropertyConvert(EvDate5Property, value);
         }
 

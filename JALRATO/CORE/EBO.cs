@@ -1,5 +1,7 @@
 using System;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading.Tasks;
 using Csla;
 using Csla.Rules.CommonRules;
 using JALRATO.Interfaces;
@@ -11,7 +13,7 @@ namespace JALRATO.CORE
     /// (<see cref="GetDTB"/>), and documents can be linked to it (<see cref="IDocLink"/>).
     /// </summary>
     [Serializable]
-    public abstract class EBO<T> : BusinessBase<T>, IDocLink where T : EBO<T>
+    public abstract class EBO<T> : BusinessBase<T>, IDocLink, IEditable where T : EBO<T>
     {
         private string _entityCode;
 
@@ -53,12 +55,31 @@ namespace JALRATO.CORE
 
         string IDocLink.GetDocType() => typeof(T).ToString();
 
+        /// <summary>
+        /// Saving through <see cref="IEditable"/> runs the class's own public SaveBOAsync (its checks, the save, its list cache);
+        /// a class without one is saved as it is.
+        /// </summary>
+        async Task<IEditable> IEditable.SaveBOAsync()
+        {
+            var own = GetType().GetMethod("SaveBOAsync", BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
+            if (own != null && own.ReturnType == typeof(Task<IEditable>))
+            {
+                try { return await (Task<IEditable>)own.Invoke(this, null); }
+                catch (TargetInvocationException ex) when (ex.InnerException != null) { ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); throw; }
+            }
+            ApplyEdit();
+            return await SaveAsync();
+        }
+
         string IDocLink.GetDocLinkRef()
         {
             var field = DocLinkField();
             var key = string.IsNullOrEmpty(field) ? ToString() : GetType().GetProperty(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(this)?.ToString();
             return $"{((IDocLink)this).GetDocType()}#{key}";
         }
+
+        /// <summary>A property's value as text (a smart type gives its Text).</summary>
+        protected string GetPropertyConvert<F>(PropertyInfo<F> pProperty) => GetPropertyConvert<F, string>(pProperty);
 
         /// <summary>A property's value as the database keeps it (a smart type gives its DBValue).</summary>
         protected object ReadPropertyConvert<F>(PropertyInfo<F> pProperty)

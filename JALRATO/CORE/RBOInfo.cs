@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Csla;
 using Csla.Data;
@@ -50,6 +51,13 @@ namespace JALRATO.CORE
         public static string GetCacheKeyInfoList() => $"{typeof(L)}_{Ctx.EntityInfo.GetMasterEntityCode(typeof(L))}";
 
         public static string GetCacheKeyInfoDictionary() => GetCacheKeyInfoList() + "_Dic";
+
+        /// <summary>An item of the list made from the reader's current row (<see cref="RBOInfo{T}.GetInfo"/> of the item's class).</summary>
+        protected static C GetInfo(SafeDataReader dr)
+        {
+            var getInfo = typeof(C).GetMethod("GetInfo", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy, null, new[] { typeof(SafeDataReader) }, null);
+            return (C)getInfo.Invoke(null, new object[] { dr });
+        }
 
         /// <summary>The unfiltered list by code, from the list's own <c>GetInfoListAsync(filters)</c>.</summary>
         protected static Task<Dictionary<string, C>> GetInfoDicAsync()

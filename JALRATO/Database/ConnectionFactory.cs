@@ -11,10 +11,10 @@ namespace JALRATO.Database
         /// <summary>The connection string in use: the signed-in connection's, else the setting, else this machine's default.</summary>
         public static string ConnectionString { get; set; }
 
-        public static IDbConnection GetDBConnection(bool pOpen)
+        public static IDbConnection GetDBConnection(bool bYieldConnection = true)
         {
             var cn = new MySqlConnection(string.IsNullOrEmpty(ConnectionString) ? Ctx.Setting("HANDOVER_DB", DefaultConnectionString) : ConnectionString);
-            if (pOpen) cn.Open();
+            if (bYieldConnection) cn.Open();
             return cn;
         }
     }

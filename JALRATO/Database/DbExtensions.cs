@@ -32,6 +32,12 @@ namespace JALRATO.Database
             return p;
         }
 
+        /// <summary>Adds a parameter to the command.</summary>
+        public static IDataParameter AddWithValue(this IDbCommand cm, string pName, object pValue, ParameterDirection pDirection = ParameterDirection.Input)
+        {
+            return cm.Parameters.AddWithValue(pName, pValue, pDirection);
+        }
+
         /// <summary>Makes a parameter of the collection's own provider (the local SQLite copy).</summary>
         internal static Func<IDataParameterCollection, IDataParameter> CreateOtherParameter = c => throw new NotSupportedException(c.GetType().ToString());
 

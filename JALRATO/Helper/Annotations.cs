@@ -8,7 +8,7 @@ namespace JALRATO.Helper
         None, Text, TextBox, Textbox = TextBox, TEXTBOX = TextBox, TextEditor, TextArea, TEXTAREA = TextArea,
         MultiLine, MultiLineText, MemoEdit, MEMO = MemoEdit, memo = MemoEdit, BigStringNoResize, RichEdit, RichTextEditor,
         LookupEdit, LookUpEdit = LookupEdit, Lookup, ComboBox, COMBO = ComboBox, PhbList,
-        CheckBox, CHECK = CheckBox, BooleanCheckBox, ToggleSwitch, TrueFalse,
+        CheckBox, CHECK = CheckBox, CHECK_BOX = CheckBox, BooleanCheckBox, ToggleSwitch, TrueFalse,
         Hidden, Password, Event, TOP
     }
 
@@ -25,6 +25,8 @@ namespace JALRATO.Helper
     {
         public bool Required { get; set; }
         public string RegexPattern { get; set; }
+        /// <summary>The pattern under the name some classes give it.</summary>
+        public string RegexRule { get => RegexPattern; set => RegexPattern = value; }
     }
 
     /// <summary>Names the group of a child list on a data entry form.</summary>

@@ -56,6 +56,15 @@ namespace JALRATO.QD
             _filters.Add(new KeyValuePair<string, string>(pField, pValue ?? string.Empty));
         }
 
+        /// <summary>The filters given so far: field path and filter value.</summary>
+        public IReadOnlyList<KeyValuePair<string, string>> Filters => _filters;
+
+        /// <summary>Adds the filter of a field.</summary>
+        public void AddFilter(Field pField)
+        {
+            AddFilter(pField.FieldPath, string.Empty, pField.FilterFrom, string.Empty);
+        }
+
         public void AddSelectedField(string pField)
         {
             _selected.Add(new KeyValuePair<string, string>(pField, string.Empty));
@@ -84,6 +93,8 @@ namespace JALRATO.QD
             }
             if (where.Count == 0 && !from.HasJoinConditions) return string.Empty;
             if (!string.IsNullOrEmpty(pExtraWhere)) where.Add(pExtraWhere);
+            var entity = from.EntityCondition(from.Alias);
+            if (entity != null) where.Add(entity);
 
             var fields = new List<string>();
             var groupBy = new List<string>();
@@ -180,6 +191,13 @@ namespace JALRATO.QD
                 list.Add(pCondition);
             }
 
+            /// <summary>A table that all entities share (no entity code in its name) keeps the entity in its DTB column: the condition for it, else null.</summary>
+            public string EntityCondition(string pAlias)
+            {
+                var table = QDAliases.Tables[pAlias];
+                return !table.Contains("{0}") && Columns(table).Contains("DTB") ? $"{pAlias}.DTB = {Quote(_dtb)}" : null;
+            }
+
             public string Sql()
             {
                 var sql = Table(Alias) + " " + Alias;
@@ -189,6 +207,8 @@ namespace JALRATO.QD
                     var key = QDAliases.Joins.Keys.First(k => k.EndsWith("\\" + alias, StringComparison.OrdinalIgnoreCase));
                     var on = new List<string> { QDAliases.Joins[key] };
                     if (_joinConditions.TryGetValue(alias, out var conditions)) on.AddRange(conditions);
+                    var entity = EntityCondition(alias);
+                    if (entity != null) on.Add(entity);
                     sql += $" LEFT JOIN {Table(alias)} {alias} ON {string.Join(" AND ", on)}";
                 }
                 return sql;

@@ -22,7 +22,7 @@ namespace JALRATO.SmartData
 
         public SmartDate(int pDBValue) : this(FromInt(pDBValue)) { }
 
-        public SmartDate(string pText) : this(Parse(pText)) { }
+        public SmartDate(string pText) : this(ParseDate(pText)) { }
 
 
         public bool IsEmpty => !_hasValue;
@@ -38,11 +38,18 @@ namespace JALRATO.SmartData
 
         public int Int => DBValue;
 
+        public int DBValueInt => DBValue;
+
         public SmartDate AddDays(int pDays) => _hasValue ? new SmartDate(_date.AddDays(pDays)) : this;
 
         public override string ToString() => Text;
 
         public int CompareTo(object obj) => obj is SmartDate d ? Date.CompareTo(d.Date) : 1;
+
+        public override bool Equals(object obj) => obj is SmartDate d && d.DBValue == DBValue;
+        public override int GetHashCode() => DBValue;
+        public static bool operator ==(SmartDate a, SmartDate b) => a.DBValue == b.DBValue;
+        public static bool operator !=(SmartDate a, SmartDate b) => a.DBValue != b.DBValue;
 
         public static DateTime FromInt(int pValue)
         {
@@ -51,11 +58,15 @@ namespace JALRATO.SmartData
             catch (ArgumentOutOfRangeException) { return DateTime.MinValue; }
         }
 
-        public static DateTime Parse(string pText)
+        /// <summary>The date a text stands for (see the class); "+N" is N days from today.</summary>
+        public static SmartDate Parse(string pText) => new SmartDate(pText);
+
+        private static DateTime ParseDate(string pText)
         {
             var text = (pText ?? string.Empty).Trim();
             if (text.Length == 0) return DateTime.MinValue;
             if (text.Equals("T", StringComparison.OrdinalIgnoreCase)) return DateTime.Today;
+            if (text.StartsWith("+") && int.TryParse(text.Substring(1), out var days)) return DateTime.Today.AddDays(days);
             if (text.Length == 8 && int.TryParse(text, out var yyyymmdd)) return FromInt(yyyymmdd);
             if (DateTime.TryParseExact(text, new[] { ViewFormat, "d/M/yyyy", "yyyy-MM-dd", "yyyy/MM/dd", "dd/MM/yyyy HH:mm:ss" },
                 CultureInfo.InvariantCulture, DateTimeStyles.None, out var date)) return date.Date;

@@ -58,6 +58,8 @@ namespace JALRATO.SmartData
         public bool IsEmpty => DBValue == 0;
         public int TotalMinutes => DBValue / 100 * 60 + DBValue % 100;
         public TimeSpan Time => TimeSpan.FromMinutes(TotalMinutes);
+        /// <summary>Today at this time.</summary>
+        public DateTime Date => DateTime.Today.AddMinutes(TotalMinutes);
         public string Text => IsEmpty ? string.Empty : $"{DBValue / 100:00}:{DBValue % 100:00}";
         public override string ToString() => Text;
 
@@ -105,7 +107,7 @@ namespace JALRATO.SmartData
         public static explicit operator string(SmartPeriod pValue) => pValue.Text;
     }
 
-    /// <summary>A duration in hours (decimal); text "H:mm" or a number of hours.</summary>
+    /// <summary>A duration in hours (decimal); text "H:mm" ("H:mm:ss": seconds are dropped) or a number of hours.</summary>
     [Serializable]
     public struct SmartDuration
     {
@@ -121,7 +123,7 @@ namespace JALRATO.SmartData
         {
             var text = (pText ?? string.Empty).Trim();
             var parts = text.Split(':');
-            if (parts.Length == 2 && int.TryParse(parts[0], out var h) && int.TryParse(parts[1], out var m)) return h + m / 60m;
+            if ((parts.Length == 2 || parts.Length == 3) && int.TryParse(parts[0], out var h) && int.TryParse(parts[1], out var m)) return h + m / 60m;
             return SmartFloat.ParseNumber(text);
         }
 

@@ -263,6 +263,8 @@ namespace Xamarin.Forms
         public bool Equals(CornerRadius o) => TopLeft == o.TopLeft && TopRight == o.TopRight && BottomLeft == o.BottomLeft && BottomRight == o.BottomRight;
         public override bool Equals(object obj) => obj is CornerRadius c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(TopLeft, TopRight, BottomLeft, BottomRight);
+        public static bool operator ==(CornerRadius a, CornerRadius b) => a.Equals(b);
+        public static bool operator !=(CornerRadius a, CornerRadius b) => !a.Equals(b);
     }
 
     public enum LayoutAlignment { Start, Center, End, Fill }
@@ -284,6 +286,8 @@ namespace Xamarin.Forms
         public bool Equals(LayoutOptions o) => Alignment == o.Alignment && Expands == o.Expands;
         public override bool Equals(object obj) => obj is LayoutOptions l && Equals(l);
         public override int GetHashCode() => HashCode.Combine(Alignment, Expands);
+        public static bool operator ==(LayoutOptions a, LayoutOptions b) => a.Equals(b);
+        public static bool operator !=(LayoutOptions a, LayoutOptions b) => !a.Equals(b);
     }
 
     public enum GridUnitType { Absolute, Star, Auto }
@@ -308,6 +312,8 @@ namespace Xamarin.Forms
         public bool Equals(GridLength o) => Value == o.Value && GridUnitType == o.GridUnitType;
         public override bool Equals(object obj) => obj is GridLength g && Equals(g);
         public override int GetHashCode() => HashCode.Combine(Value, GridUnitType);
+        public static bool operator ==(GridLength a, GridLength b) => a.Equals(b);
+        public static bool operator !=(GridLength a, GridLength b) => !a.Equals(b);
         public override string ToString() => IsAuto ? "Auto" : IsStar ? Value.ToString(CultureInfo.InvariantCulture) + "*" : Value.ToString(CultureInfo.InvariantCulture);
     }
 

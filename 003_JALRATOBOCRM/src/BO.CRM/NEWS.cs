@@ -9,7 +9,6 @@ using JALRATO.BO.Serializer;
 using JALRATO.CORE;
 using static JALRATO.Ctx;
 using JALRATO.Database;
-using JALRATO.Exception;
 using JALRATO.Helper.Extension;
 using JALRATO.Services;
 using JALRATO.SmartData;

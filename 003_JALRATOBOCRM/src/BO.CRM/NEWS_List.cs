@@ -8,7 +8,6 @@ using JALRATO.BO.Serializer;
 using JALRATO.CORE;
 using static JALRATO.Ctx;
 using JALRATO.Database;
-using JALRATO.Exception;
 using JALRATO.Helper.Extension;
 using JALRATO.Services;
 using JALRATO.SmartData;
@@ -145,7 +144,7 @@ public class NEWSInfoList : ReadOnlyListBase<NEWSInfoList, NEWSInfo>
                     using (IDbCommand cm = cn.CreateSQLCommand(CommandType.Text))
                     {
                         cm.CommandType = CommandType.Text;
-                        cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM velvatix_CRM_NEWS_" + _DTB + " --WHERE '" : criteria.SqlText;
+                        cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_NEWS_" + _DTB + " -- WHERE '" : criteria.SqlText;
 
                         using (var dr = new SafeDataReader(cm.ExecuteReader()))
                         {

@@ -14,7 +14,6 @@ using JALRATO.DataBus;
 using JALRATO.Helper;
 using JALRATO.Helper.Extension;
 
-using static JALRATO.Helper.CommandManager;
 
 namespace JALRATO.BO.CRM
 {
@@ -131,7 +130,7 @@ namespace JALRATO.BO.CRM
 			{
 				if (pFilters == null || pFilters.Count == 0)
 					return String.Empty;
-				var qd = QD.GetSystemQD("PROS_QUERY");
+				var qd = QD.QD.GetSystemQD("PROS_QUERY");
 				qd.Descriptn = "System query";
 				qd.AnalQ0 = "PROS";
 				qd.InsertUpdateFilterDictionary(pFilters);

@@ -170,7 +170,7 @@ namespace JALRATO.BO.RE
 					using (var cm = cn.CreateSQLCommand())
 					{
 						cm.CommandType = CommandType.Text;
-						cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM velvatix_RE_FLOOR_" + _DTB: criteria.SqlText; 
+						cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_RE_FLOOR_" + _DTB: criteria.SqlText; 
 						
 						using (var dr = new SafeDataReader(cm.ExecuteReader()))
 						{

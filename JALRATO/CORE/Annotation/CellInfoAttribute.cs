@@ -20,6 +20,12 @@ namespace JALRATO.CORE.Annotation
             CellCaption = memberTitle;
         }
 
+        /// <summary>A property whose values come from the lookup <paramref name="refType"/> (a class name).</summary>
+        public CellInfoAttribute(string refType, string memberTitle = null) : this(memberTitle ?? refType)
+        {
+            RefType = refType;
+        }
+
         public CellInfoAttribute(string memberTitle, CellDataType cellDataType) : this(memberTitle)
         {
             DataType = cellDataType;

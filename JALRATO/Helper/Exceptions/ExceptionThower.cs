@@ -26,6 +26,7 @@ namespace JALRATO.Helper.Exceptions
     public static class ExceptionThower
     {
         public static void BusinessRuleStop(string pMessage) => throw new LanletecException(pMessage);
+        public static void BusinessRuleStop(string pFormat, params object[] pArgs) => throw new LanletecException(string.Format(pFormat, pArgs));
         public static void WarningAndStop(string pMessage) => throw new WarningException(pMessage);
         public static void NotDirty(string pMessage) => throw new WarningException(pMessage);
     }

@@ -147,7 +147,7 @@ public class VBKGInfoList : ReadOnlyListBase<VBKGInfoList, VBKGInfo>
         using (var cn = cm.CreateSQLCommand(CommandType.Text))
         {
           cn.CommandType = CommandType.Text;
-          cn.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? ("SELECT * FROM velvatix_CRM_VISIT_BOOKING_" + _DTB + " --WHERE '") : criteria.SqlText;
+          cn.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? ("SELECT * FROM pbs_CRM_VISIT_BOOKING_" + _DTB + " -- WHERE '") : criteria.SqlText;
 
           using (var dr = new SafeDataReader(cn.ExecuteReader()))
           {

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Csla;
 using Csla.Data;
 using JALRATO.CORE;
+using JALRATO.Database;
 using JALRATO.Helper;
 using JALRATO.Helper.Exceptions;
 using JALRATO.Helper.Extension;

@@ -203,13 +203,13 @@ namespace JALRATO.BO.CRM
         public string FormDataId
         {
             get { return GetPropertyConvert<SmartInt32, string>(FormDataIdProperty); }
-            set { SetProperty<Int32>(FormDataIdProperty, value.ToInteger()); }
+            set { SetProperty(FormDataIdProperty, value.ToInteger()); }
         }
         [CellInfo(GroupName = "Batch posting Info", Tips = "Batch posting no")]
         public string BphNo
         {
             get { return GetPropertyConvert<SmartInt32, string>(BphNoProperty); }
-            set { SetProperty<Int32>(BphNoProperty, value.ToInteger()); }
+            set { SetProperty(BphNoProperty, value.ToInteger()); }
         }
         [CellInfo("CUS", CellDataType.TEXT, GroupName = "Prospect Info", Tips = "Customer code")]
         public string CustomerCode
@@ -221,7 +221,7 @@ namespace JALRATO.BO.CRM
         public string LeadId
         {
             get { return GetPropertyConvert<SmartInt32, string>(LeadIdProperty); }
-            set { SetProperty<Int32>(LeadIdProperty, value.ToInteger()); }
+            set { SetProperty(LeadIdProperty, value.ToInteger()); }
         }
         [CellInfo(GroupName = "Prospect Info", Tips = "Notes")]
         public string Notes
@@ -798,6 +798,65 @@ namespace JALRATO.BO.CRM
                 LoadProperty(ParentCompanyProperty, dr.GetString("PARENT_COMPANY").TrimEnd());
                 LoadProperty(ActiveBankAccntProperty, dr.GetString("ACTIVE_BANK_ACCNT").TrimEnd());
                 LoadPropertyConvert<SmartFloat, decimal>(CreditLimitProperty, dr.GetDecimal("CREDIT_LIMIT"));
+                LoadProperty<string>(PaymentTermProperty, dr.GetString("PAYMENT_TERM").TrimEnd());
+                LoadProperty<string>(GeoLocationProperty, dr.GetString("GEO_LOCATION").TrimEnd());
+                LoadProperty<string>(TaxIdProperty, dr.GetString("TAX_ID").TrimEnd());
+                LoadProperty<string>(FaxProperty, dr.GetString("FAX").TrimEnd());
+                LoadProperty<string>(DagProperty, dr.GetString("DAG").TrimEnd());
+                LoadProperty<string>(CaptureSourceProperty, dr.GetString("CAPTURE_SOURCE").TrimEnd());
+                LoadPropertyConvert<SmartDate, int>(CaptureDateProperty, dr.GetInt32("CAPTURE_DATE"));
+                LoadProperty<string>(ConsultantProperty, dr.GetString("CONSULTANT").TrimEnd());
+                LoadProperty<string>(RatingProperty, dr.GetString("RATING").TrimEnd());
+                LoadProperty<string>(ChannelProperty, dr.GetString("CHANNEL").TrimEnd());
+                LoadPropertyConvert<SmartInt32, int>(FormDataIdProperty, dr.GetInt32("FORM_DATA_ID"));
+                LoadPropertyConvert<SmartInt32, int>(BphNoProperty, dr.GetInt32("BPH_NO"));
+                LoadProperty<string>(CustomerCodeProperty, dr.GetString("CUSTOMER_CODE").TrimEnd());
+                LoadPropertyConvert<SmartInt32, int>(LeadIdProperty, dr.GetInt32("LEAD_ID"));
+                LoadProperty<string>(NotesProperty, dr.GetString("NOTES").TrimEnd());
+                LoadProperty<string>(FollowUpByProperty, dr.GetString("FOLLOW_UP_BY").TrimEnd());
+                LoadProperty<string>(IdNumberProperty, dr.GetString("ID_NUMBER").TrimEnd());
+                LoadProperty<string>(GenderProperty, dr.GetString("GENDER").TrimEnd());
+                LoadProperty<string>(MaritalStatusProperty, dr.GetString("MARITAL_STATUS").TrimEnd());
+                LoadProperty<string>(CustomerTypeProperty, dr.GetString("CUSTOMER_TYPE").TrimEnd());
+                LoadProperty<string>(BranchProperty, dr.GetString("BRANCH").TrimEnd());
+                LoadProperty<string>(ContactProperty, dr.GetString("CONTACT").TrimEnd());
+                LoadProperty<string>(WardPaProperty, dr.GetString("WARD_PA").TrimEnd());
+                LoadProperty<string>(DistrictPaProperty, dr.GetString("DISTRICT_PA").TrimEnd());
+                LoadProperty<string>(CityPaProperty, dr.GetString("CITY_PA").TrimEnd());
+                LoadProperty<string>(CountryPaProperty, dr.GetString("COUNTRY_PA").TrimEnd());
+                LoadProperty<string>(NationalityProperty, dr.GetString("NATIONALITY").TrimEnd());
+                LoadProperty<string>(AgentProperty, dr.GetString("AGENT").TrimEnd());
+                LoadProperty<string>(IssuedByProperty, dr.GetString("ISSUED_BY").TrimEnd());
+                LoadPropertyConvert<SmartDate, int>(IssuedDateProperty, dr.GetInt32("ISSUED_DATE"));
+                LoadProperty<string>(IncomeLevelProperty, dr.GetString("INCOME_LEVEL").TrimEnd());
+                LoadProperty<string>(OccupationProperty, dr.GetString("OCCUPATION").TrimEnd());
+                LoadProperty<string>(JobTitleProperty, dr.GetString("JOB_TITLE").TrimEnd());
+                LoadProperty<string>(ProductGroupProperty, dr.GetString("PRODUCT_GROUP").TrimEnd());
+                LoadProperty<string>(ReDirectionProperty, dr.GetString("RE_DIRECTION").TrimEnd());
+                LoadProperty<string>(ReLocationProperty, dr.GetString("RE_LOCATION").TrimEnd());
+                LoadProperty<string>(ReAgencyProperty, dr.GetString("RE_AGENCY").TrimEnd());
+                LoadProperty<string>(Concern1Property, dr.GetString("CONCERN1").TrimEnd());
+                LoadProperty<string>(Concern2Property, dr.GetString("CONCERN2").TrimEnd());
+                LoadProperty<string>(Concern3Property, dr.GetString("CONCERN3").TrimEnd());
+                LoadProperty<string>(Concern4Property, dr.GetString("CONCERN4").TrimEnd());
+                LoadProperty<string>(Concern5Property, dr.GetString("CONCERN5").TrimEnd());
+                LoadProperty<string>(AnalP0Property, dr.GetString("ANAL_P0").TrimEnd());
+                LoadProperty<string>(AnalP1Property, dr.GetString("ANAL_P1").TrimEnd());
+                LoadProperty<string>(AnalP2Property, dr.GetString("ANAL_P2").TrimEnd());
+                LoadProperty<string>(AnalP3Property, dr.GetString("ANAL_P3").TrimEnd());
+                LoadProperty<string>(AnalP4Property, dr.GetString("ANAL_P4").TrimEnd());
+                LoadProperty<string>(AnalP5Property, dr.GetString("ANAL_P5").TrimEnd());
+                LoadProperty<string>(AnalP6Property, dr.GetString("ANAL_P6").TrimEnd());
+                LoadProperty<string>(AnalP7Property, dr.GetString("ANAL_P7").TrimEnd());
+                LoadProperty<string>(AnalP8Property, dr.GetString("ANAL_P8").TrimEnd());
+                LoadProperty<string>(AnalP9Property, dr.GetString("ANAL_P9").TrimEnd());
+                LoadPropertyConvert<SmartDate, int>(ExtDate0Property, dr.GetInt32("EXT_DATE0"));
+                LoadPropertyConvert<SmartDate, int>(ExtDate1Property, dr.GetInt32("EXT_DATE1"));
+                LoadPropertyConvert<SmartDate, int>(ExtDate2Property, dr.GetInt32("EXT_DATE2"));
+                LoadPropertyConvert<SmartDate, int>(ExtDate3Property, dr.GetInt32("EXT_DATE3"));
+                LoadPropertyConvert<SmartDate, int>(ExtDate4Property, dr.GetInt32("EXT_DATE4"));
+                LoadProperty<string>(ExtDes0Property, dr.GetString("EXT_DES0").TrimEnd());
+                LoadProperty<string>(ExtDes1Property, dr.GetString("EXT_DES1").TrimEnd());
                 LoadProperty(PaymentTermProperty, dr.GetString("PAYMENT_TERM").TrimEnd());
                 LoadProperty(GeoLocationProperty, dr.GetString("GEO_LOCATION").TrimEnd());
                 LoadProperty(TaxIdProperty, dr.GetString("TAX_ID").TrimEnd());

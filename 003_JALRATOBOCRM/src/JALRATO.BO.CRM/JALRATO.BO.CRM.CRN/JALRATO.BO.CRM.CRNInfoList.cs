@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using System.Linq.Expressions;
 using static JALRATO.Ctx;
 using JALRATO.Helper;
+using JALRATO.Database;
 using JALRATO.Helper.Extension;
 using Csla;
 

@@ -24,6 +24,7 @@ using JALRATO.Services.UI;
 using JALRATO.Services;
 using JALRATO.API;
 using JALRATO.CORE.Services;
+using JALRATO.SmartData;
 
 namespace JALRATO.BO.CRM
 {

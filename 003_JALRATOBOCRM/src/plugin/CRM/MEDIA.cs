@@ -377,6 +377,8 @@ namespace JALRATO.BO.CRM
             var obj = DataPortal.CreateChild<MEDIA>();
             obj.FetchObject(dr);
             obj.MarkAsChild();
+            obj.MarkOld();
+            obj.CheckRules();
             return obj;
         }
 

@@ -366,6 +366,7 @@ namespace JALRATO.BO.RE {
                         Notes = root1.GetString(@"Notes".GuessFieldName()).TrimEnd();
                         Suspend = root1.GetString(@"Suspend".GuessFieldName()).TrimEnd();
                         Duration = root1.GetString(@"Duration".GuessFieldName()).TrimEnd();
+                        foreach (var br in root1.Descendants("CheckItems").Descendants("bo")) { var item = CheckItem.GetCheckItem(br); item.MarkAsOld(); CheckItems.Add(item); }
                     }
                     catch (Exception) {
                         return;
@@ -398,6 +399,7 @@ namespace JALRATO.BO.RE {
             ele.AddWithValue(@"Notes".GuessFieldName(), (string)ReadProperty(NotesProperty).TrimEnd());
             ele.AddWithValue(@"Suspend".GuessFieldName(), (string)ReadProperty(SuspendProperty).TrimEnd());
             ele.AddWithValue(@"Duration".GuessFieldName(), (string)ReadProperty(DurationProperty).SafeTextValue());
+            ele.Add(new XElement("CheckItems", CheckItems.Select(i => i.ToXml("bo", false, true))));
             cm.AddRFMSCParameters(DTB, PBS_TB, ToString(), ele.ToString());
         }
 

@@ -142,7 +142,7 @@ namespace JALRATO.BO.RE
                     using (var cmd = ctx.CreateSQLCommand(System.Data.CommandType.Text))
                     {
                         cmd.CommandType = System.Data.CommandType.Text;
-                        cmd.CommandText = String.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM velvatix_RE_PROJECT_" + _DTB : criteria.SqlText;
+                        cmd.CommandText = String.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_RE_PROJECT_" + _DTB : criteria.SqlText;
 
                         using (var dr = new SafeDataReader(cmd.ExecuteReader()))
                         {

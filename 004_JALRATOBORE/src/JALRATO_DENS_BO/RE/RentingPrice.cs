@@ -8,6 +8,7 @@ using JALRATO.CORE.Annotation;
 using JALRATO.SmartData;
 using JALRATO.Helper;
 using JALRATO.CORE.Services;
+using JALRATO.Database;
 
 namespace JALRATO.BO.RE
 {

@@ -126,12 +126,12 @@ namespace JALRATO.BO.RE
 
         private async static Task<CTRInfoList> APIDataPortalFetchAsync(Dictionary<string, string> pFilters)
         {
-            JALRATO.API.APIListReader reader = await JALRATO.API.RESTDataPortal.FetchAsync<JALRATO.API.APIListReader>("velvatix_bo_re_ctr", pFilters);
+            JALRATO.API.APIListReader reader = await JALRATO.API.RESTDataPortal.FetchAsync<JALRATO.API.APIListReader>("pbs_bo_re_ctr", pFilters);
             return ReadJSON(reader);
         }
         private static CTRInfoList APIDataPortalFetch(Dictionary<string, string> pFilters)
         {
-            JALRATO.API.APIListReader reader = JALRATO.API.RESTDataPortal.Fetch<JALRATO.API.APIListReader>("velvatix_bo_re_ctr", pFilters);
+            JALRATO.API.APIListReader reader = JALRATO.API.RESTDataPortal.Fetch<JALRATO.API.APIListReader>("pbs_bo_re_ctr", pFilters);
             return ReadJSON(reader);
         }
         private static CTRInfoList ReadJSON(JALRATO.API.APIListReader reader)
@@ -186,7 +186,7 @@ namespace JALRATO.BO.RE
                     using (var cmd = ctx.CreateSQLCommand(CommandType.Text))
                     {
                         cmd.CommandType = CommandType.Text;
-                        cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? @"SELECT * FROM velvatix_CONTRACT WHERE DTB=@DTB" : criteria.SqlText;
+                        cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? @"SELECT * FROM pbs_CONTRACT WHERE DTB=@DTB" : criteria.SqlText;
                         if (string.IsNullOrWhiteSpace(criteria.SqlText))
                         {
                             var param = cmd.CreateParameter();
@@ -283,7 +283,7 @@ namespace JALRATO.BO.RE
 
                 if (qd.Filters.Count == 0)
                 {
-                    Field field = Field.GetField("", "CTR/CONTRACT_ID", ""
+                    QD.Field field = QD.Field.GetField("", "CTR/CONTRACT_ID", ""
                         , "", false);
                     field.FilterFrom = "<ALL>";
                     qd.AddFilter(field);

@@ -19,6 +19,7 @@ using JALRATO.API;
 using JALRATO.Helper;
 using JALRATO.Helper.Extension;
 using JALRATO.Helper.Transform;
+using JALRATO.SmartData;
 
 namespace JALRATO.BO.RE
 {
@@ -119,6 +120,7 @@ namespace JALRATO.BO.RE
         {
             _list = null;
             _dic = null;
+            _timeTables = null;
         }
 
         private static async Task<Dictionary<string, TIMETBLInfo>> GetInfoDicAsync()
@@ -190,7 +192,7 @@ namespace JALRATO.BO.RE
                     using (var cmd = cnn.CreateSQLCommand(CommandType.Text))
                     {
                         cmd.CommandType = CommandType.Text;
-                        cmd.CommandText = String.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM velvatix_CRM_TIMETABLE_" + _DTB + " WHERE REC_TYPE = 'HO' " : criteria.SqlText;
+                        cmd.CommandText = String.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_TIMETABLE_" + _DTB + " WHERE REC_TYPE = 'HO' " : criteria.SqlText;
                         using (SafeDataReader dr = new SafeDataReader(cmd.ExecuteReader()))
                         {
                             while (dr.Read())
@@ -319,7 +321,7 @@ namespace JALRATO.BO.RE
                 keys.Add("E");
             else
                 keys.Add("");
-            keys.Add(string.Format("{0:00}", Convert.ToInt32(date.Date.DayOfWeek)));
+            keys.Add(string.Format("{0:00}", System.Convert.ToInt32(date.Date.DayOfWeek)));
             keys.Add(date.DBValue.ToString());
             if (keys.Count > 0)
             {

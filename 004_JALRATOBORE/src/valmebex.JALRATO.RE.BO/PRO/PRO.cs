@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using System.ComponentModel;
 using JALRATO.UI;
 using JALRATO.Helper.Extension;
+using JALRATO.Database;
 
 namespace JALRATO.BO.RE
 {
@@ -989,7 +990,7 @@ namespace JALRATO.BO.RE
             {
                 using (var cm = cn.CreateSQLCommand(CommandType.Text))
                 {
-                    cm.CommandText = "DELETE FROM pbs_REM_PROPERTY WHERE DTB=@DTB AND PROPERTY_ID = @PROPERTY_ID " + Environment.NewLine;
+                    cm.CommandText = "DELETE FROM pbs_REM_PROPERTY WHERE DTB=@DTB AND PROPERTY_ID = @PROPERTY_ID; " + Environment.NewLine;
                     cm.CommandText += "DELETE FROM pbs_REM_PROPERTY_ROOMS WHERE DTB=@DTB AND PROPERTY_ID= @PROPERTY_ID";
                     cm.Parameters.AddWithValue("@DTB", criteria.DB);
                     cm.Parameters.AddWithValue("@PROPERTY_ID", criteria.PropertyId);
@@ -1053,7 +1054,7 @@ namespace JALRATO.BO.RE
             {
                 return Services.FormulaService.Evaluate(settingPropery, this).DNz();
             }
-            return Helper.DataMapper.GetPropertyValue(this, settingPropery, settingPropery).DNz();
+            return JALRATO.Helper.DataMapper.GetPropertyValue(this, settingPropery, settingPropery).DNz();
         }
 
         #region ISupportLocalStorage
@@ -1089,7 +1090,7 @@ namespace JALRATO.BO.RE
                     cm.Parameters.AddWithValue("@DTB", criteria.DB);
                     cm.Parameters.AddWithValue("@PROPERTY_ID", criteria.PropertyId);
                     cm.ExecuteNonQuery();
-				    cm.CommandText += "DELETE FROM pbs_REM_PROPERTY_ROOMS WHERE DTB=@DTB AND PROPERTY_ID= @PROPERTY_ID";
+				    cm.CommandText = "DELETE FROM pbs_REM_PROPERTY_ROOMS WHERE DTB=@DTB AND PROPERTY_ID= @PROPERTY_ID";
 				    cm.ExecuteNonQuery();
                 }
             }

@@ -144,7 +144,7 @@ namespace JALRATO.BO.CRM
           using (var cm = cn.CreateSQLCommand(System.Data.CommandType.Text))
           {
             cm.CommandType = System.Data.CommandType.Text;
-            cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? $"SELECT * FROM velvatix_CRM_MEDIA_{_DTB}" : criteria.SqlText;
+            cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? $"SELECT * FROM pbs_CRM_MEDIA_{_DTB}" : criteria.SqlText;
             using (var dr = new SafeDataReader(cm.ExecuteReader()))
             {
               while (dr.Read())

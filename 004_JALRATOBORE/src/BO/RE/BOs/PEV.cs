@@ -133,7 +133,7 @@ namespace JALRATO.BO.RE
         }
 
         public static readonly PropertyInfo<string> NotesProperty = RegisterProperty<string>(c => c.Notes);
-        [CellInfo(GroupName = "Details", ControlType = Helper.CtrlType.TextArea)]
+        [CellInfo(GroupName = "Details", ControlType = CtrlType.TextArea)]
         public string Notes
         {
             get { return GetProperty(NotesProperty); }
@@ -487,8 +487,8 @@ namespace JALRATO.BO.RE
 
         public async Task<IEditable> SaveBOAsync()
         {
-            if (!IsDirty) Helper.Exceptions.ExceptionThower.WarningAndStop(ResStrConst.NotDirty(this));
-            if (!IsSavable) Helper.Exceptions.ExceptionThower.WarningAndStop(ResStrConst.NotSavable(this));
+            if (!IsDirty) JALRATO.Helper.Exceptions.ExceptionThower.WarningAndStop(ResStrConst.NotDirty(this));
+            if (!IsSavable) JALRATO.Helper.Exceptions.ExceptionThower.WarningAndStop(ResStrConst.NotSavable(this));
 
             ApplyEdit();
             var x = await SaveAsync();
@@ -772,7 +772,7 @@ namespace JALRATO.BO.RE
             if (!string.IsNullOrEmpty(url))
                 l = await BOFactory.GetInfoListAsync(url) as IList;
             else
-                l = EVTInfoList.GetInfoList();
+                l = EVTInfoList.GetInfoList(null);
 
             string SelectDT = string.Empty;
 

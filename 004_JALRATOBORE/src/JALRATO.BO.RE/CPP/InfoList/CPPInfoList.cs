@@ -57,7 +57,7 @@ namespace JALRATO.BO.RE
     private static async Task<CPPInfoList> APIDataPortalFetchAsync(Dictionary<string, string> pFilters)
     {
       CPPInfoList ret = DataPortal.Create<CPPInfoList>();
-      var reader = await RESTDataPortal.FetchAsync<APIListReader>("velvatix_bo_re_cpp", pFilters);
+      var reader = await RESTDataPortal.FetchAsync<APIListReader>("pbs_bo_re_cpp", pFilters);
       if (reader != null && reader.Data != null)
       {
         ret.IsReadOnly = false; ret.RaiseListChangedEvents = false;
@@ -87,7 +87,7 @@ namespace JALRATO.BO.RE
             cmd.CommandType = CommandType.Text;
             if (string.IsNullOrWhiteSpace(criteria.SqlText))
             {
-              cmd.CommandText = "SELECT * FROM velvatix_CONTRACT_PAYMENT_PLAN WHERE DTB=@DTB";
+              cmd.CommandText = "SELECT * FROM pbs_CONTRACT_PAYMENT_PLAN WHERE DTB=@DTB";
               var dtbParam = cmd.CreateParameter();
               dtbParam.ParameterName = "@DTB";
               dtbParam.Value = _DTB ?? string.Empty;

@@ -11,6 +11,7 @@ using Csla.Data;
 using JALRATO.UI;
 using static JALRATO.Ctx;
 using JALRATO.CORE;
+using JALRATO.CORE.Annotation;
 using JALRATO.Helper;
 using JALRATO.Database;
 
@@ -201,7 +202,7 @@ namespace JALRATO.BO.RE
 		[CellInfo(GroupName = "Short Info",Hidden = true)]
         public string Updated
 		{
-			get { return GetProperty(UpdatedProperty)?.DateViewFormat(); }
+			get { return GetProperty(UpdatedProperty).DateViewFormat(); }
 			private set { LoadPropertyConvert<SmartDate,string>(UpdatedProperty, value); }
 		}
 
@@ -225,7 +226,7 @@ namespace JALRATO.BO.RE
 		[CellInfo("Calendar", CellDataType.Combo, GroupName ="Planning")]
         public string PayDate
 		{
-			get { return GetProperty(PayDateProperty)?.DateViewFormat(); }
+			get { return GetProperty(PayDateProperty).DateViewFormat(); }
 			set { SetPropertyConvert<SmartDate,string>(PayDateProperty, value); }
 		}
 

@@ -253,7 +253,7 @@ namespace JALRATO.BO.RE
                         cmd.CommandType = CommandType.Text;
                         if (string.IsNullOrWhiteSpace(criteria.SqlText))
                         {
-                            cmd.CommandText = "SELECT * FROM velvatix_REM_PROPERTY WHERE DTB=@DTB";
+                            cmd.CommandText = "SELECT * FROM pbs_REM_PROPERTY WHERE DTB=@DTB";
                             IDbDataParameter dtbParam = cmd.CreateParameter();
                             dtbParam.ParameterName = "@DTB";
                             dtbParam.Value = _DTB ?? string.Empty;

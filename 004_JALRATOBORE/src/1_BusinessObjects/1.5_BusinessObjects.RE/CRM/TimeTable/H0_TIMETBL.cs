@@ -1,7 +1,8 @@
 using JALRATO.CORE;
-using JALRATO.BO.CRM.TimeTable;
+using static JALRATO.BO.CRM.TimeTable;
 using System;
 using Csla;
+using Csla.Core;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Reflection;
@@ -427,7 +428,6 @@ namespace JALRATO.BO.RE
 
         void AddInsertParameters(IDbCommand cm)
         {
-            cm.Parameters.AddWithValue("@LINE_NO", ReadProperty<int>(LineNoProperty));
             cm.Parameters.AddWithValue("@DESCRIPTION", ReadProperty<string>(DescriptionProperty));
             cm.Parameters.AddWithValue("@EFFECTIVE_DATE", ReadPropertyConvert<SmartDate,int>(EffectiveDateProperty));
             cm.Parameters.AddWithValue("@CODE", ReadProperty<string>(HandoverPersonProperty));

@@ -110,7 +110,7 @@ namespace JALRATO.BO.RE
         public static readonly PropertyInfo<SmartDate> AnnualRevDateProperty = RegisterProperty<SmartDate>(c => c.AnnualRevDate);
         public string AnnualRevDate
         {
-            get { return this.ReadProperty<SmartDate>(AnnualRevDateProperty)?.DateViewFormat(); }
+            get { return this.ReadProperty<SmartDate>(AnnualRevDateProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(AnnualRevDateProperty, value); }
         }
 
@@ -180,7 +180,7 @@ namespace JALRATO.BO.RE
         public static readonly PropertyInfo<SmartDate> FeeDateProperty = RegisterProperty<SmartDate>(c => c.FeeDate);
         public string FeeDate
         {
-            get { return this.ReadProperty<SmartDate>(FeeDateProperty)?.DateViewFormat(); }
+            get { return this.ReadProperty<SmartDate>(FeeDateProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(FeeDateProperty, value); }
         }
 
@@ -229,7 +229,7 @@ namespace JALRATO.BO.RE
         public static readonly PropertyInfo<SmartDate> PriceCorrectionStartDateProperty = RegisterProperty<SmartDate>(c => c.PriceCorrectionStartDate);
         public string PriceCorrectionStartDate
         {
-            get { return this.ReadProperty<SmartDate>(PriceCorrectionStartDateProperty)?.DateViewFormat(); }
+            get { return this.ReadProperty<SmartDate>(PriceCorrectionStartDateProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(PriceCorrectionStartDateProperty, value); }
         }
 
@@ -250,7 +250,7 @@ namespace JALRATO.BO.RE
         public static readonly PropertyInfo<SmartDate> FocStartDateProperty = RegisterProperty<SmartDate>(c => c.FocStartDate);
         public string FocStartDate
         {
-            get { return this.ReadProperty<SmartDate>(FocStartDateProperty)?.DateViewFormat(); }
+            get { return this.ReadProperty<SmartDate>(FocStartDateProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(FocStartDateProperty, value); }
         }
 
@@ -432,7 +432,7 @@ namespace JALRATO.BO.RE
         public static readonly PropertyInfo<SmartDate> UpdatedProperty = RegisterProperty<SmartDate>(c => c.Updated, "", new SmartDate());
         public string Updated
         {
-            get { return this.ReadProperty<SmartDate>(UpdatedProperty)?.DateViewFormat(); }
+            get { return this.ReadProperty<SmartDate>(UpdatedProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(UpdatedProperty, value); }
         }
 

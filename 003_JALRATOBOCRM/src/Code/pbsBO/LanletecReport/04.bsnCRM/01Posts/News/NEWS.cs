@@ -17,7 +17,7 @@ using JALRATO.Interfaces;
 using JALRATO.Services;
 using JALRATO.SmartData;
 using static JALRATO.Helper.Extension.jalratoExtensions;
-using static JALRATO.Helper.Extension.DbCommandExtensions;
+using JALRATO.Helper.Extension;
 
 namespace JALRATO.BO.CRM
 {
@@ -365,7 +365,7 @@ namespace JALRATO.BO.CRM
                 DTB = criteria.DB;
                 using (var cm = cn.CreateSQLCommand())
                 {
-                    cm.CommandText = $"DELETE FROM pbs_CRM_NEWS_{DTB} WHERE LINE_NO = {criteria.LineNo}";
+                    cm.CommandText = $"DELETE FROM pbs_CRM_NEWS_{DTB} WHERE LINE_NO = {criteria.LineNo};";
                     cm.CommandText += $"DELETE FROM pbs_CRM_MEDIA_{DTB} WHERE PARENT_ID= {criteria.LineNo}";
                     cm.ExecuteNonQuery();
                 }

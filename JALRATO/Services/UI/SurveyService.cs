@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace JALRATO.Services.UI
+{
+    /// <summary>Asks the user the questions of a survey (XML: questions with LINE_NO); answers come back by "Q" + LINE_NO.</summary>
+    public interface ISurveyService
+    {
+        Task<Dictionary<string, string>> SurveyByXMLAsync(string pSurveyXml, Dictionary<string, string> pDefaultAnswers);
+    }
+
+    /// <summary>Facade over the registered <see cref="ISurveyService"/>: with nobody to ask, the default answers stand.</summary>
+    public static class SurveyService
+    {
+        public static Task<Dictionary<string, string>> SurveyByXMLAsync(string pSurveyXml, Dictionary<string, string> pDefaultAnswers)
+        {
+            var service = ServicesContainer.Get<ISurveyService>();
+            return service != null ? service.SurveyByXMLAsync(pSurveyXml, pDefaultAnswers) : Task.FromResult(pDefaultAnswers);
+        }
+    }
+}
