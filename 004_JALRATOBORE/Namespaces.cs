@@ -36,7 +36,6 @@ namespace JALRATO.ENTITIES.Common { }
 namespace JALRATO.Error { }
 namespace JALRATO.GM { }
 namespace JALRATO.Helper.Attribute { }
-namespace JALRATO.Helper.Extension.Reflect { }
 namespace JALRATO.Helper.FileUtility { }
 namespace JALRATO.Helper.IO { }
 namespace JALRATO.Helper.Location { }
@@ -48,7 +47,6 @@ namespace JALRATO.Logging { }
 namespace JALRATO.Lookup { }
 namespace JALRATO.Models.RentEngine { }
 namespace JALRATO.Query { }
-namespace JALRATO.Reflect { }
 namespace JALRATO.Report.Tags { }
 namespace JALRATO.Rules.BR { }
 namespace JALRATO.Save { }

@@ -86,6 +86,18 @@ namespace JALRATO
             return task.GetType().GetProperty("Result").GetValue(task);
         }
 
+        /// <summary>Sets the object's public settable properties that the dictionary names (by name, any case) to its values.</summary>
+        public static void ApplyPreset(this object pBO, Dictionary<string, string> pPreset)
+        {
+            if (pBO == null || pPreset == null) return;
+            foreach (var preset in pPreset)
+            {
+                var property = pBO.GetType().GetProperty(preset.Key, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                if (property?.GetSetMethod() == null || property.GetIndexParameters().Length > 0) continue;
+                property.SetValue(pBO, Csla.Reflection.ValueConverter.ConvertTo(preset.Value ?? string.Empty, property.PropertyType));
+            }
+        }
+
         /// <summary>A new, empty object of a class, made through the class's data portal.</summary>
         public static object CreateSample(Type pType)
         {

@@ -101,6 +101,13 @@ namespace JALRATO
             if (pOverwrite || !_params.ContainsKey(pKey)) _params[pKey] = pValue ?? string.Empty;
         }
 
+        /// <summary>Sets the parameters of a dictionary (<see cref="Merge(string, string, bool)"/> for each).</summary>
+        public void Merge(Dictionary<string, string> pValues, bool pOverwrite = true)
+        {
+            if (pValues == null) return;
+            foreach (var value in pValues) Merge(value.Key, value.Value, pOverwrite);
+        }
+
         /// <summary>The parameters that are not system keys.</summary>
         public Dictionary<string, string> GetDictionary()
         {

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using JALRATO.Services.Storage;
 
 namespace JALRATO
 {
@@ -21,6 +24,14 @@ namespace JALRATO
             return string.IsNullOrEmpty(value) ? pDefault : value;
         }
 
+        /// <summary>Forgets the signed-in user's context (user information, current entity and its information) before a new sign-in or after a sign-out.</summary>
+        public static void DeleteOldUserContext()
+        {
+            UserInfo.Clear();
+            EntityInfo.Clear();
+            AppConfig.IsOffline = false;
+        }
+
         public static class AppConfig
         {
             /// <summary>Working on the local SQLite copy instead of the server.</summary>
@@ -38,6 +49,49 @@ namespace JALRATO
             public static bool UseAPIDataPortal(string pApiCommand) => !string.IsNullOrEmpty(Setting("HANDOVER_API_SERVER", ""));
 
             public static bool UseAPIDataPortal(Type pType) => UseAPIDataPortal(pType?.ToString());
+
+            public static string ProductName => "Handover";
+
+            public static string ProductVersion => "1.0";
+
+            private static readonly ConcurrentDictionary<string, string> _appInfos = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+            /// <summary>
+            /// An application setting: ProductName, ProductVersion, DeviceId, CON_CODE (the default connection),
+            /// CON_STRING_SQL (the connection string in use, once connected).
+            /// </summary>
+            public static string GetAppConfigInfo(string pKey) => pKey != null && _appInfos.TryGetValue(pKey, out var v) ? v : string.Empty;
+
+            /// <summary>Reads the application settings: the product, this device and the default connection it keeps.</summary>
+            public static async Task LoadAppInfosAsync()
+            {
+                _appInfos["ProductName"] = ProductName;
+                _appInfos["ProductVersion"] = ProductVersion;
+                _appInfos["DeviceId"] = DeviceInfo.DeviceId;
+                _appInfos["CON_CODE"] = await GetDefaultConnectionAsync();
+            }
+
+            /// <summary>The connection this device uses by default (device key "C1"), empty when none.</summary>
+            public static async Task<string> GetDefaultConnectionAsync()
+            {
+                return await DeviceRepositoryService.LoadFromRepositoryAsync("C1") ?? string.Empty;
+            }
+
+            /// <summary>
+            /// Makes <paramref name="pCode"/> the connection in use and this device's default (device key "C1"). "Local" is the
+            /// local SQLite copy (offline); any other code is the server, reached with <paramref name="pConnectionString"/>.
+            /// </summary>
+            public static async Task SetDefaultConnectionAsync(string pCode, string pConnectionString = null)
+            {
+                IsOffline = pCode == "Local";
+                if (!IsOffline && !string.IsNullOrEmpty(pConnectionString))
+                {
+                    Database.ConnectionFactory.ConnectionString = pConnectionString;
+                    _appInfos["CON_STRING_SQL"] = pConnectionString;
+                }
+                _appInfos["CON_CODE"] = pCode ?? string.Empty;
+                await DeviceRepositoryService.SaveToRepositoryAsync("C1", pCode ?? string.Empty);
+            }
         }
 
         public static class UserInfo
@@ -55,6 +109,12 @@ namespace JALRATO
             public static string EmplCode => GetInfo("EmplCode");
             public static string CurrentUserGroup => GetInfo("UserGroup");
             public static string Email => GetInfo("Email");
+
+            /// <summary>The cloud account the user signed in with.</summary>
+            public static string AzureAccount => GetInfo("AzureAccount");
+
+            /// <summary>All the user's information, to read or change.</summary>
+            public static IDictionary<string, string> GetUserInfos() => _infos;
         }
 
         public static class EntityInfo
@@ -70,6 +130,20 @@ namespace JALRATO
 
             /// <summary>The entity whose tables hold the data of <paramref name="pType"/>: the current one.</summary>
             public static string GetMasterEntityCode(Type pType) => CurrentBECode;
+
+            private static readonly ConcurrentDictionary<string, string> _infos = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+            /// <summary>The current entity's information (Description, IsLocalEntityExists ...).</summary>
+            public static string GetInfo(string pKey) => pKey != null && _infos.TryGetValue(pKey, out var v) ? v : string.Empty;
+
+            public static void SetInfo(string pKey, string pValue) => _infos[pKey] = pValue ?? string.Empty;
+
+            /// <summary>Back to no entity chosen (the setting's) and no information.</summary>
+            public static void Clear()
+            {
+                _current = null;
+                _infos.Clear();
+            }
         }
 
         public static class DeviceInfo

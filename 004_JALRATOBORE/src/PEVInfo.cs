@@ -10,7 +10,6 @@ using System.Linq;
 using System.Text;
 using Csla;
 using Csla.Data;
-using DataMapper = Csla.Data.DataMapper;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel;
 

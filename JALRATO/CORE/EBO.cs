@@ -17,6 +17,23 @@ namespace JALRATO.CORE
     {
         private string _entityCode;
 
+        [NotUndoable]
+        private ActivityIndicatorModel _ai = ActivityIndicatorModel.NewAI();
+
+        /// <summary>True while the object is being rebuilt from its serialized form (a clone): changes then are not the user's.</summary>
+        [NonSerialized]
+        [NotUndoable]
+        protected bool _isDeserializing;
+
+        [System.Runtime.Serialization.OnDeserializing]
+        private void OnDeserializingEBO(System.Runtime.Serialization.StreamingContext pContext) => _isDeserializing = true;
+
+        [System.Runtime.Serialization.OnDeserialized]
+        private void OnDeserializedEBO(System.Runtime.Serialization.StreamingContext pContext) => _isDeserializing = false;
+
+        /// <summary>What a page showing this object shows while the object works.</summary>
+        public ActivityIndicatorModel AI => _ai ??= ActivityIndicatorModel.NewAI();
+
         /// <summary>The command of the product's API that serves this kind of object (none: the database is used).</summary>
         public const string APICommand = "";
 

@@ -48,6 +48,9 @@ namespace JALRATO.CORE
             }
         }
 
+        /// <summary>The entity whose tables hold the list's data.</summary>
+        protected static string GetDTB() => Ctx.EntityInfo.GetMasterEntityCode(typeof(L));
+
         public static string GetCacheKeyInfoList() => $"{typeof(L)}_{Ctx.EntityInfo.GetMasterEntityCode(typeof(L))}";
 
         public static string GetCacheKeyInfoDictionary() => GetCacheKeyInfoList() + "_Dic";

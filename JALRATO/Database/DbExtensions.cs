@@ -22,11 +22,11 @@ namespace JALRATO.Database
         }
 
         /// <summary>Adds a parameter (a null value is sent as NULL).</summary>
-        public static IDataParameter AddWithValue(this IDataParameterCollection pParameters, string pName, object pValue, ParameterDirection pDirection = ParameterDirection.Input)
+        public static IDataParameter AddWithValue(this IDataParameterCollection pParameters, string paramName, object value, ParameterDirection pDirection = ParameterDirection.Input)
         {
             IDataParameter p = pParameters is MySqlParameterCollection ? new MySqlParameter() : CreateOtherParameter(pParameters);
-            p.ParameterName = pName;
-            p.Value = pValue ?? DBNull.Value;
+            p.ParameterName = paramName;
+            p.Value = value ?? DBNull.Value;
             p.Direction = pDirection;
             pParameters.Add(p);
             return p;

@@ -22,10 +22,10 @@ namespace JALRATO.Database
             return Task.FromResult(GetScalarInteger(pSql, pDB));
         }
 
-        /// <summary>Runs an INSERT, UPDATE or DELETE; returns the rows affected.</summary>
+        /// <summary>Runs an INSERT, UPDATE or DELETE (<paramref name="pDB"/> "Local": on the device's local database); returns the rows affected.</summary>
         public static int RunInsertUpdate(string pSql, string pDB = "")
         {
-            using (var cn = ConnectionFactory.GetDBConnection(true))
+            using (var cn = pDB == "Local" ? SqliteProvider.GetConnection() : ConnectionFactory.GetDBConnection(true))
             using (var cm = cn.CreateSQLCommand())
             {
                 cm.CommandText = pSql;

@@ -17,6 +17,12 @@ namespace JALRATO.Helper
             return Translate(pKey, string.Empty, string.Empty);
         }
 
+        /// <summary>Translates <paramref name="pKey"/> into the language <paramref name="c"/> ("" the user's).</summary>
+        public static string Translate(string pKey, string c)
+        {
+            return Translate(pKey, c, string.Empty);
+        }
+
         /// <summary>Translates <paramref name="pKey"/> into <paramref name="pLanguage"/>; with no service the key itself, or <paramref name="pDefault"/> when given.</summary>
         public static string Translate(string pKey, string pLanguage, string pDefault)
         {
@@ -24,6 +30,12 @@ namespace JALRATO.Helper
             var text = _service?.Translate(pKey, pLanguage);
             return string.IsNullOrEmpty(text) ? (string.IsNullOrEmpty(pDefault) ? pKey : pDefault) : text;
         }
+    }
+
+    /// <summary>key.Translate(): <see cref="Voca.Translate(string)"/>.</summary>
+    public static class VocaExtensions
+    {
+        public static string Translate(this string pKey) => Voca.Translate(pKey);
     }
 
     /// <summary>Localizes a text made at run time.</summary>

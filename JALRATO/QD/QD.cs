@@ -11,7 +11,7 @@ namespace JALRATO.QD
     /// A query definition: the list classes build their SQL with it. Fields are paths from the query's alias
     /// (<see cref="AnalQ0"/>): "CRMNOTI\LINE_NO" is a column of the alias's table, "CRMNOTI\NRSTATUS\DEVICE_NO" a column of a
     /// table joined to it. Filter values are written in a small language: "" or "&lt;ALL&gt;" no filter, "!" not empty,
-    /// "&lt;&gt;!" empty, "&lt;&gt;x" not x, "&lt;&lt;a|b" one of, "&lt;&lt;from..to" a range, "*" or "%" a pattern, else equal.
+    /// "&lt;&gt;!" not empty too (as the lists' callers use it: a unit with a purchaser, an item with a work order), "&lt;&gt;x" not x, "&lt;&lt;a|b" one of, "&lt;&lt;from..to" a range, "*" or "%" a pattern, else equal.
     /// With no filter the query gives "" and the list falls back to its plain SELECT.
     /// </summary>
     [Serializable]
@@ -93,6 +93,7 @@ namespace JALRATO.QD
             }
             if (where.Count == 0 && !from.HasJoinConditions) return string.Empty;
             if (!string.IsNullOrEmpty(pExtraWhere)) where.Add(pExtraWhere);
+            if (QDAliases.Conditions.TryGetValue(from.Alias, out var aliasCondition)) where.Add(aliasCondition);
             var entity = from.EntityCondition(from.Alias);
             if (entity != null) where.Add(entity);
 
@@ -133,7 +134,7 @@ namespace JALRATO.QD
             var value = (pValue ?? string.Empty).Trim();
             if (value.Length == 0 || value.Equals("<ALL>", StringComparison.OrdinalIgnoreCase)) return null;
             if (value == "!") return $"({pColumn} IS NOT NULL AND {pColumn} <> '')";
-            if (value == "<>!") return $"({pColumn} IS NULL OR {pColumn} = '')";
+            if (value == "<>!") return $"({pColumn} IS NOT NULL AND {pColumn} <> '')";
             if (value.StartsWith("<>")) return $"{pColumn} <> {Quote(value.Substring(2))}";
             if (value.StartsWith("<<"))
             {

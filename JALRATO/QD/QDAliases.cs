@@ -26,6 +26,29 @@ namespace JALRATO.QD
             ["CUS"] = "pbs_CRM_CUSTOMER_{0}",
             // 004 hand-over time tables (issue 6)
             ["HOTIMETBL"] = "pbs_CRM_TIMETABLE_{0}",
+            // 004 sale contracts and payment plans (one table each for all entities: DTB column), rental contracts,
+            // feedback and its detail lines, property events (all entities: DTB column) (issue 14)
+            ["CTR"] = "pbs_CONTRACT",
+            ["CPP"] = "pbs_CONTRACT_PAYMENT_PLAN",
+            ["RENTCTR"] = "pbs_RE_RENTCTR_{0}",
+            ["REFBK"] = "pbs_RE_FBK_{0}",
+            ["REFBKD"] = "pbs_RE_FBKD_{0}",
+            ["PEV"] = "pbs_REM_EVENT",
+            // 004 work orders and failure reports (the work orders of the failure-reporting types) (issue 10)
+            ["WO"] = "pbs_EAM_WO{0}",
+            ["FREP"] = "pbs_EAM_WO{0}",
+            // 004 hand-over check lists (headers and their items share one table) and appointments; 003 appointments (issue 7)
+            ["HOCHK"] = "pbs_RE_HOCHKLIST_{0}",
+            ["HOCHI"] = "pbs_RE_HOCHKLIST_{0}",
+            ["HOAPTM"] = "pbs_CRM_APPOINTMENT_{0}",
+            ["APTM"] = "pbs_CRM_APPOINTMENT_{0}",
+        };
+
+        /// <summary>An alias that stands for some rows of its table: the condition every query from it adds.</summary>
+        internal static readonly Dictionary<string, string> Conditions = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["HOCHK"] = "HOCHK.REC_TYPE = 'H'",
+            ["HOCHI"] = "HOCHI.REC_TYPE = 'D'",
         };
 
         /// <summary>"PARENT\CHILD" -> the join condition of CHILD's table to PARENT's.</summary>

@@ -40,6 +40,9 @@ namespace JALRATO.SmartData
 
         public int DBValueInt => DBValue;
 
+        /// <summary>The database value of a date-time column: the date, DBNull when empty.</summary>
+        public object DBValueNullableDate => _hasValue ? (object)_date : DBNull.Value;
+
         public SmartDate AddDays(int pDays) => _hasValue ? new SmartDate(_date.AddDays(pDays)) : this;
 
         public override string ToString() => Text;

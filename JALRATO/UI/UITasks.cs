@@ -72,6 +72,12 @@ namespace JALRATO.UI
             _tasks.Add(new UITask { TaskNo = _tasks.Count + 1, URLCommand = pMethodName, Type = TaskType.SrvMethod, _contextObject = _context });
         }
 
+        /// <summary>Adds a task calling the object's method <paramref name="pMethodName"/> (the kind given as its number).</summary>
+        public void AddCallMethod(int pKind, string pMethodName)
+        {
+            _tasks.Add(new UITask { TaskNo = _tasks.Count + 1, URLCommand = pMethodName, Type = TaskType.SrvMethod, _contextObject = _context });
+        }
+
         public UITask GetEntryTask() => _tasks.FirstOrDefault();
 
         public UITask GetNextTaskOf(int pTaskNo) => _tasks.FirstOrDefault(t => t.TaskNo == pTaskNo + 1);

@@ -62,6 +62,7 @@ namespace Acr.UserDialogs
         Task<TimePromptResult> TimePromptAsync(TimePromptConfig config, CancellationToken? cancelToken = null);
         void ShowLoading(string title = null, MaskType? maskType = null);
         void HideLoading();
+        void Toast(string message);
     }
 
     public static class UserDialogs
@@ -109,6 +110,12 @@ namespace Acr.UserDialogs
         {
             loading = true;
             Console.Out.WriteLine("[loading] " + title);
+        }
+
+        /// <summary>A short message that needs no answer: printed for the host.</summary>
+        public void Toast(string message)
+        {
+            Console.Out.WriteLine("[toast] " + message);
         }
 
         public void HideLoading()

@@ -812,7 +812,7 @@ namespace JALRATO.BO.RE
             using (var cm = cn.CreateSQLCommand(CommandType.Text))
             {
                 cm.CommandType = CommandType.Text;
-                cm.CommandText = string.Format("DELETE pbs_RE_FBKD_{0} WHERE LINE_NO = {1}",
+                cm.CommandText = string.Format("DELETE FROM pbs_RE_FBKD_{0} WHERE LINE_NO = {1}",
                                               DTB,
                                               LineNo.ToInteger());
 
@@ -837,6 +837,7 @@ namespace JALRATO.BO.RE
 
                 cm.ExecuteNonQuery();
                 LineNo = cm.GetReturnIdAsInteger("@LINE_NO").ToString();
+                MarkOld();
             }
         }
 
@@ -856,6 +857,7 @@ namespace JALRATO.BO.RE
                 AddInsertParameters(cm);
 
                 cm.ExecuteNonQuery();
+                MarkOld();
             }
         }
 

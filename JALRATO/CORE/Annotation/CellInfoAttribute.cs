@@ -31,7 +31,7 @@ namespace JALRATO.CORE.Annotation
             DataType = cellDataType;
         }
 
-        public CellInfoAttribute(string memberTitle, CellDataType cellDataType, string refType, CtrlType controlType) : this(memberTitle, cellDataType)
+        public CellInfoAttribute(string memberTitle, CellDataType cellDataType, string refType, CtrlType controlType = default) : this(memberTitle, cellDataType)
         {
             RefType = refType;
             ControlType = controlType;

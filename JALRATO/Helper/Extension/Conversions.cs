@@ -67,6 +67,12 @@ namespace JALRATO.Helper.Extension
             pDic[pKey] = pValue;
         }
 
+        /// <summary>Adds a key, or replaces its value when <paramref name="pOverwrite"/> (keys compared as the dictionary does).</summary>
+        public static void Merge(this IDictionary<string, string> pDic, string pKey, string pValue, bool pOverwrite)
+        {
+            if (pOverwrite || !pDic.ContainsKey(pKey)) pDic[pKey] = pValue;
+        }
+
         /// <summary>The database column a property name stands for: "LineNo" -> "LINE_NO"; a name already in capitals stays.</summary>
         public static string GuessFieldName(this string pPropertyName)
         {
@@ -112,7 +118,5 @@ namespace JALRATO.Helper.Extension
             var words = GuessFieldName(pKey).Replace('_', ' ').ToLowerInvariant();
             return char.ToUpperInvariant(words[0]) + words.Substring(1);
         }
-
-        public static string Translate(this string pKey) => Voca.Translate(pKey);
     }
 }

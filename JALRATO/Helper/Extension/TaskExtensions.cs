@@ -3,12 +3,23 @@ using JALRATO.Services;
 
 namespace JALRATO.Helper.Extension
 {
-    public static class TaskExtensions
+    public static class TasksExtensions
     {
         /// <summary>Lets a task run on without waiting for it; an error it ends with is logged.</summary>
         public static void TaskFireAndForget(this Task pTask)
         {
             pTask?.ContinueWith(t => TextLogger.Log(t.Exception.GetBaseException()), TaskContinuationOptions.OnlyOnFaulted);
+        }
+
+        /// <summary>Lets a task run on without waiting for it; an error it ends with is shown to the user (and logged).</summary>
+        public static void TaskFireAndAlertIfError(this Task pTask)
+        {
+            pTask?.ContinueWith(t =>
+            {
+                var error = t.Exception.GetBaseException();
+                TextLogger.Log(error);
+                JALRATO.Services.UI.AlertService.ShowError(error);
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace JALRATO.Helper.Extension
 
         /// <summary>
         /// Whether a value meets a criteria in the filter language of the lists: "" or "&lt;ALL&gt;" anything, "!" not empty,
-        /// "&lt;&gt;!" empty, "&lt;&gt;x" not x, "&lt;&lt;a|b" one of, "&lt;&lt;a..b" or "a..b" a range, "*" or "%" a pattern, else equal.
+        /// "&lt;&gt;!" not empty too (as the lists' callers use it), "&lt;&gt;x" not x, "&lt;&lt;a|b" one of, "&lt;&lt;a..b" or "a..b" a range, "*" or "%" a pattern, else equal.
         /// </summary>
         public static bool FallsIn(this string pValue, string pCriteria, bool pIgnoreCase = false)
         {
@@ -35,7 +35,7 @@ namespace JALRATO.Helper.Extension
             var comparison = pIgnoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
             if (criteria.Length == 0 || criteria.Equals("<ALL>", StringComparison.OrdinalIgnoreCase)) return true;
             if (criteria == "!") return value.Trim().Length > 0;
-            if (criteria == "<>!") return value.Trim().Length == 0;
+            if (criteria == "<>!") return value.Trim().Length > 0;
             if (criteria.StartsWith("<>")) return !FallsIn(value, criteria.Substring(2), pIgnoreCase);
             if (criteria.StartsWith("<<")) criteria = criteria.Substring(2);
             var range = criteria.IndexOf("..", StringComparison.Ordinal);
@@ -51,13 +51,13 @@ namespace JALRATO.Helper.Extension
                 : value.Equals(item, comparison));
         }
 
-        /// <summary>The text with each "{Key}" of the dictionary replaced by its value (keys compared ignoring case).</summary>
+        /// <summary>The text with each "{Key}" or "[Key]" of the dictionary replaced by its value (keys compared ignoring case).</summary>
         public static string DecorateWithDictionary(this string pText, IDictionary<string, string> pValues, bool pCaseSensitive = false, string pUnknown = null, bool pBlankUnknown = false)
         {
             if (string.IsNullOrEmpty(pText) || pValues == null) return pText;
-            return Regex.Replace(pText, "\\{([^{}]+)\\}", m =>
+            return Regex.Replace(pText, "\\{([^{}]+)\\}|\\[([^\\[\\]]+)\\]", m =>
             {
-                var key = m.Groups[1].Value;
+                var key = m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value;
                 var match = pValues.FirstOrDefault(p => p.Key.Equals(key, pCaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase));
                 if (match.Key != null) return match.Value ?? string.Empty;
                 return pBlankUnknown ? string.Empty : pUnknown ?? m.Value;

@@ -21,5 +21,6 @@ namespace JALRATO.Helper.Transform
             }
             return dic;
         }
+
     }
 }

@@ -79,7 +79,11 @@ namespace Csla.Core
         {
             _isDirty = false;
             OnUnknownPropertyChanged();
+            OnMetaPropertyChanged(nameof(IsDirty));
         }
+
+        /// <summary>A state of the object itself (IsDirty ...) has changed.</summary>
+        protected virtual void OnMetaPropertyChanged(string propertyName) { }
 
         protected void MarkDirty()
         {
@@ -90,6 +94,7 @@ namespace Csla.Core
         {
             _isDirty = true;
             if (!suppressEvent) OnUnknownPropertyChanged();
+            OnMetaPropertyChanged(nameof(IsDirty));
         }
 
         protected void MarkDeleted()

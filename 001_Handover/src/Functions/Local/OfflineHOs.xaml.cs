@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 using JALRATO;
 using JALRATO.ViewModel;
 using JALRATO.Services.UI;
-using JALRATO.BO.RE.HandOverStatus;
+using static JALRATO.BO.RE.HandOverStatus;
 using JALRATO.Helper.Extension;
 using JALRATO.Helper.Transform;
 using JALRATO.Interfaces;

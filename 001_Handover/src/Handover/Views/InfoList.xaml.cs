@@ -71,7 +71,7 @@ namespace JALRATO.Views
 
 		private async void Button_Clicked(object sender, EventArgs e)
         {
-            var idx = sender as View;
+            var idx = sender as Xamarin.Forms.View;
             if (idx != null) _current = idx.BindingContext;
 
             var btn = sender as Button;
@@ -82,7 +82,7 @@ namespace JALRATO.Views
             }
         }
 
-        private void AList_ItemTapped(object sender, ItemTappedEventArgs e)
+        private void AList_ItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
             _current = e.Item;
             CUSInfo item = _current as CUSInfo;

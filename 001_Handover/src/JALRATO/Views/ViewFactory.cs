@@ -1,8 +1,6 @@
 using JALRATO.BO.CRM;
 using JALRATO.CORE;
 using JALRATO.Helper;
-using JALRATO.Handover;
-using JALRATO.Handover.Functions;
 using JALRATO.Interfaces;
 using System;
 using System.Collections.Generic;

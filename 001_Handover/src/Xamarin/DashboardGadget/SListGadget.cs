@@ -42,7 +42,7 @@ namespace JALRATO.Dashboard
             RunUrlCommandIfDefinedAsync(this.HoldCommandUrl).TaskFireAndAlertIfError();
         }
 
-        private void SListGadget_ItemTapped(object sender, ItemTappedEventArgs e)
+        private void SListGadget_ItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
             _currentItem = e.ItemData;
             RunUrlCommandIfDefinedAsync(this.TapCommandUrl).TaskFireAndAlertIfError();

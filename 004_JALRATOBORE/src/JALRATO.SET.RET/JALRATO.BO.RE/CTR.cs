@@ -952,8 +952,9 @@ public class CTR : EBO<CTR>, IEditable, ISupportScripts
 			using (var cm = cn.CreateSQLCommand(CommandType.Text))
 			{
 				//in order to delete one contract, all child objects must be deleted too.
-				cm.CommandText = "DELETE FROM pbs_CONTRACT WHERE DTB=@DTB AND CONTRACT_ID = @CONTRACT_ID " + Environment.NewLine
-					+ "DELETE FROM pbs_CONTRACT_PAYMENT_PLAN WHERE DTB=@DTB AND CONTRACT_ID= @CONTRACT_ID";
+				cm.CommandText = "DELETE FROM pbs_CONTRACT WHERE DTB=@DTB AND CONTRACT_ID = @CONTRACT_ID; " + Environment.NewLine
+					+ "DELETE FROM pbs_CONTRACT_PAYMENT_PLAN WHERE DTB=@DTB AND CONTRACT_ID= @CONTRACT_ID; " + Environment.NewLine
+					+ "DELETE FROM pbs_CONTACT WHERE DTB=@DTB AND TITLE = @CONTRACT_ID";
 				cm.Parameters.AddWithValue("@DTB", criteria.DB);
 				cm.Parameters.AddWithValue("@CONTRACT_ID", criteria.ContractId);
                 var dr = cm.ExecuteNonQuery();

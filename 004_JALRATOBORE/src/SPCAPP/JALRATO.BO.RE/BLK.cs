@@ -9,7 +9,7 @@ using JALRATO.Helper;
 using JALRATO.Helper.Attribute;
 using JALRATO.Helper.Exceptions;
 using JALRATO.Helper.Extension;
-using JALRATO.Helper.Extension.Reflect;
+using static JALRATO.Helper.Extension.Reflect;
 using JALRATO.Logging;
 using JALRATO.SmartData;
 using System.Threading.Tasks;

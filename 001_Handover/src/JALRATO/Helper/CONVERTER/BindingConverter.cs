@@ -7,7 +7,7 @@ using JALRATO.Report;
 using System;
 using System.Data;
 using Xamarin.Forms;
-using JALRATO.BO.RE.HandOverStatus;
+using static JALRATO.BO.RE.HandOverStatus;
 
 namespace JALRATO.View.BindingConverters
 {

@@ -363,7 +363,7 @@ public partial class EApartment : ContentPage, ICommandRouter, IHasActivityIndic
         _current = e.ItemData as HandOverStatus.UnitHandOver;
     }
 
-    private async void AList_ItemTapped(object sender, ItemTappedEventArgs e)
+    private async void AList_ItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
     {
         _current = e.ItemData as HandOverStatus.UnitHandOver;
         model.UserSelectItem(_current);

@@ -10,6 +10,7 @@ using JALRATO.API;
 using System.Threading;
 using static JALRATO.Ctx;
 using JALRATO.Helper.Extension;
+using JALRATO.Database;
 
 namespace JALRATO.BO.CRM
 {
@@ -202,7 +203,7 @@ namespace JALRATO.BO.CRM
           using (var cmd = ctx.CreateSQLCommand(System.Data.CommandType.Text))
           {
             cmd.CommandType = System.Data.CommandType.Text;
-            cmd.CommandText = String.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM velvatix_CRM_APPOINTMENT_" + APTMInfoList._DTB : criteria.SqlText;
+            cmd.CommandText = String.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_APPOINTMENT_" + APTMInfoList._DTB : criteria.SqlText;
             using (SafeDataReader dr = new SafeDataReader(cmd.ExecuteReader()))
             {
               while (dr.Read())

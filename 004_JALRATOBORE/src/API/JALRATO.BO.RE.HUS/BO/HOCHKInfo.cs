@@ -47,14 +47,14 @@ namespace JALRATO.BO.RE
         public static readonly PropertyInfo<SmartDate> ScheduledDateProperty = RegisterProperty<SmartDate>(c => c.ScheduledDate);
         public string ScheduledDate
         {
-            get { return GetProperty(ScheduledDateProperty)?.DateViewFormat();}
+            get { return GetProperty(ScheduledDateProperty).DateViewFormat();}
             private set { LoadPropertyConvert<SmartDate, string>(ScheduledDateProperty, value); }
         }
         
         public static readonly PropertyInfo<SmartDate> ActualDateProperty = RegisterProperty<SmartDate>(c => c.ActualDate);
         public string ActualDate
         {
-            get { return GetProperty(ActualDateProperty)?.DateViewFormat(); }
+            get { return GetProperty(ActualDateProperty).DateViewFormat(); }
             private set { LoadPropertyConvert<SmartDate, string>(ActualDateProperty, value); }
         }
         
@@ -138,7 +138,7 @@ namespace JALRATO.BO.RE
         public static readonly PropertyInfo<SmartDate> CheckingDateProperty = RegisterProperty<SmartDate>(c => c.CheckingDate);
         public string CheckingDate
         {
-            get { return GetProperty(CheckingDateProperty)?.DateViewFormat(); }
+            get { return GetProperty(CheckingDateProperty).DateViewFormat(); }
             private set { LoadPropertyConvert<SmartDate, string>(CheckingDateProperty, value); }
         }
         
@@ -180,7 +180,7 @@ namespace JALRATO.BO.RE
         public static readonly PropertyInfo<SmartDate> UpdatedProperty = RegisterProperty<SmartDate>(c => c.Updated, "", new SmartDate());
         public string Updated
         {
-            get { return GetProperty(UpdatedProperty)?.DateViewFormat();}
+            get { return GetProperty(UpdatedProperty).DateViewFormat();}
             private set { LoadPropertyConvert<SmartDate, string>(UpdatedProperty, value); }
         }
         

@@ -200,7 +200,7 @@ namespace JALRATO.BO.RE {
                 {
                     command.CommandType = CommandType.Text;
                     command.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText)
-                        ? "SELECT * FROM velvatix_RE_HOCHKLIST_" + _DTB + " WHERE REC_TYPE='H' "
+                        ? "SELECT * FROM pbs_RE_HOCHKLIST_" + _DTB + " WHERE REC_TYPE='H' "
                         : criteria.SqlText;
                     using (var dr = new SafeDataReader(command.ExecuteReader()))
                     {

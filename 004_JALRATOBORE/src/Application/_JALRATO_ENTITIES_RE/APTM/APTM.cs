@@ -338,7 +338,7 @@ namespace JALRATO.BO.RE
                     var templateInfo = FormatedTextInfoList.GetFormatedTextInfo("APTM_NOTICE", false);
                     if (templateInfo != null)
                     {
-                        var dic = Transform.Convert.Obj2Dictionary(pAppointment, false);
+                        var dic = JALRATO.Helper.Transform.Convert.Obj2Dictionary(pAppointment, false);
                         dic.Merge("Recipient", pAppointment.Email, true);
                         emailBody = FormatedTextInfoList.GetFormatedTextInfo("APTM_NOTICE", true).GetFormatedTextFromObj(dic, true, true);
                         emailSubject = templateInfo.Subject;

@@ -1058,7 +1058,7 @@ namespace JALRATO.BO.RE
         /// <param name="pContractId">The string to be tested.</param>
         public static async Task<bool> ExistsAsync(string pContractId)
         {
-            return string.IsNullOrEmpty(pContractId) ? false : ((await SQLCommander.GetScalarIntegerAsync("SELECT COUNT(*) FROM pbs_RE_RENTCTR_XXX WHERE DTB='" + Ctx.EntityInfo.GetMasterEntityCode(typeof(RENTCTR)) + "' AND CONTRACT_ID = '" + pContractId.Replace("'", "''") + "'", "")) > 0);
+            return string.IsNullOrEmpty(pContractId) ? false : ((await SQLCommander.GetScalarIntegerAsync("SELECT COUNT(*) FROM pbs_RE_RENTCTR_" + Ctx.EntityInfo.GetMasterEntityCode(typeof(RENTCTR)) + " WHERE CONTRACT_ID = '" + pContractId.Replace("'", "''") + "'", "")) > 0);
         }
 
         #endregion
@@ -1343,7 +1343,7 @@ namespace JALRATO.BO.RE
             {
                 using (var cm = cn.CreateSQLCommand())
                 {
-                    cm.CommandText = "DELETE FROM pbs_RE_RENTCTR_" + criteria.DB + " WHERE CONTRACT_ID = @CONTRACT_ID ";
+                    cm.CommandText = "DELETE FROM pbs_RE_RENTCTR_" + criteria.DB + " WHERE CONTRACT_ID = @CONTRACT_ID; ";
                     cm.CommandText += "DELETE FROM pbs_LKU_DV_" + criteria.DB + " WHERE CODE= @CONTRACT_ID AND CATEGORY ='RENT_PRICE'";
                     cm.Parameters.AddWithValue("@CONTRACT_ID", criteria.ContractId);
                     cm.ExecuteNonQuery();

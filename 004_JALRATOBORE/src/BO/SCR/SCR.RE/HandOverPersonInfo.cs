@@ -114,7 +114,7 @@ namespace JALRATO.BO.RE
             result.EmplCode = info.Code;
             result.Name = info.Descriptn;
             result.ExtDescription = info.Descriptn1;
-            result.Suspend = info.LookupAlt;
+            result.Suspend = info.Status;
             return result;
         }
 

@@ -835,7 +835,7 @@ namespace JALRATO.BO.RE
 
                 using (var cm = dbConnection.CreateSQLCommand(CommandType.Text))
                 {
-                    cm.CommandText = "DELETE FROM pbs_RE_FBK_" + DTB + " WHERE LINE_NO = '" + criteria.LineNo + "' ";
+                    cm.CommandText = "DELETE FROM pbs_RE_FBK_" + DTB + " WHERE LINE_NO = '" + criteria.LineNo + "'; ";
                     cm.CommandText += "DELETE FROM pbs_RE_FBKD_" + DTB + " WHERE FBK_ID= " + criteria.LineNo;
                     cm.ExecuteNonQuery();
                 }

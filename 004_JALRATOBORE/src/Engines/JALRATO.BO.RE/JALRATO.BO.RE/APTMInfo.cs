@@ -44,7 +44,7 @@ namespace JALRATO.BO.RE
 
         public string ApDate
         {
-            get { return GetProperty(ApDateProperty)?.DateViewFormat(); }
+            get { return GetProperty(ApDateProperty).DateViewFormat(); }
             private set { LoadPropertyConvert<SmartDate, string>(ApDateProperty, value); }
         }
 
@@ -260,7 +260,7 @@ namespace JALRATO.BO.RE
 
         public string Updated
         {
-            get { return GetProperty(UpdatedProperty)?.DateViewFormat(); }
+            get { return GetProperty(UpdatedProperty).DateViewFormat(); }
             private set { LoadPropertyConvert<SmartDate, string>(UpdatedProperty, value); }
         }
         #endregion

@@ -73,7 +73,7 @@ namespace JALRATO.BO.EAM
         
         public string StatusDate
         {
-            get { return this.GetProperty(StatusDateProperty)?.DateViewFormat(); }
+            get { return this.GetProperty(StatusDateProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(StatusDateProperty, value); }
         }
         
@@ -137,7 +137,7 @@ namespace JALRATO.BO.EAM
         
         public string FailDate
         {
-            get { return this.GetProperty(FailDateProperty)?.DateViewFormat(); }
+            get { return this.GetProperty(FailDateProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(FailDateProperty, value); }
         }
         
@@ -145,7 +145,7 @@ namespace JALRATO.BO.EAM
         
         public string Updated
         {
-            get { return this.GetProperty(UpdatedProperty)?.DateViewFormat(); }
+            get { return this.GetProperty(UpdatedProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(UpdatedProperty, value); }
         }
         
@@ -313,7 +313,7 @@ namespace JALRATO.BO.EAM
         
         public string TargComplDate
         {
-            get { return this.GetProperty(TargComplDateProperty)?.DateViewFormat(); }
+            get { return this.GetProperty(TargComplDateProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(TargComplDateProperty, value); }
         }
         
@@ -321,7 +321,7 @@ namespace JALRATO.BO.EAM
         
         public string TargStartDate
         {
-            get { return this.GetProperty(TargStartDateProperty)?.DateViewFormat(); }
+            get { return this.GetProperty(TargStartDateProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(TargStartDateProperty, value); }
         }
         
@@ -329,7 +329,7 @@ namespace JALRATO.BO.EAM
         
         public string ActStart
         {
-            get { return this.GetProperty(ActStartProperty)?.DateViewFormat(); }
+            get { return this.GetProperty(ActStartProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(ActStartProperty, value); }
         }
         
@@ -337,7 +337,7 @@ namespace JALRATO.BO.EAM
         
         public string ActFinish
         {
-            get { return this.GetProperty(ActFinishProperty)?.DateViewFormat(); }
+            get { return this.GetProperty(ActFinishProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(ActFinishProperty, value); }
         }
         
@@ -345,7 +345,7 @@ namespace JALRATO.BO.EAM
         
         public string SchedStart
         {
-            get { return this.GetProperty(SchedStartProperty)?.DateViewFormat(); }
+            get { return this.GetProperty(SchedStartProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(SchedStartProperty, value); }
         }
         
@@ -353,7 +353,7 @@ namespace JALRATO.BO.EAM
         
         public string SchedFinish
         {
-            get { return this.GetProperty(SchedFinishProperty)?.DateViewFormat(); }
+            get { return this.GetProperty(SchedFinishProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(SchedFinishProperty, value); }
         }
         
@@ -465,7 +465,7 @@ namespace JALRATO.BO.EAM
         
         public string PmDuedate
         {
-            get { return this.GetProperty(PmDuedateProperty)?.DateViewFormat(); }
+            get { return this.GetProperty(PmDuedateProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(PmDuedateProperty, value); }
         }
         
@@ -473,7 +473,7 @@ namespace JALRATO.BO.EAM
         
         public string PmExtDuedate
         {
-            get { return this.GetProperty(PmExtDuedateProperty)?.DateViewFormat(); }
+            get { return this.GetProperty(PmExtDuedateProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(PmExtDuedateProperty, value); }
         }
         
@@ -481,7 +481,7 @@ namespace JALRATO.BO.EAM
         
         public string PmNextDuedate
         {
-            get { return this.GetProperty(PmNextDuedateProperty)?.DateViewFormat(); }
+            get { return this.GetProperty(PmNextDuedateProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(PmNextDuedateProperty, value); }
         }
         
@@ -497,7 +497,7 @@ namespace JALRATO.BO.EAM
         
         public string MeasureDate
         {
-            get { return this.GetProperty(MeasureDateProperty)?.DateViewFormat(); }
+            get { return this.GetProperty(MeasureDateProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(MeasureDateProperty, value); }
         }
         
@@ -569,7 +569,7 @@ namespace JALRATO.BO.EAM
         
         public string WoExtDate1
         {
-            get { return this.GetProperty(WoExtDate1Property)?.DateViewFormat(); }
+            get { return this.GetProperty(WoExtDate1Property).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(WoExtDate1Property, value); }
         }
         
@@ -577,7 +577,7 @@ namespace JALRATO.BO.EAM
         
         public string WoExtDate2
         {
-            get { return this.GetProperty(WoExtDate2Property)?.DateViewFormat(); }
+            get { return this.GetProperty(WoExtDate2Property).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(WoExtDate2Property, value); }
         }
         
@@ -585,7 +585,7 @@ namespace JALRATO.BO.EAM
         
         public string WoExtDate3
         {
-            get { return this.GetProperty(WoExtDate3Property)?.DateViewFormat(); }
+            get { return this.GetProperty(WoExtDate3Property).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(WoExtDate3Property, value); }
         }
         
@@ -593,7 +593,7 @@ namespace JALRATO.BO.EAM
         
         public string WoExtDate4
         {
-            get { return this.GetProperty(WoExtDate4Property)?.DateViewFormat(); }
+            get { return this.GetProperty(WoExtDate4Property).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(WoExtDate4Property, value); }
         }
         
@@ -601,7 +601,7 @@ namespace JALRATO.BO.EAM
         
         public string WoExtDate5
         {
-            get { return this.GetProperty(WoExtDate5Property)?.DateViewFormat(); }
+            get { return this.GetProperty(WoExtDate5Property).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(WoExtDate5Property, value); }
         }
         
@@ -665,7 +665,7 @@ namespace JALRATO.BO.EAM
         
         public string ReportedDate
         {
-            get { return this.GetProperty(ReportedDateProperty)?.DateViewFormat(); }
+            get { return this.GetProperty(ReportedDateProperty).DateViewFormat(); }
             private set { this.LoadPropertyConvert<SmartDate, string>(ReportedDateProperty, value); }
         }
         

@@ -1,5 +1,5 @@
 using JALRATO.API;
-using JALRATO.Reflect;
+using static JALRATO.Helper.Extension.Reflect;
 using System;
 using System.Data;
 using System.Linq;

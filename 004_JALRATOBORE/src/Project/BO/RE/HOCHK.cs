@@ -530,6 +530,7 @@ namespace JALRATO.BO.RE
             using (IDbConnection cn = ConnectionFactory.GetDBConnection(true))
             {
                 ExecuteInsert(cn);
+                CheckItems.Update(cn, this);
             }
         }
         private void ExecuteInsert(IDbConnection cn)
@@ -602,7 +603,7 @@ namespace JALRATO.BO.RE
             {
                 using (var cm = cn.CreateSQLCommand(CommandType.Text))
                 {
-                    cm.CommandText = "DELETE FROM pbs_RE_HOCHKLIST_" + criteria.DB + " WHERE REC_TYPE = 'H' AND LINE_NO = '" + criteria.LineNo + "' " + Environment.NewLine;
+                    cm.CommandText = "DELETE FROM pbs_RE_HOCHKLIST_" + criteria.DB + " WHERE REC_TYPE = 'H' AND LINE_NO = '" + criteria.LineNo + "'; " + Environment.NewLine;
                     cm.CommandText += "DELETE FROM pbs_RE_HOCHKLIST_" + criteria.DB + " WHERE REC_TYPE = 'D' AND HEADER_NO = " + criteria.LineNo + "";
                     cm.ExecuteNonQuery();
                     return;

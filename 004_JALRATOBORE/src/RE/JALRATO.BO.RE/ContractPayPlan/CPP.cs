@@ -774,6 +774,7 @@ namespace JALRATO.BO.RE
         {
             CPP BO = DataPortal.Create<CPP>();
 			BO.FetchObject(dr);
+			BO.MarkOld();
 			BO.MarkAsChild();
             return BO;
         }

@@ -8,7 +8,7 @@ using JALRATO.Services.UI;
 using System.Threading.Tasks;
 using JALRATO.BO.RE;
 using System.Collections.ObjectModel;
-using JALRATO.BO.RE.HandOverStatus;
+using static JALRATO.BO.RE.HandOverStatus;
 using JALRATO.Helper.Extension;
 
 

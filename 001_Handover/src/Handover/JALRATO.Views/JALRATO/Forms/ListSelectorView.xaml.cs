@@ -80,7 +80,7 @@ namespace JALRATO.Views.BaseView
             theSiteOfAction?.LaunchActionAsync("Select").TaskFireAndAlertIfError();
         }
 
-        private void List_ItemTapped(object sender, ItemTappedEventArgs e)
+        private void List_ItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
             var theSiteOfAction = this.GetParentInterfaceOf<ICommandRouter>();
             theSiteOfAction?.LaunchActionAsync("ItemTapped").TaskFireAndAlertIfError();

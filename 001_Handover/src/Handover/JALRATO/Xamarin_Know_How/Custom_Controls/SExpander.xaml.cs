@@ -107,7 +107,7 @@ namespace JALRATO.Views
             return result;
         }
 
-        public void AddElementToContent(View pView, int col, int row)
+        public void AddElementToContent(Xamarin.Forms.View pView, int col, int row)
         {
             if (pView == null)
                 return;

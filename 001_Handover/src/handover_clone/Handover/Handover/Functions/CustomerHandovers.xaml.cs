@@ -1,7 +1,7 @@
 using Handover.Localization;
 using Handover.ViewModel;
 using JALRATO;
-using JALRATO.BO.RE.CustomerHandover;
+using static JALRATO.BO.RE.CustomerHandover;
 using JALRATO.Interfaces;
 using JALRATO.Services;
 using JALRATO.Services.UI;

@@ -565,7 +565,7 @@ namespace JALRATO.BO.EAM
         private void DataPortal_Fetch(Criteria criteria)
         {
             this.DTB = criteria.DB;
-            using (IDbConnection cn = ConnectionFactory.GetDBConnection(asReadOnly: true))
+            using (IDbConnection cn = ConnectionFactory.GetDBConnection(true))
             {
                 ExecuteFetch(cn, criteria);
             }
@@ -690,7 +690,7 @@ namespace JALRATO.BO.EAM
         /// </summary>
         protected override void DataPortal_Insert()
         {
-            using (IDbConnection cn = ConnectionFactory.GetDBConnection(asReadOnly: true))
+            using (IDbConnection cn = ConnectionFactory.GetDBConnection(true))
             {
                 this.ExecuteInsert(cn);
             }
@@ -807,16 +807,16 @@ namespace JALRATO.BO.EAM
 
         private void DataPortal_Delete(Criteria criteria)
         {
-            using (var cn = ConnectionFactory.GetDBConnection(asReadOnly: true))
+            using (var cn = ConnectionFactory.GetDBConnection(true))
             {
                 using (var cm = cn.CreateSQLCommand())
                 {
-                    cm.CommandText = @"DELETE FROM pbs_EAM_WO" + criteria.DB + @" WHERE WO_NUM = @WO_NUM " + Environment.NewLine;
-                    cm.CommandText += @"DELETE FROM pbs_EAM_WPL" + criteria.DB + @" WHERE WO_NUM= @WO_NUM " + Environment.NewLine;
-                    cm.CommandText += @"DELETE FROM pbs_EAM_WPM" + criteria.DB + @" WHERE WO_NUM= @WO_NUM " + Environment.NewLine;
-                    cm.CommandText += @"DELETE FROM pbs_EAM_WPT" + criteria.DB + @" WHERE WO_NUM= @WO_NUM " + Environment.NewLine;
-                    cm.CommandText += @"DELETE FROM pbs_EAM_WAT" + criteria.DB + @" WHERE WO_NUM= @WO_NUM " + Environment.NewLine;
-                    cm.CommandText += @"DELETE FROM pbs_EAM_WAL" + criteria.DB + @" WHERE WO_NUM= @WO_NUM " + Environment.NewLine;
+                    cm.CommandText = @"DELETE FROM pbs_EAM_WO" + criteria.DB + @" WHERE WO_NUM = @WO_NUM; " + Environment.NewLine;
+                    cm.CommandText += @"DELETE FROM pbs_EAM_WPL" + criteria.DB + @" WHERE WO_NUM= @WO_NUM; " + Environment.NewLine;
+                    cm.CommandText += @"DELETE FROM pbs_EAM_WPM" + criteria.DB + @" WHERE WO_NUM= @WO_NUM; " + Environment.NewLine;
+                    cm.CommandText += @"DELETE FROM pbs_EAM_WPT" + criteria.DB + @" WHERE WO_NUM= @WO_NUM; " + Environment.NewLine;
+                    cm.CommandText += @"DELETE FROM pbs_EAM_WAT" + criteria.DB + @" WHERE WO_NUM= @WO_NUM; " + Environment.NewLine;
+                    cm.CommandText += @"DELETE FROM pbs_EAM_WAL" + criteria.DB + @" WHERE WO_NUM= @WO_NUM; " + Environment.NewLine;
                     cm.Parameters.AddWithValue("@WO_NUM", criteria.WoNum ?? string.Empty);
 
                     cm.ExecuteNonQuery();
@@ -851,7 +851,7 @@ namespace JALRATO.BO.EAM
             if (dti != null)
                 return dti.GetSubForm().Nz(pType);
 
-            var DT = await WOTInfoList.GetInfoListAsync();
+            var DT = await WOTInfoList.GetInfoListAsync(null);
             string SelectDT = string.Empty;
             if (DT.Count() == 0)
             {

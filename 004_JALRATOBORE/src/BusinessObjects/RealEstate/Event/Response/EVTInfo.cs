@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using Csla;
 using Csla.Data;
-using DataMapper = Csla.Data.DataMapper;
 using JALRATO.Helper;
 using JALRATO.Helper.Exceptions;
 using JALRATO.Helper.Extension;

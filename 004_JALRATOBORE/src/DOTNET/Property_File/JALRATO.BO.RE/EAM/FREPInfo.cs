@@ -77,13 +77,13 @@ namespace JALRATO.BO.EAM
 
         public string FailDate
         {
-            get { return GetProperty(FailDateProperty)?.DateViewFormat(); }
+            get { return GetProperty(FailDateProperty).DateViewFormat(); }
             private set { LoadPropertyConvert<SmartDate, string>(FailDateProperty, value); }
         }
 
         public string Updated
         {
-            get { return GetProperty(UpdatedProperty)?.DateViewFormat(); }
+            get { return GetProperty(UpdatedProperty).DateViewFormat(); }
             private set { LoadPropertyConvert<SmartDate, string>(UpdatedProperty, value); }
         }
 
@@ -191,7 +191,7 @@ namespace JALRATO.BO.EAM
 
         public string ReportedDate
         {
-            get { return GetProperty(ReportedDateProperty)?.DateViewFormat(); }
+            get { return GetProperty(ReportedDateProperty).DateViewFormat(); }
             private set { LoadPropertyConvert<SmartDate, string>(ReportedDateProperty, value); }
         }
 

@@ -43,7 +43,7 @@ namespace JALRATO.BO.EAM.Commands
             obj_rep.NcWo9 = args.GetValueByKey("CalledByEmployee", "").ToBoolean() ? "Internal" : "WithClient";
             obj_rep.Caption = PROInfoList.GetPROInfo(obj_rep.Location, true).GetUnitCaption();
 
-            var systemTransformProfile = Rules.Transform.GetSystemTransformProfile("HOCHI2FREP", "velvatix.BO.RE.HOCHI", typeof(FREP).ToString());
+            var systemTransformProfile = Rules.Transform.GetSystemTransformProfile("HOCHI2FREP", "JALRATO.BO.RE.HOCHI", typeof(FREP).ToString());
             if (systemTransformProfile != null)
             {
                 obj_rep.ApplyPreset((systemTransformProfile.GetTransformTargetData(args.GetDictionary())));

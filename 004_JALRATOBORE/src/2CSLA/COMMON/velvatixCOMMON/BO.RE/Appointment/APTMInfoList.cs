@@ -178,7 +178,7 @@ namespace JALRATO.BO.RE
                     using (var cmd = ctx.CreateSQLCommand())
                     {
                         cmd.CommandType = CommandType.Text;
-                        cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM velvatix_CRM_APPOINTMENT_" + _DTB : criteria.SqlText;
+                        cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_APPOINTMENT_" + _DTB : criteria.SqlText;
 
                         using (var dr = new SafeDataReader(cmd.ExecuteReader()))
                         {

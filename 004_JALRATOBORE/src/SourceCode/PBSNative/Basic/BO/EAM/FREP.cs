@@ -1156,13 +1156,13 @@ namespace JALRATO.BO.EAM
             cm.Parameters.AddWithValue("@WO_PRIORITY", ReadProperty(WoPriorityProperty));
             cm.Parameters.AddWithValue("@TARG_COMPL_DATE", ReadPropertyConvert(TargComplDateProperty));
             cm.Parameters.AddWithValue("@TARG_START_DATE", ReadPropertyConvert(TargStartDateProperty));
-            var pActStart = ReadPropertyConvert(ActStartProperty);
+            var pActStart = ReadPropertyConvert<SmartDate, DateTime>(ActStartProperty);
             cm.Parameters.AddWithValue("@ACT_START", pActStart == DateTime.MinValue ? DBNull.Value : (object)pActStart);
-            var pActFinish = ReadPropertyConvert(ActFinishProperty);
+            var pActFinish = ReadPropertyConvert<SmartDate, DateTime>(ActFinishProperty);
             cm.Parameters.AddWithValue("@ACT_FINISH", pActFinish == DateTime.MinValue ? DBNull.Value : (object)(pActFinish.Date));
-            var pSchedStart = ReadPropertyConvert(SchedStartProperty);
+            var pSchedStart = ReadPropertyConvert<SmartDate, DateTime>(SchedStartProperty);
             cm.Parameters.AddWithValue("@SCHED_START", pSchedStart == DateTime.MinValue ? DBNull.Value : (object)(pSchedStart.Date));
-            var pSchedFinish = ReadPropertyConvert(SchedFinishProperty);
+            var pSchedFinish = ReadPropertyConvert<SmartDate, DateTime>(SchedFinishProperty);
             cm.Parameters.AddWithValue("@SCHED_FINISH", pSchedFinish == DateTime.MinValue ? DBNull.Value : (object)(pSchedFinish.Date));
             cm.Parameters.AddWithValue("@CREW_ID", ReadProperty(CrewIdProperty));
             cm.Parameters.AddWithValue("@SUPERVISOR", ReadProperty(SupervisorProperty));
