@@ -85,13 +85,14 @@ namespace Handover.Tests.Crm
         [Fact]
         public async Task A_read_status_is_created_read_and_listed()
         {
+            var noti = await NewNotification("Status of");
             var status = await NRSTATUS.NewNRSTATUSAsync("0");
-            status.NotificationId = "77";
+            status.NotificationId = noti.LineNo;
             status.DeviceNo = "phone-1";
             status = (NRSTATUS)await status.SaveBOAsync();
 
             var read = await NRSTATUS.GetNRSTATUSAsync(status.LineNo);
-            Assert.Equal(("77", "phone-1"), (read.NotificationId, read.DeviceNo));
+            Assert.Equal((noti.LineNo, "phone-1"), (read.NotificationId, read.DeviceNo));
             Assert.Contains(await NRSTATUSInfoList.GetInfoListAsync(new Dictionary<string, string> { ["DeviceNo"] = "phone-1" }), s => s.LineNo == status.LineNo);
             Assert.True(await NRSTATUSInfoList.ContainsCodeAsync(status.LineNo));
         }
