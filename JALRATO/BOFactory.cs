@@ -62,6 +62,30 @@ namespace JALRATO
             return bo;
         }
 
+        /// <summary>A new object of a class, made by its New{X}Async with the values its parameters name; the other values are set on it.</summary>
+        public static async Task<object> NewBOAsync(string pClassName, Dictionary<string, string> pValues)
+        {
+            var type = GetClassType(pClassName) ?? throw new TypeLoadException(pClassName);
+            pValues = pValues ?? new Dictionary<string, string>();
+            var create = type.GetMethod("New" + type.Name + "Async", BindingFlags.Public | BindingFlags.Static);
+            if (create == null)
+            {
+                var sample = CreateSample(type);
+                sample.ApplyPreset(pValues);
+                return sample;
+            }
+            var bo = await CallAsync(type, create.Name, pValues);
+            var keys = create.GetParameters().Select(p => ParameterKey(p.Name)).ToList();
+            bo.ApplyPreset(pValues.Where(v => !keys.Contains(v.Key, StringComparer.OrdinalIgnoreCase)).ToDictionary(v => v.Key, v => v.Value));
+            return bo;
+        }
+
+        /// <summary>The list a command names: the class (or its info list) of the short cut's first segment, its parameters the filters.</summary>
+        public static Task<object> GetDataListAsync(CmdArg pArg)
+        {
+            return GetInfoListAsync(pArg.GetShortCutSegment(0), pArg.GetDictionary());
+        }
+
         /// <summary>The list a URL names: "ClassName?Key=Value&amp;..." (the class or its info list, the parameters its filters).</summary>
         public static Task<object> GetInfoListAsync(string pUrl)
         {

@@ -60,6 +60,14 @@ namespace JALRATO
             set => Merge("$Action", value, true);
         }
 
+        /// <summary>The text a menu shows for the command.</summary>
+        public string Caption { get; set; }
+
+        /// <summary>The sub form (layout) the command's page uses: the system key "$Subform".</summary>
+        public string GetSubform() => GetValueBySystemKey("$Subform", string.Empty);
+
+        public void SetSubform(string pSubform) => Merge("$Subform", pSubform, true);
+
         /// <summary>The message a command leaves for the one who ran it.</summary>
         public string AlertText { get; set; }
 
@@ -112,6 +120,12 @@ namespace JALRATO
         public Dictionary<string, string> GetDictionary()
         {
             return _params.Where(p => !p.Key.StartsWith("$")).ToDictionary(p => p.Key, p => p.Value, StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>The parameters that are not system keys and have a value.</summary>
+        public Dictionary<string, string> GetNonEmptyDictionary()
+        {
+            return GetDictionary().Where(p => !string.IsNullOrEmpty(p.Value)).ToDictionary(p => p.Key, p => p.Value, StringComparer.OrdinalIgnoreCase);
         }
 
         /// <summary>Segment <paramref name="pIndex"/> of the short cut, split at "/".</summary>

@@ -58,9 +58,9 @@ namespace JALRATO
 
             /// <summary>
             /// An application setting: ProductName, ProductVersion, DeviceId, CON_CODE (the default connection),
-            /// CON_STRING_SQL (the connection string in use, once connected).
+            /// CON_STRING_SQL (the connection string in use, once connected); any other key is the environment variable of that name.
             /// </summary>
-            public static string GetAppConfigInfo(string pKey) => pKey != null && _appInfos.TryGetValue(pKey, out var v) ? v : string.Empty;
+            public static string GetAppConfigInfo(string pKey) => pKey == null ? string.Empty : _appInfos.TryGetValue(pKey, out var v) ? v : Setting(pKey, string.Empty);
 
             /// <summary>Reads the application settings: the product, this device and the default connection it keeps.</summary>
             public static async Task LoadAppInfosAsync()

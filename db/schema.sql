@@ -2281,3 +2281,19 @@ BEGIN
 END //
 
 DELIMITER ;
+
+-- Issue 7 (part 004), the query screens (HandOverStatus, CustomerHandover): pbs_RE_WAITAPTM_DEMO, the QD alias WAITAPTM,
+-- the entity's units waiting for their hand-over appointment, each with the date of its latest appointment that is not
+-- cancelled (0 when it has none): the screens filter the units by it (Dates).
+CREATE OR REPLACE VIEW pbs_RE_WAITAPTM_DEMO AS
+  SELECT p.PROPERTY_ID,
+    COALESCE((SELECT a.AP_DATE FROM pbs_CRM_APPOINTMENT_DEMO a WHERE a.LOCATION_ID = p.PROPERTY_ID AND a.STATUS <> 'Cancel'
+      ORDER BY a.LINE_NO DESC LIMIT 1), 0) AS APPOINTMENT_DATE
+  FROM pbs_REM_PROPERTY p WHERE p.DTB = 'DEMO';
+
+-- Employees (JALRATO.BO.HR.EMPInfoList: the person in charge shown when a schedule is confirmed or declined)
+CREATE TABLE IF NOT EXISTS pbs_HR_EMP_DEMO (
+  EMPL_CODE VARCHAR(50) NOT NULL PRIMARY KEY,
+  DESCRIPTN VARCHAR(250) NOT NULL DEFAULT '',
+  CELL_PHONE VARCHAR(50) NOT NULL DEFAULT ''
+);

@@ -7,8 +7,7 @@ namespace Handover.Host
     {
         public static int Main()
         {
-            Console.WriteLine("The Handover app does not start yet: its pages are not in the build (README).");
-            return 0;
+            return new TextHost(() => new Handover.App()).Run(Console.In, Console.Out);
         }
     }
 }

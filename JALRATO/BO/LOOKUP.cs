@@ -21,7 +21,7 @@ namespace JALRATO.BO
     /// </summary>
     [Serializable]
     [LanletecCommand(Desc = "Lookup")]
-    public class LOOKUP : EBO<LOOKUP>, IEditable
+    public class LOOKUP : EBO<LOOKUP>, IEditable, ISupportLocalStorage
     {
         public static readonly PropertyInfo<string> LookupCategoryProperty = RegisterProperty<string>(c => c.LookupCategory);
         public string LookupCategory
@@ -127,20 +127,28 @@ namespace JALRATO.BO
         {
             SetEntity(criteria.DB);
             using (var cn = ConnectionFactory.GetDBConnection(true))
+            {
+                if (!Read(cn, criteria.DB, criteria.Category, criteria.Code)) ExceptionThower.BusinessRuleStop($"{criteria.Category} {criteria.Code} does not exist");
+            }
+        }
+
+        private bool Read(System.Data.IDbConnection cn, string pDTB, string pCategory, string pCode)
+        {
             using (var cm = cn.CreateSQLCommand())
             {
-                cm.CommandText = $"SELECT * FROM {Table(criteria.DB)} WHERE CATEGORY = @CATEGORY AND CODE = @CODE";
-                cm.Parameters.AddWithValue("@CATEGORY", criteria.Category);
-                cm.Parameters.AddWithValue("@CODE", criteria.Code);
+                cm.CommandText = $"SELECT * FROM {Table(pDTB)} WHERE CATEGORY = @CATEGORY AND CODE = @CODE";
+                cm.Parameters.AddWithValue("@CATEGORY", pCategory);
+                cm.Parameters.AddWithValue("@CODE", pCode);
                 using (var dr = new SafeDataReader(cm.ExecuteReader()))
                 {
-                    if (!dr.Read()) ExceptionThower.BusinessRuleStop($"{criteria.Category} {criteria.Code} does not exist");
+                    if (!dr.Read()) return false;
                     LoadProperty(LookupCategoryProperty, dr.GetString("CATEGORY"));
                     LoadProperty(CodeProperty, dr.GetString("CODE"));
                     LoadProperty(DescriptnProperty, dr.GetString("DESCRIPTN"));
                     LoadProperty(Descriptn1Property, dr.GetString("DESCRIPTN1"));
                     LoadProperty(LookupAltProperty, dr.GetString("LOOKUP_ALT"));
                     LoadProperty(StatusProperty, dr.GetString("STATUS"));
+                    return true;
                 }
             }
         }
@@ -178,6 +186,70 @@ namespace JALRATO.BO
                 cm.ExecuteNonQuery();
             }
         }
+
+        #region Local storage
+
+        /// <summary>Writes a lookup value, as given, into the device's local database.</summary>
+        internal static void CopyToLocalStorage(string pDTB, string pCategory, IInfo pValue, string pDescriptn1)
+        {
+            using (var cn = SqliteProvider.GetConnection())
+            using (var cm = cn.CreateSQLCommand())
+            {
+                cm.CommandText = $"INSERT OR REPLACE INTO {Table(pDTB)} (CATEGORY, CODE, DESCRIPTN, DESCRIPTN1, LOOKUP_ALT, STATUS, UPDATED, UPDATED_BY) VALUES (@CATEGORY, @CODE, @DESCRIPTN, @DESCRIPTN1, @LOOKUP_ALT, @STATUS, @UPDATED, @UPDATED_BY)";
+                cm.Parameters.AddWithValue("@CATEGORY", pCategory ?? string.Empty);
+                cm.Parameters.AddWithValue("@CODE", pValue.Code ?? string.Empty);
+                cm.Parameters.AddWithValue("@DESCRIPTN", pValue.Description ?? string.Empty);
+                cm.Parameters.AddWithValue("@DESCRIPTN1", pDescriptn1 ?? string.Empty);
+                cm.Parameters.AddWithValue("@LOOKUP_ALT", pValue.Lookup ?? string.Empty);
+                cm.Parameters.AddWithValue("@STATUS", pValue.Status ?? string.Empty);
+                cm.Parameters.AddWithValue("@UPDATED", DateTime.Today.ToSunDate());
+                cm.Parameters.AddWithValue("@UPDATED_BY", Ctx.UserInfo.CurrentUserCode);
+                cm.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>Writes the value, as it is now, into the device's local database.</summary>
+        Task ISupportLocalStorage.CopyToLocalStorageAsync()
+        {
+            CopyToLocalStorage(EntityCode, LookupCategory, new LocalValue(this), Descriptn1);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>Removes the value of this one's category with the code <paramref name="pObjectId"/> from the local database.</summary>
+        Task ISupportLocalStorage.DeleteInLocalStorageAsync(string pObjectId)
+        {
+            using (var cn = SqliteProvider.GetConnection())
+            using (var cm = cn.CreateSQLCommand())
+            {
+                cm.CommandText = $"DELETE FROM {Table(EntityCode)} WHERE CATEGORY = @CATEGORY AND CODE = @CODE";
+                cm.Parameters.AddWithValue("@CATEGORY", LookupCategory ?? string.Empty);
+                cm.Parameters.AddWithValue("@CODE", pObjectId ?? string.Empty);
+                cm.ExecuteNonQuery();
+            }
+            return Task.CompletedTask;
+        }
+
+        /// <summary>The value of this one's category with the code <paramref name="pObjectId"/> as the local database holds it, null when it holds none.</summary>
+        Task<ISupportLocalStorage> ISupportLocalStorage.FetchFromLocalStorageAsync(string pObjectId)
+        {
+            using (var cn = SqliteProvider.GetConnection())
+            {
+                var found = DataPortal.Create<LOOKUP>(new Criteria { DB = EntityCode, Category = LookupCategory, Code = pObjectId });
+                return Task.FromResult<ISupportLocalStorage>(found.Read(cn, EntityCode, LookupCategory, pObjectId) ? found : null);
+            }
+        }
+
+        private class LocalValue : IInfo
+        {
+            private readonly LOOKUP _bo;
+            public LocalValue(LOOKUP pBO) => _bo = pBO;
+            public string Code => _bo.Code;
+            public string Description => _bo.Descriptn;
+            public string Lookup => _bo.LookupAlt;
+            public string Status => _bo.Status;
+        }
+
+        #endregion
     }
 
     /// <summary>A lookup value as the lists show it.</summary>

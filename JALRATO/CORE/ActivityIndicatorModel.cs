@@ -34,7 +34,7 @@ namespace JALRATO.CORE
             set { _detail = value; Changed(nameof(Detail)); }
         }
 
-        public void Wait(string pTitle, string pDetail)
+        public void Wait(string pTitle, string pDetail = "")
         {
             Title = pTitle;
             Detail = pDetail;

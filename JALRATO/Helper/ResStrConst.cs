@@ -22,3 +22,12 @@ namespace JALRATO.Helper
         public static string GetItem(string pItem) => T("Getting {0}", Voca.Translate(pItem));
     }
 }
+
+namespace JALRATO.Helper
+{
+    /// <summary>The standard messages as extensions of the item they are about.</summary>
+    public static class ResStrExtensions
+    {
+        public static string LoadingItem(this string pItem) => ResStrConst.LoadingItem(pItem);
+    }
+}

@@ -36,6 +36,8 @@ namespace JALRATO.Helper
     public static class VocaExtensions
     {
         public static string Translate(this string pKey) => Voca.Translate(pKey);
+
+        public static System.Threading.Tasks.Task<string> TranslateAsync(this string pKey) => System.Threading.Tasks.Task.FromResult(Voca.Translate(pKey));
     }
 
     /// <summary>Localizes a text made at run time.</summary>

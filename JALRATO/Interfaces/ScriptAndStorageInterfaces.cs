@@ -19,10 +19,26 @@ namespace JALRATO.Interfaces
         Task<ISupportLocalStorage> FetchFromLocalStorageAsync(string pObjectId);
     }
 
+    public static class LocalStorageExtensions
+    {
+        /// <summary>Copies the object to the local database (<see cref="ISupportLocalStorage.CopyToLocalStorageAsync"/>); the object copied.</summary>
+        public static async Task<T> CopyToLocalStorageAsync<T>(this T pBO) where T : ISupportLocalStorage
+        {
+            await ((ISupportLocalStorage)pBO).CopyToLocalStorageAsync();
+            return pBO;
+        }
+    }
+
     /// <summary>A business object that gives the values a property may take, or the URL that lists them.</summary>
     public interface ILookupProvider
     {
         Task<IEnumerable> GetLookupListForPropertyAsync(string pName);
         string GetLookupURL(string pName);
+    }
+
+    /// <summary>A query screen that opens other screens about the row the user picked (the appointment, the hand-over ...).</summary>
+    public interface ISupportDrillDown
+    {
+        List<CmdArg> GetDrillDownCommands();
     }
 }

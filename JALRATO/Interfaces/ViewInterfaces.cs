@@ -29,5 +29,7 @@ namespace JALRATO.Interfaces
     /// <summary>A view holding variables that the gadgets inside it read.</summary>
     public interface IVariableBag
     {
+        /// <summary>The variables by name (a "$" name is a system key, such as "$LocalLayout").</summary>
+        Dictionary<string, string> GetVariables();
     }
 }

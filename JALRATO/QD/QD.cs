@@ -88,7 +88,7 @@ namespace JALRATO.QD
                 if (column == null) continue;
                 var condition = Condition(column.Value.Sql, filter.Value);
                 if (condition == null) continue;
-                if (column.Value.Alias == from.Alias) where.Add(condition);
+                if (column.Value.Alias == from.Alias || from.FiltersRows(column.Value.Alias)) where.Add(condition);
                 else from.AddJoinCondition(column.Value.Alias, condition);
             }
             if (where.Count == 0 && !from.HasJoinConditions) return string.Empty;
@@ -153,7 +153,7 @@ namespace JALRATO.QD
         private class From
         {
             private readonly string _dtb;
-            private readonly List<string> _joined = new List<string>();
+            private readonly List<string> _joined = new List<string>();   // the joins made, as "PARENT\CHILD"
             private readonly Dictionary<string, List<string>> _joinConditions = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
 
             public From(string pAlias, string pDtb)
@@ -171,20 +171,23 @@ namespace JALRATO.QD
             /// <summary>A field path as alias and column; with <paramref name="pOnlyExisting"/>, null for a column the table lacks.</summary>
             public (string Alias, string Name, string Sql)? Resolve(string pPath, bool pOnlyExisting)
             {
-                var parts = pPath.Split('\\');
+                var parts = pPath.Split('\\', '/');
                 if (parts.Length > 1 && parts[0].Equals(Alias, StringComparison.OrdinalIgnoreCase)) parts = parts.Skip(1).ToArray();
                 var alias = Alias;
                 for (int i = 0; i < parts.Length - 1; i++)
                 {
                     var child = parts[i];
                     if (!QDAliases.Joins.ContainsKey(alias + "\\" + child)) throw new InvalidOperationException($"QD join {alias}\\{child} is not known");
-                    if (!_joined.Contains(child)) _joined.Add(child);
+                    if (!_joined.Contains(alias + "\\" + child)) _joined.Add(alias + "\\" + child);
                     alias = child;
                 }
                 var name = parts.Last().GuessFieldName();
                 if (pOnlyExisting && !Columns(Table(alias)).Contains(name)) return null;
                 return (alias, name, alias + "." + name);
             }
+
+            /// <summary>Whether a filter on the joined alias restricts the query's rows (<see cref="QDAliases.RowFilterJoins"/>) rather than the join.</summary>
+            public bool FiltersRows(string pAlias) => _joined.Any(k => k.EndsWith("\\" + pAlias, StringComparison.OrdinalIgnoreCase) && QDAliases.RowFilterJoins.Contains(k));
 
             public void AddJoinCondition(string pAlias, string pCondition)
             {
@@ -203,9 +206,9 @@ namespace JALRATO.QD
             {
                 var sql = Table(Alias) + " " + Alias;
                 var parent = Alias;
-                foreach (var alias in _joined)
+                foreach (var key in _joined)
                 {
-                    var key = QDAliases.Joins.Keys.First(k => k.EndsWith("\\" + alias, StringComparison.OrdinalIgnoreCase));
+                    var alias = key.Substring(key.IndexOf('\\') + 1);
                     var on = new List<string> { QDAliases.Joins[key] };
                     if (_joinConditions.TryGetValue(alias, out var conditions)) on.AddRange(conditions);
                     var entity = EntityCondition(alias);

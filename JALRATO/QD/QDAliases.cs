@@ -42,6 +42,8 @@ namespace JALRATO.QD
             ["HOCHI"] = "pbs_RE_HOCHKLIST_{0}",
             ["HOAPTM"] = "pbs_CRM_APPOINTMENT_{0}",
             ["APTM"] = "pbs_CRM_APPOINTMENT_{0}",
+            // 004 the units waiting for their hand-over appointment, with its date (a view) (issue 7, the query screens)
+            ["WAITAPTM"] = "pbs_RE_WAITAPTM_{0}",
         };
 
         /// <summary>An alias that stands for some rows of its table: the condition every query from it adds.</summary>
@@ -55,6 +57,22 @@ namespace JALRATO.QD
         internal static readonly Dictionary<string, string> Joins = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
             ["CRMNOTI\\NRSTATUS"] = "NRSTATUS.NOTIFICATION_ID = CRMNOTI.LINE_NO",
+            // issue 7, the query screens: units, their hand-over check lists and appointments, buyers
+            ["PRO\\WAITAPTM"] = "WAITAPTM.PROPERTY_ID = PRO.PROPERTY_ID",
+            ["HOCHK\\WAITAPTM"] = "WAITAPTM.PROPERTY_ID = HOCHK.PROPERTY_CODE",
+            ["HOCHK\\PRO"] = "PRO.PROPERTY_ID = HOCHK.PROPERTY_CODE",
+            ["HOCHK\\CUS"] = "CUS.CUSTOMER_CODE = HOCHK.CLIENT_CODE",
+            ["HOCHI\\PRO"] = "PRO.PROPERTY_ID = HOCHI.PROPERTY_CODE",
+            ["HOAPTM\\PRO"] = "PRO.PROPERTY_ID = HOAPTM.LOCATION_ID",
+        };
+
+        /// <summary>
+        /// Joins whose filters restrict the query's rows (a condition in WHERE: the unit must have a purchaser); a filter on
+        /// any other join only narrows what is joined (a condition in its ON).
+        /// </summary>
+        internal static readonly HashSet<string> RowFilterJoins = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "PRO\\WAITAPTM", "HOCHK\\WAITAPTM", "HOCHK\\PRO", "HOCHK\\CUS", "HOCHI\\PRO", "HOAPTM\\PRO",
         };
     }
 }

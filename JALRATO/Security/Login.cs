@@ -1,19 +1,62 @@
-using JALRATO.Helper.Exceptions;
+using System;
+using System.Security.Cryptography;
+using System.Text;
+using Csla.Data;
+using JALRATO.Database;
+using JALRATO.Helper.Extension;
 
 namespace JALRATO.Security
 {
     /// <summary>Signing in without the cloud.</summary>
     public static class Login
     {
+        /// <summary>The user's e-mail address while signed in offline (the sign-in then takes the connection "Local").</summary>
+        public const string LocalUserEmail = "local@localuser.example";
+
         /// <summary>
-        /// Signing in with a user name that is not an e-mail address, against the local SQLite copy of the data (offline).
-        /// This version keeps no credentials in the local copy, so it cannot check them: nobody is signed in, and the user
-        /// is told to sign in online with the e-mail address.
+        /// Signing in with a user name that is not an e-mail address, against the local SQLite copy of the data (offline):
+        /// the operator the last online sign-in copied there (JALRATO.BO.PS OD, with a hash of the password that sign-in took).
+        /// When the name is the operator's code and the password matches, <c>Csla.ApplicationContext.User</c> is authenticated
+        /// ("Local") and <c>Ctx.UserInfo</c> holds the operator (UserCode, LanletecOd, Name, DefaultEntity, Email
+        /// <see cref="LocalUserEmail"/>); otherwise nobody is signed in (the caller tells the user).
         /// </summary>
         public static void LoginToLocalSQlite(string pUserName, string pPassword)
         {
             Csla.ApplicationContext.User = null;
-            ExceptionThower.WarningAndStop($"Signing in as '{pUserName}' without an e-mail address needs the local copy of the data, which cannot sign anybody in yet. Please sign in with your e-mail address while online.");
+            using (var cn = SqliteProvider.GetConnection())
+            using (var cm = cn.CreateSQLCommand())
+            {
+                cm.CommandText = "SELECT OD_CODE, NAME, DEFAULT_ENTITY, PASSWORD_HASH FROM pbs_OD WHERE OD_CODE = @OD_CODE COLLATE NOCASE";
+                cm.AddWithValue("@OD_CODE", (pUserName ?? string.Empty).Trim());
+                using (var dr = new SafeDataReader(cm.ExecuteReader()))
+                {
+                    if (!dr.Read() || !CheckPassword(pPassword, dr.GetString("PASSWORD_HASH"))) return;
+                    var od = dr.GetString("OD_CODE").TrimEnd();
+                    var info = Ctx.UserInfo.GetUserInfos();
+                    info["UserCode"] = od;
+                    info["LanletecOd"] = od;
+                    info["Name"] = dr.GetString("NAME").TrimEnd();
+                    info["DefaultEntity"] = dr.GetString("DEFAULT_ENTITY").TrimEnd();
+                    info["Email"] = LocalUserEmail;
+                    Csla.ApplicationContext.User = new Principal(new Identity(od, "Local", true));
+                }
+            }
+        }
+
+        /// <summary>A salted hash of the password ("sha256$salt$hex"), as the local copy keeps it.</summary>
+        public static string HashPassword(string pPassword, string pSalt = null)
+        {
+            pSalt ??= Convert.ToHexString(RandomNumberGenerator.GetBytes(8)).ToLowerInvariant();
+            var hex = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(pSalt + ":" + (pPassword ?? string.Empty)))).ToLowerInvariant();
+            return "sha256$" + pSalt + "$" + hex;
+        }
+
+        /// <summary>Whether the password is the one <paramref name="pHash"/> was made from (an empty hash matches none).</summary>
+        public static bool CheckPassword(string pPassword, string pHash)
+        {
+            var parts = (pHash ?? string.Empty).Split('$');
+            if (parts.Length != 3 || parts[0] != "sha256" || pPassword == null) return false;
+            return CryptographicOperations.FixedTimeEquals(Encoding.ASCII.GetBytes(pHash), Encoding.ASCII.GetBytes(HashPassword(pPassword, parts[1])));
         }
     }
 }

@@ -39,3 +39,35 @@ namespace JALRATO.Services
         }
     }
 }
+
+namespace JALRATO.Services
+{
+    /// <summary>Zip files.</summary>
+    public static class FileCompressor
+    {
+        /// <summary>
+        /// Unzips every entry of the zip into the zip's own folder (files there are replaced); the files written. A zip that
+        /// is not there writes none (the app ships no binary sample database: the local database is made from its scripts
+        /// when it is first opened, see JALRATO.Database.SqliteProvider).
+        /// </summary>
+        public static System.Collections.Generic.List<string> UnZipAllToTheSameFolder(string pZipFile)
+        {
+            var written = new System.Collections.Generic.List<string>();
+            if (string.IsNullOrEmpty(pZipFile) || !File.Exists(pZipFile)) return written;
+            var folder = Path.GetDirectoryName(Path.GetFullPath(pZipFile));
+            using (var zip = ZipFile.OpenRead(pZipFile))
+            {
+                foreach (var entry in zip.Entries)
+                {
+                    if (string.IsNullOrEmpty(entry.Name)) continue;
+                    var target = Path.GetFullPath(Path.Combine(folder, entry.FullName));
+                    if (!target.StartsWith(folder + Path.DirectorySeparatorChar)) continue;
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    entry.ExtractToFile(target, true);
+                    written.Add(target);
+                }
+            }
+            return written;
+        }
+    }
+}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 
 namespace JALRATO.SmartData
@@ -28,10 +29,18 @@ namespace JALRATO.SmartData
         public bool IsEmpty => !_hasValue;
 
         /// <summary>The date (DateTime.MinValue when empty).</summary>
-        public DateTime Date => _hasValue ? _date : DateTime.MinValue;
+        public DateTime Date
+        {
+            get => _hasValue ? _date : DateTime.MinValue;
+            set => this = new SmartDate(value);
+        }
 
         /// <summary>The date as the user sees it (empty text when empty).</summary>
-        public string Text => _hasValue ? _date.ToString(ViewFormat, CultureInfo.InvariantCulture) : string.Empty;
+        public string Text
+        {
+            get => _hasValue ? _date.ToString(ViewFormat, CultureInfo.InvariantCulture) : string.Empty;
+            set => this = new SmartDate(value);
+        }
 
         /// <summary>The database value: yyyymmdd, 0 when empty.</summary>
         public int DBValue => _hasValue ? _date.Year * 10000 + _date.Month * 100 + _date.Day : 0;
@@ -47,9 +56,14 @@ namespace JALRATO.SmartData
 
         public override string ToString() => Text;
 
+        /// <summary>The date in a .NET date format ("yyyy-MM-dd" ...); empty when the date is.</summary>
+        public string ToString(string pFormat) => _hasValue ? _date.ToString(pFormat, CultureInfo.InvariantCulture) : string.Empty;
+
         public int CompareTo(object obj) => obj is SmartDate d ? Date.CompareTo(d.Date) : 1;
 
         public override bool Equals(object obj) => obj is SmartDate d && d.DBValue == DBValue;
+        /// <summary>Whether the text (see the class) stands for this date.</summary>
+        public bool Equals(string pText) => new SmartDate(pText).DBValue == DBValue;
         public override int GetHashCode() => DBValue;
         public static bool operator ==(SmartDate a, SmartDate b) => a.DBValue == b.DBValue;
         public static bool operator !=(SmartDate a, SmartDate b) => a.DBValue != b.DBValue;
@@ -64,12 +78,27 @@ namespace JALRATO.SmartData
         /// <summary>The date a text stands for (see the class); "+N" is N days from today.</summary>
         public static SmartDate Parse(string pText) => new SmartDate(pText);
 
+        /// <summary>The dates (yyyymmdd) a criteria names: one date, or a range "&lt;&lt;from..to" / "from..to" (each end a date text).</summary>
+        public static IEnumerable<int> BuildDates(string pCriteria)
+        {
+            var text = (pCriteria ?? string.Empty).Trim();
+            if (text.StartsWith("<<")) text = text.Substring(2);
+            var range = text.IndexOf("..", StringComparison.Ordinal);
+            var from = new SmartDate(range < 0 ? text : text.Substring(0, range));
+            var to = range < 0 ? from : new SmartDate(text.Substring(range + 2));
+            if (from.IsEmpty || to.IsEmpty) yield break;
+            for (var d = from.Date; d <= to.Date; d = d.AddDays(1)) yield return new SmartDate(d).DBValue;
+        }
+
         private static DateTime ParseDate(string pText)
         {
             var text = (pText ?? string.Empty).Trim();
             if (text.Length == 0) return DateTime.MinValue;
             if (text.Equals("T", StringComparison.OrdinalIgnoreCase)) return DateTime.Today;
             if (text.StartsWith("+") && int.TryParse(text.Substring(1), out var days)) return DateTime.Today.AddDays(days);
+            // "LM" the last day of this month; "1" to "31" that day of this month
+            if (text.Equals("LM", StringComparison.OrdinalIgnoreCase)) return new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(1).AddDays(-1);
+            if (text.Length <= 2 && int.TryParse(text, out var day) && day >= 1 && day <= DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month)) return new DateTime(DateTime.Today.Year, DateTime.Today.Month, day);
             if (text.Length == 8 && int.TryParse(text, out var yyyymmdd)) return FromInt(yyyymmdd);
             if (DateTime.TryParseExact(text, new[] { ViewFormat, "d/M/yyyy", "yyyy-MM-dd", "yyyy/MM/dd", "dd/MM/yyyy HH:mm:ss" },
                 CultureInfo.InvariantCulture, DateTimeStyles.None, out var date)) return date.Date;

@@ -29,10 +29,16 @@ namespace JALRATO.SmartData
         public SmartFloat(double pValue) { Float = (decimal)pValue; }
         public SmartFloat(string pText) { Float = ParseNumber(pText); }
 
-        public decimal Float { get; }
+        public decimal Float { get; private set; }
         public decimal DBValue => Float;
-        public string Text => Float.ToString("0.####", CultureInfo.InvariantCulture);
+        public string Text
+        {
+            get => Float.ToString("0.####", CultureInfo.InvariantCulture);
+            set => Float = ParseNumber(value);
+        }
         public override string ToString() => Text;
+        /// <summary>The number in a .NET number format ("#,##0.00" ...).</summary>
+        public string ToString(string pFormat) => Float.ToString(pFormat, CultureInfo.InvariantCulture);
 
         internal static decimal ParseNumber(string pText)
         {
@@ -53,15 +59,30 @@ namespace JALRATO.SmartData
         public SmartTime(int pDBValue) { DBValue = pDBValue; }
         public SmartTime(TimeSpan pTime) { DBValue = pTime.Hours * 100 + pTime.Minutes; }
         public SmartTime(string pText) { DBValue = Parse(pText); }
+        /// <summary>The time of day of the date-time.</summary>
+        public SmartTime(DateTime pTime) { DBValue = pTime.Hour * 100 + pTime.Minute; }
 
-        public int DBValue { get; }
+        public int DBValue { get; private set; }
         public bool IsEmpty => DBValue == 0;
         public int TotalMinutes => DBValue / 100 * 60 + DBValue % 100;
         public TimeSpan Time => TimeSpan.FromMinutes(TotalMinutes);
         /// <summary>Today at this time.</summary>
         public DateTime Date => DateTime.Today.AddMinutes(TotalMinutes);
-        public string Text => IsEmpty ? string.Empty : $"{DBValue / 100:00}:{DBValue % 100:00}";
+        public string Text
+        {
+            get => IsEmpty ? string.Empty : $"{DBValue / 100:00}:{DBValue % 100:00}";
+            set => DBValue = Parse(value);
+        }
         public override string ToString() => Text;
+        /// <summary>The time in a .NET date-time format ("HH:mm:ss" ...).</summary>
+        public string ToString(string pFormat) => Date.ToString(pFormat, CultureInfo.InvariantCulture);
+
+        /// <summary>Compares with a time (SmartTime) or the time of day of a date-time.</summary>
+        public int CompareTo(object obj) => obj is DateTime d ? Time.CompareTo(d.TimeOfDay) : obj is SmartTime t ? DBValue.CompareTo(t.DBValue) : 1;
+        public static bool operator <(SmartTime a, SmartTime b) => a.DBValue < b.DBValue;
+        public static bool operator >(SmartTime a, SmartTime b) => a.DBValue > b.DBValue;
+        public static bool operator <=(SmartTime a, SmartTime b) => a.DBValue <= b.DBValue;
+        public static bool operator >=(SmartTime a, SmartTime b) => a.DBValue >= b.DBValue;
 
         private static int Parse(string pText)
         {
@@ -79,7 +100,7 @@ namespace JALRATO.SmartData
         public static explicit operator string(SmartTime pValue) => pValue.Text;
     }
 
-    /// <summary>An accounting period, kept as an int yyyyMM (0 = empty); text "MM/yyyy" or "yyyyMM".</summary>
+    /// <summary>An accounting period, kept as an int yyyyMM (0 = empty); text "MM/yyyy", "yyyy-MM" or "yyyyMM".</summary>
     [Serializable]
     public struct SmartPeriod
     {
@@ -87,9 +108,25 @@ namespace JALRATO.SmartData
         public SmartPeriod(DateTime pDate) { DBValue = pDate == DateTime.MinValue ? 0 : pDate.Year * 100 + pDate.Month; }
         public SmartPeriod(string pText) { DBValue = Parse(pText); }
 
-        public int DBValue { get; }
-        public string Text => DBValue == 0 ? string.Empty : $"{DBValue % 100:00}/{DBValue / 100}";
+        public int DBValue { get; private set; }
+
+        /// <summary>The year of the period (0 when empty).</summary>
+        public int Year => DBValue / 100;
+
+        public string Text
+        {
+            get => DBValue == 0 ? string.Empty : $"{DBValue % 100:00}/{DBValue / 100}";
+            set => DBValue = Parse(value);
+        }
+
+        /// <summary>The first day of the period (DateTime.MinValue when empty).</summary>
+        public DateTime ToPeriodStartDate() => DBValue == 0 ? DateTime.MinValue : new DateTime(DBValue / 100, DBValue % 100, 1);
+
+        /// <summary>The last day of the period (DateTime.MinValue when empty).</summary>
+        public DateTime PeriodEndDate() => DBValue == 0 ? DateTime.MinValue : ToPeriodStartDate().AddMonths(1).AddDays(-1);
         public override string ToString() => Text;
+        /// <summary>The period's first day in a .NET date format ("yyyy-MM" ...); empty when the period is.</summary>
+        public string ToString(string pFormat) => DBValue == 0 ? string.Empty : ToPeriodStartDate().ToString(pFormat, CultureInfo.InvariantCulture);
 
         private static int Parse(string pText)
         {
@@ -98,6 +135,8 @@ namespace JALRATO.SmartData
             if (text.Equals("T", StringComparison.OrdinalIgnoreCase)) return DateTime.Today.Year * 100 + DateTime.Today.Month;
             var parts = text.Split('/');
             if (parts.Length == 2 && int.TryParse(parts[0], out var m) && int.TryParse(parts[1], out var y)) return y * 100 + m;
+            parts = text.Split('-');
+            if (parts.Length == 2 && int.TryParse(parts[0], out y) && int.TryParse(parts[1], out m)) return y * 100 + m;
             return int.TryParse(text, out var v) ? v : 0;
         }
 

@@ -14,6 +14,8 @@ namespace JALRATO.UI
     public enum ScriptType { ClientAsync }
     public enum MethodType { Asynchronous }
     public enum ScriptCategory { Chores }
+    /// <summary>The mode of the page a script's method runs in.</summary>
+    public enum frmCmdMode { EDIT }
 
     /// <summary>How a script's task runs, as a method's attribute names it.</summary>
     public class UITaskAttribute : Attribute

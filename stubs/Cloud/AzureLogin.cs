@@ -36,6 +36,8 @@ namespace JALRATO.Security
             info["UserGroup"] = subscriber.UserGroup;
             info["LanletecOd"] = subscriber.LanletecOd;
             info["DefaultEntity"] = subscriber.DefaultEntity;
+            // the device keeps a hash of the password taken, for the offline sign-in (JALRATO.Security.Login.LoginToLocalSQlite)
+            info["PasswordHash"] = Login.HashPassword(pPassword);
 
             Csla.ApplicationContext.User = new Principal(new Identity(subscriber.SubscriberId, "Cloud", true), subscriber.UserGroup);
             return Task.CompletedTask;

@@ -16,6 +16,8 @@ namespace JALRATO.Cloud
         /// </summary>
         public static Task<string> GetSystemConnectionAsync(string pCode)
         {
+            // "Local": the device's own SQLite copy (offline), which the cloud is not asked about
+            if (pCode == "Local") return Task.FromResult("Data Source=" + JALRATO.Database.SqliteProvider.DatabasePath);
             var result = CloudStore.Read(d =>
             {
                 var connection = d.FindConnection(pCode);
@@ -34,6 +36,11 @@ namespace JALRATO.Cloud
         public static async Task<string> TestConnectionCodeAsync(string pCode, string pConnectionString)
         {
             if (string.IsNullOrEmpty(pConnectionString)) return $"The connection {pCode} has no connection string";
+            if (pCode == "Local")
+            {
+                try { using (JALRATO.Database.SqliteProvider.GetConnection()) return "OK"; }
+                catch (Exception ex) { return $"The local database does not open: {ex.Message}"; }
+            }
             try
             {
                 using (var cn = new MySqlConnection(pConnectionString))

@@ -13,6 +13,7 @@ using JALRATO.Services;
 using JALRATO.Services.UI;
 using JALRATO.UI;
 using JALRATO.CORE.CRM;
+using JALRATO.CORE;
 using JALRATO.CORE.Annotation;
 using static JALRATO.Helper.Voca;
 
@@ -821,6 +822,7 @@ namespace JALRATO.BO.RE
                     cmd.Action = "TransferIn";
                     cmd._bo = theHandOvers;
                 }
+                await RunURLService.RunAsync(cmd);
 
                 _list = null;
             }

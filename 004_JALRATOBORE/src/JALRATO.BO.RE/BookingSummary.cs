@@ -198,7 +198,7 @@ namespace JALRATO.BO.RE
             {
                 var s1 = System.Text.RegularExpressions.Regex.Match(pCombinedCode, @"[^:]+").Value;
                 var s2 = System.Text.RegularExpressions.Regex.Match(pCombinedCode, @"[^:]+").NextMatch().Value;
-                return _handoverDate.Equals(s1) && s2.CompareTo(_timeFrom.DBValue.ToString()) >= 0 && s2.CompareTo(_timeTo.DBValue.ToString()) < 0;
+                return _handoverDate.Equals(s1) && s2.ToInteger() >= _timeFrom.DBValue && s2.ToInteger() < _timeTo.DBValue;
             }
 
             internal TimeSpan GetDuration()

@@ -1,6 +1,7 @@
 using Csla;
 using Csla.Serialization;
 using JALRATO.CORE.Interfaces;
+using JALRATO.CORE;
 using JALRATO.Helper;
 using JALRATO.Helper.Extension;
 using JALRATO.Helper.Interfaces;

@@ -12,6 +12,7 @@ namespace JALRATO.BO.RE
     using JALRATO.CORE.Annotation;
     using static JALRATO.Ctx;
     using JALRATO.Database;
+    using JALRATO.CORE;
     using JALRATO.Helper;
     using JALRATO.Helper.Extension;
     using JALRATO.Interfaces;
@@ -284,7 +285,7 @@ namespace JALRATO.BO.RE
             internal static IEnumerable<PersonTimeSlot> GetTimeSlotsFor(HandOverPersonInfo pPerson, SmartDate atDate)
             {
                 List<PersonTimeSlot> ret = new List<PersonTimeSlot>();
-                TIMETBLInfo tm = TIMETBLInfoList.GetTimeTable(pPerson.EmplCode, atDate.DBValue.ToString());
+                TimeTable tm = TIMETBLInfoList.GetTimeTable(pPerson.EmplCode, atDate.DBValue.ToString());
                 IEnumerable<JALRATO.BO.CRM.TimeTable.TimeSlot> dt = tm.GetPlanningTimeSlots();
                 foreach (JALRATO.BO.CRM.TimeTable.TimeSlot sl in dt)
                 {
@@ -324,8 +325,8 @@ namespace JALRATO.BO.RE
 
                 return this.HandoverEmployee == pON &&
                        this._handoverDate.Equals(pDT) &&
-                       string.Compare(pTM, this._timeFrom.DBValue.ToString()) >= 0 &&
-                       string.Compare(pTM, this._timeTo.DBValue.ToString()) < 0;
+                       pTM.ToInteger() >= this._timeFrom.DBValue &&
+                       pTM.ToInteger() < this._timeTo.DBValue;
             }
 
             internal static PersonTimeSlot NewTimeSlot(string pCombinedCode)

@@ -11,6 +11,7 @@ namespace JALRATO.BO.RE
     using Csla;
 
     using JALRATO.Database;
+    using JALRATO.CORE;
     using JALRATO.Helper;
     using JALRATO.Helper.Extension;
     using JALRATO.Interfaces;

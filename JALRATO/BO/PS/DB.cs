@@ -138,7 +138,8 @@ namespace JALRATO.BO.PS
         }
 
         /// <summary>
-        /// The entity <paramref name="pObjectId"/> as the local SQLite copy holds it, null when the copy does not hold it.
+        /// The entity <paramref name="pObjectId"/> as the local SQLite copy holds it; when the copy does not hold it, a new one
+        /// with the code and no description (the local database page reads "no local entity" from the empty description).
         /// For the current entity, the entity information "IsLocalEntityExists" tells which ("Y"/"N").
         /// </summary>
         Task<ISupportLocalStorage> ISupportLocalStorage.FetchFromLocalStorageAsync(string pObjectId)
@@ -155,7 +156,7 @@ namespace JALRATO.BO.PS
             if (found != null) found.MarkOld();
             if (string.Equals(pObjectId, Ctx.EntityInfo.CurrentBECode, StringComparison.OrdinalIgnoreCase))
                 Ctx.EntityInfo.SetInfo("IsLocalEntityExists", found != null ? "Y" : "N");
-            return Task.FromResult<ISupportLocalStorage>(found);
+            return Task.FromResult<ISupportLocalStorage>(found ?? DataPortal.Create<DB>(pObjectId ?? string.Empty));
         }
 
         #endregion

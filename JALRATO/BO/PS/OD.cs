@@ -76,15 +76,20 @@ namespace JALRATO.BO.PS
 
         #region Local storage
 
-        /// <summary>Writes the operator, as it is now, into the local SQLite copy (its table is made there if it is not yet).</summary>
+        /// <summary>
+        /// Writes the operator, as it is now, into the local SQLite copy (its table is made there if it is not yet); the signed-in
+        /// user's operator with the hash of the password the sign-in took (the user information "PasswordHash"), which the
+        /// offline sign-in checks (<see cref="Security.Login.LoginToLocalSQlite"/>).
+        /// </summary>
         Task ISupportLocalStorage.CopyToLocalStorageAsync()
         {
             using (var cn = SqliteProvider.GetConnection())
             {
-                SystemTables.Run(cn, $"CREATE TABLE IF NOT EXISTS {Table} (OD_CODE TEXT NOT NULL PRIMARY KEY, NAME TEXT NOT NULL DEFAULT '', DEFAULT_ENTITY TEXT NOT NULL DEFAULT '', UPDATED INTEGER NOT NULL DEFAULT 0)");
+                SystemTables.Run(cn, $"CREATE TABLE IF NOT EXISTS {Table} (OD_CODE TEXT NOT NULL PRIMARY KEY, NAME TEXT NOT NULL DEFAULT '', DEFAULT_ENTITY TEXT NOT NULL DEFAULT '', UPDATED INTEGER NOT NULL DEFAULT 0, PASSWORD_HASH TEXT NOT NULL DEFAULT '')");
                 using (var cm = cn.CreateSQLCommand())
                 {
-                    cm.CommandText = $"INSERT OR REPLACE INTO {Table} (OD_CODE, NAME, DEFAULT_ENTITY, UPDATED) VALUES (@OD_CODE, @NAME, @DEFAULT_ENTITY, @UPDATED)";
+                    cm.CommandText = $"INSERT OR REPLACE INTO {Table} (OD_CODE, NAME, DEFAULT_ENTITY, UPDATED, PASSWORD_HASH) VALUES (@OD_CODE, @NAME, @DEFAULT_ENTITY, @UPDATED, @PASSWORD_HASH)";
+                    cm.AddWithValue("@PASSWORD_HASH", string.Equals(OdCode, Ctx.UserInfo.GetInfo("LanletecOd"), StringComparison.OrdinalIgnoreCase) ? Ctx.UserInfo.GetInfo("PasswordHash") : string.Empty);
                     cm.AddWithValue("@OD_CODE", OdCode);
                     cm.AddWithValue("@NAME", Name);
                     cm.AddWithValue("@DEFAULT_ENTITY", DefaultEntity);

@@ -44,6 +44,9 @@ namespace JALRATO.Helper.Extension
         /// <summary>The date as the database keeps it: an int yyyymmdd.</summary>
         public static int ToSunDate(this DateTime pDate) => new SmartDate(pDate).DBValue;
 
+        /// <summary>The period of the date as the database keeps it: an int yyyyMM.</summary>
+        public static int ToSunPeriod(this DateTime pDate) => new SmartPeriod(pDate).DBValue;
+
         public static string DateViewFormat(this SmartDate pDate) => pDate.Text;
 
         public static string PeriodViewFormat(this SmartPeriod pPeriod) => pPeriod.Text;

@@ -10,7 +10,7 @@ namespace JALRATO.Services.UI
     /// <summary>Facade over the registered <see cref="IWaitingPanel"/>: with none, nothing is shown.</summary>
     public static class WaitingService
     {
-        public static void Wait(string pTitle, string pMessage) => ServicesContainer.Get<IWaitingPanel>()?.Wait(pTitle, pMessage);
+        public static void Wait(string pTitle, string pMessage = "") => ServicesContainer.Get<IWaitingPanel>()?.Wait(pTitle, pMessage);
 
         public static void Done() => ServicesContainer.Get<IWaitingPanel>()?.Done();
     }

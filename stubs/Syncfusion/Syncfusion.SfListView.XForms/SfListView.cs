@@ -64,8 +64,8 @@ namespace Syncfusion.ListView.XForms
 
     public class SfListView : View, IHostItemsView
     {
-        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(SfListView), null,
-            propertyChanged: (b, o, n) => ((SfListView)b).OnItemsSourceChanged((IEnumerable)o, (IEnumerable)n));
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(object), typeof(SfListView), null,
+            propertyChanged: (b, o, n) => ((SfListView)b).OnItemsSourceChanged(o as IEnumerable, n as IEnumerable));
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(SfListView), null,
             propertyChanged: (b, o, n) => ((SfListView)b).ResetRows());
         public static readonly BindableProperty GroupHeaderTemplateProperty = BindableProperty.Create(nameof(GroupHeaderTemplate), typeof(DataTemplate), typeof(SfListView), null,
@@ -102,7 +102,8 @@ namespace Syncfusion.ListView.XForms
             SelectedItems.CollectionChanged += (s, e) => UpdateMarkers();
         }
 
-        public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        /// <summary>The items (an object, as in Syncfusion: a list, or anything that is not shown).</summary>
+        public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public DataTemplate GroupHeaderTemplate { get => (DataTemplate)GetValue(GroupHeaderTemplateProperty); set => SetValue(GroupHeaderTemplateProperty, value); }
         public DataTemplate LeftSwipeTemplate { get => (DataTemplate)GetValue(LeftSwipeTemplateProperty); set => SetValue(LeftSwipeTemplateProperty, value); }
@@ -134,7 +135,7 @@ namespace Syncfusion.ListView.XForms
                 if (ReferenceEquals(_dataSource, value)) return;
                 if (_dataSource != null) _dataSource.Source = null;
                 _dataSource = value;
-                if (_dataSource != null) _dataSource.Source = ItemsSource;
+                if (_dataSource != null) _dataSource.Source = ItemsSource as IEnumerable;
                 ResetRows();
             }
         }
@@ -314,7 +315,7 @@ namespace Syncfusion.ListView.XForms
             get
             {
                 var list = new List<object>();
-                if (DataSource == null) { if (ItemsSource != null) list.AddRange(ItemsSource.Cast<object>()); return list; }
+                if (DataSource == null) { if (ItemsSource is IEnumerable items) list.AddRange(items.Cast<object>()); return list; }
                 if (DataSource.Groups.Count == 0) { list.AddRange(DataSource.DisplayItems); return list; }
                 foreach (var g in DataSource.Groups)
                 {

@@ -152,6 +152,28 @@ namespace Handover.Tests.RealEstate
         }
 
         [Fact]
+        public async Task Units_with_corrective_items_that_have_work_orders_are_listed_with_them()
+        {
+            var unit = await PRO.NewPROAsync("U" + _s);
+            unit.Caption = "Apartment " + _s;
+            await unit.SaveBOAsync();
+            foreach (var (status, wo) in new[] { ("Corrective", "W1" + _s), ("Corrective", "W2" + _s), ("Corrective", ""), ("Done", "W3" + _s) })
+            {
+                var item = await HOCHI.NewHOCHIAsync("0");
+                item.PropertyCode = "U" + _s;
+                item.WoNum = wo;
+                await item.SaveBOAsync();
+                await item.ResetInternalStatusAsync(status);
+            }
+
+            var query = new PendingWOs();
+            query.SetParameters(F("PropertyCode", "U" + _s));
+            var unitWOs = (PendingWOs.HOWO)(await query.GetBOListAsync()).Cast<object>().Single();
+            Assert.Equal(("U" + _s, "Apartment " + _s, 2), (unitWOs.UnitCode, unitWOs.Description, unitWOs.WOCount));
+            Assert.Equal(new[] { "W1" + _s, "W2" + _s }, unitWOs.WorkOrders.Split(',').OrderBy(w => w));
+        }
+
+        [Fact]
         public async Task A_new_failure_report_with_a_number_already_taken_is_refused()
         {
             foreach (var attempt in new[] { "first", "second" })

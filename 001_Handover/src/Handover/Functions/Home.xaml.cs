@@ -29,7 +29,7 @@ namespace Handover.Functions
         {
             try
             {
-                await model.LoadAsync();
+                await ((JALRATO.ViewModel.IViewModel)model).LoadAsync();
                 TranslateUIExtensions.TranslateAsync(this).TaskFireAndForget();
                 Title = Voca.Translate("HomePage") + "(" + EntityInfo.CurrentBECode + ")";
             }

@@ -82,7 +82,7 @@ namespace JALRATO.Views
             }
         }
 
-        private void AList_ItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
+        private void AList_ItemTapped(object sender, Xamarin.Forms.ItemTappedEventArgs e)
         {
             _current = e.Item;
             CUSInfo item = _current as CUSInfo;

@@ -7,6 +7,7 @@ using Xamarin.Forms.Xaml;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.CommunityToolkit.Extensions;
 using JALRATO.BO.RE;
+using static JALRATO.BO.RE.HandOverStatus;
 using JALRATO.Interfaces;
 using JALRATO.UI;
 using JALRATO.ViewModel;

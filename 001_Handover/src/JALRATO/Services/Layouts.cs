@@ -24,7 +24,7 @@ namespace JALRATO.Views
                 if (!string.IsNullOrEmpty(layoutString))
                 {
                     await layMan.SaveLayoutToDBAsync(layoutString);
-                    UI.AlertService.Toast(Voca.Translate("Layout has been downloaded. It will be used the next launch of this function"));
+                    Services.UI.AlertService.Toast(Voca.Translate("Layout has been downloaded. It will be used the next launch of this function"));
                     return true;
                 }
 
@@ -35,7 +35,7 @@ namespace JALRATO.Views
                     if (!string.IsNullOrEmpty(resourceString))
                     {
                         await layMan.SaveLayoutToDBAsync(resourceString);
-                        UI.AlertService.Toast(Voca.Translate("Layout has been copied. It will be used the next launch of this function"));
+                        Services.UI.AlertService.Toast(Voca.Translate("Layout has been copied. It will be used the next launch of this function"));
                         return true;
                     }
                 }
@@ -46,7 +46,7 @@ namespace JALRATO.Views
             }
             finally
             {
-                UI.WaitingService.Done();
+                Services.UI.WaitingService.Done();
             }
 
             return false;

@@ -135,7 +135,7 @@ namespace JALRATO.BO.RE {
 
                 foreach (var RInfo in infoList) {
 
-                    TimeTable theTimeTable = await RInfo.GetTimeTableAtAsync(theDate.ToSunDate());
+                    TimeTable theTimeTable = await RInfo.GetTimeTableAtAsync(theDate.ToSunDate().ToString());
 
                     //Loop each timeSlot in "Client Preference Date"
                     foreach (var TS in theTimeTable.GetUsableTimeSlots(pInfo.GetEstimatedHandOverTime())) {
@@ -145,7 +145,7 @@ namespace JALRATO.BO.RE {
 
                             APTMInfo newAPTM = APTMInfo.PlanningAPTMInfo(pInfo, RInfo.ResourceCode, pInfo.PropertyCode, T1, T2);
 
-                            ((IAppointment)newAPTM).AppointmentDate.Text = theDate.ToSunDate();
+                            ((IAppointment)newAPTM).AppointmentDate = theDate.ToSunDate();
                             theTimeTable.AddAppointment(newAPTM);
 
                             return newAPTM;

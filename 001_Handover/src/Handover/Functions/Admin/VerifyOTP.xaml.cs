@@ -38,6 +38,7 @@ namespace Handover.Functions
         {
             if (e.NewTextValue.Trim().Length >= 4)
             {
+                model.OtpCode = e.NewTextValue;
                 await LaunchActionAsync("verify");
             }
         }

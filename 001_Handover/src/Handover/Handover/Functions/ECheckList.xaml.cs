@@ -155,8 +155,8 @@ namespace Handover.Functions
                     {
                         case "correctivewo":
                             // Launch Corrective WO page
-                            await _current.CorrectiveWOAsync(IsByCustomer: !model.IsPerformedByBuyer,
-                                                             CanProceed: model.IsPerformedByBuyer ? model.CanSubmitPhase2 : model.CanSubmitPhase1);
+                            await _current.CorrectiveWOAsync(CalledByEmployee: !model.IsPerformedByBuyer,
+                                                             IsEditable: model.IsPerformedByBuyer ? model.CanSubmitPhase2 : model.CanSubmitPhase1);
 
                             break;
                         case "complete":

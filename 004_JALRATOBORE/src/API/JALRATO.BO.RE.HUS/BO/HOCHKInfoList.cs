@@ -249,7 +249,7 @@ namespace JALRATO.BO.RE {
             using (var command = connection.CreateSQLCommand(CommandType.Text))
             {
                 command.CommandType = CommandType.Text;
-                command.CommandText = _sqlText;
+                command.CommandText = string.IsNullOrWhiteSpace(_sqlText) ? "SELECT * FROM pbs_RE_HOCHKLIST_" + EntityInfo.GetMasterEntityCode(typeof(HOCHK)) + " WHERE REC_TYPE='H' " : _sqlText;
                 using var dr = new SafeDataReader(command.ExecuteReader());
                 while (dr.Read())
                 {

@@ -13,6 +13,7 @@ using JALRATO.Helper.Transform;
 using System.Threading.Tasks;
 using JALRATO.Security;
 using JALRATO.Services;
+using JALRATO.CORE;
 
 namespace JALRATO.BO.RE
 {

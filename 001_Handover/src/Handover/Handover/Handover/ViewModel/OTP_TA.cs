@@ -113,7 +113,7 @@ namespace Handover.ViewModel
         }
         public async Task<Boolean> IsOTPCorrectAsync()
         {
-            string endpoint = "https://otp-services.example/api/VerifyOTPService";
+            string endpoint = AppConfig.GetAppConfigInfo("HANDOVER_OTP_SERVICE").Nz("https://otp-services.example/api/VerifyOTPService");
             var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             headers.Add("phoneno", PhoneNo.Replace(" ", String.Empty));
             headers.Add("otp", OtpCode.Replace(" ", String.Empty));
@@ -163,7 +163,7 @@ namespace Handover.ViewModel
         private static class SMSService_TA
         {
 
-            public const string EndPoint = "http://sms.example/apismsservice";
+            public static string EndPoint => AppConfig.GetAppConfigInfo("HANDOVER_SMS_GATEWAY").Nz("http://sms.example/apismsservice");
             public const string Source = "DEMO SENDER";
             public const string userName = "<sms-username>";
             public const string password = "<sms-password>";

@@ -173,6 +173,7 @@ namespace Handover
             else
             {
                 Application.Current.MainPage = GetStartPage();
+                if (stack == StackEnum.OTP) Application.Current.MainPage.Navigation.PushAsync(new SendOTP()).TaskFireAndForget();
             }
         }
         static Page GetStartPage()

@@ -189,6 +189,7 @@ namespace JALRATO.BO.EAM
                 try
                 {
                     var doc = await BO.DM.DOC.GetDOCFromLocalStorageAsync(item.DocId);
+                    var localDocId = item.DocId;
                     AI.Wait(ResStrConst.UploadingItem("Photo"), string.Format("{0}/{1}", idx++, totalFiles));
                     await Task.Delay(50);
 
@@ -209,7 +210,7 @@ namespace JALRATO.BO.EAM
                         item.DocId = submitted.Id;
                     }
 
-                    await (doc as ISupportLocalStorage).DeleteInLocalStorageAsync(item.DocId);
+                    await (doc as ISupportLocalStorage).DeleteInLocalStorageAsync(localDocId);
                     await (await BO.DM.DOL.GetDOLFromLocalStorageAsync(item.LinkId) as ISupportLocalStorage).DeleteInLocalStorageAsync(item.LinkId);
                 }
                 catch (Exception ex)

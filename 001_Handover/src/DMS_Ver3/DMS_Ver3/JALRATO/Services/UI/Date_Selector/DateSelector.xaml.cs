@@ -67,7 +67,7 @@ namespace JALRATO.Views.Dialog
 
         private void Calendar_SelectionChanged(object sender, Syncfusion.SfCalendar.XForms.SelectionChangedEventArgs e)
         {
-            _selected = calendar.SelectedDate?.ToSunDate();
+            _selected = calendar.SelectedDate?.ToSunDate().ToString();
             _currentMonth = String.Format("{0:yyyy-MM}", calendar.SelectedDate);
         }
 
