@@ -7,6 +7,7 @@ namespace Handover.Host
     {
         public static int Main()
         {
+            Otp.OtpServer.Start(); // the SMS gateway and OTP service stand-in (stubs/Otp) on a loopback port; the settings point at it
             return new TextHost(() => new Handover.App()).Run(Console.In, Console.Out);
         }
     }

@@ -23,6 +23,7 @@ namespace JALRATO.Security
                 return Task.CompletedTask;
             }
 
+            Cloud.CloudStore.SessionSubscriberId = subscriber.SubscriberId;
             var info = Ctx.UserInfo.GetUserInfos();
             info["SubscriberId"] = subscriber.SubscriberId;
             info["AzureAccount"] = subscriber.SubscriberId;

@@ -132,13 +132,17 @@ namespace JALRATO.Cloud
             return CryptographicOperations.FixedTimeEquals(expected, given);
         }
 
-        /// <summary>The signed-in subscriber's id; stops when nobody is signed in to the cloud.</summary>
+        /// <summary>The subscriber of the cloud's session: the last one signed in (the app's sign-out does not end it).</summary>
+        public static string SessionSubscriberId { get; set; }
+
+        /// <summary>The signed-in subscriber's id (else the cloud session's); stops when nobody signed in to the cloud.</summary>
         public static string SignedInSubscriberId()
         {
             var user = Csla.ApplicationContext.User;
             var id = Ctx.UserInfo.GetInfo("SubscriberId");
             if (user?.Identity is JALRATO.Security.Identity identity && identity.IsAuthenticated && !string.IsNullOrEmpty(id))
                 return id;
+            if (!string.IsNullOrEmpty(SessionSubscriberId)) return SessionSubscriberId;
             ExceptionThower.BusinessRuleStop("Nobody is signed in to the cloud");
             return null;
         }

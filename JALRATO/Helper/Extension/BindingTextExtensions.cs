@@ -59,7 +59,8 @@ namespace JALRATO.Helper.Extension
 
         public static string GetFileExtension(this string pPath) => Path.GetExtension(pPath ?? string.Empty);
 
-        public static string ShortFileName(this string pPath) => Path.GetFileName(pPath ?? string.Empty);
+        /// <summary>The file name without its extension.</summary>
+        public static string ShortFileName(this string pPath) => Path.GetFileNameWithoutExtension(pPath ?? string.Empty);
 
         /// <summary>"SignIn" -> "Sign In".</summary>
         public static string PascalConv(this string pText) => Regex.Replace(pText ?? string.Empty, "(?<=[a-z0-9])(?=[A-Z])", " ");

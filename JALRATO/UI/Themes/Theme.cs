@@ -38,6 +38,7 @@ namespace JALRATO.UI.Themes
             Add("White", Color.White);
             Add("EditorBackColor", Color.White);
             Add("EditorTextColor", Color.FromHex("#1C384B"));
+            Add("EditorDisableTextColor", Color.FromHex("#969FAA"));
             Add("Logo2Url", "Logo2");
         }
     }
@@ -54,6 +55,7 @@ namespace JALRATO.UI.Themes
             Add("White", Color.White);
             Add("EditorBackColor", Color.FromHex("#FFF8E7"));
             Add("EditorTextColor", Color.FromHex("#3B2A0E"));
+            Add("EditorDisableTextColor", Color.FromHex("#A89A80"));
             Add("Logo2Url", "Logo2");
         }
     }

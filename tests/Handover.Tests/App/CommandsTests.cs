@@ -13,7 +13,12 @@ using JALRATO.Helper.Tasks;
 using JALRATO.Helper.Transform;
 using JALRATO.Report.Tags;
 using JALRATO.Security;
+using JALRATO.Helper.Extension;
+using JALRATO.Interfaces;
+using JALRATO.Services;
+using JALRATO.Services.UI;
 using JALRATO.SmartData;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Handover.Tests.App
@@ -22,9 +27,24 @@ namespace Handover.Tests.App
     /// Issue 16: the command page, the tile dashboard, the dialogs and the remaining views. First the jobs through the app's
     /// own classes, then the rules they rest on.
     /// </summary>
-    public class CommandsTests
+    public class CommandsTests : IDisposable
     {
         private readonly string _s = Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        // the app registers its services and signs a user in for the whole process: both are put back after each test
+        private static readonly System.Reflection.FieldInfo Services = typeof(ServicesContainer).GetField("_services", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        private readonly Dictionary<Type, object> _services = new Dictionary<Type, object>((System.Collections.Concurrent.ConcurrentDictionary<Type, object>)Services.GetValue(null));
+        private readonly System.Security.Principal.IPrincipal _user = Csla.ApplicationContext.User;
+        private readonly Xamarin.Forms.Application _app = Xamarin.Forms.Application.Current;
+
+        public void Dispose()
+        {
+            var services = (System.Collections.Concurrent.ConcurrentDictionary<Type, object>)Services.GetValue(null);
+            services.Clear();
+            foreach (var service in _services) services[service.Key] = service.Value;
+            Csla.ApplicationContext.User = _user;
+            Xamarin.Forms.Application.Current = _app;
+        }
 
         private static async Task PutRFMSCAsync(string pTB, string pKey, string pLookup, string pData)
         {
@@ -42,6 +62,186 @@ namespace Handover.Tests.App
             lookup.Descriptn = pDescription;
             lookup.LookupAlt = pAlt;
             await lookup.SaveBOAsync();
+        }
+
+        // ---------------- the app ----------------
+
+        /// <summary>The app started as the host starts it, the user signed in (or not), alerts recorded.</summary>
+        private static Recorder StartApp(bool pSignedIn = true)
+        {
+            var app = new global::Handover.App();
+            app.SendStart();
+            var recorder = new Recorder();
+            ServicesContainer.Register<IAlertService>(recorder);
+            Csla.ApplicationContext.User = new Principal(new Identity(pSignedIn ? "ANNA" : "", "JALRATO", pSignedIn));
+            return recorder;
+        }
+
+        /// <summary>Shows the page as the app's start page.</summary>
+        private static T Show<T>(T pPage) where T : Page
+        {
+            Xamarin.Forms.Application.Current.MainPage = new NavigationPage(pPage);
+            if (!pPage.HasAppeared) pPage.SendAppearing();
+            return pPage;
+        }
+
+        private static Page CurrentPage => ((IMainApp)Xamarin.Forms.Application.Current).GetCurrentPage();
+
+        private static async Task<T> WaitForPageAsync<T>() where T : Page
+        {
+            for (var i = 0; i < 100 && !(CurrentPage is T); i++) await Task.Delay(50);
+            return Assert.IsAssignableFrom<T>(CurrentPage);
+        }
+
+        private static Button ButtonOf(Element pPage, string pText) => ((VisualElement)pPage).GetChildrenItems<Button>().Single(b => b.Text == pText);
+
+        [Fact]
+        public async Task The_command_page_runs_urls_commands_formulas_and_names_an_unknown_class()
+        {
+            var recorder = StartApp();
+            var page = Show(new JALRATO.Views.Commands());
+            Assert.Contains(((System.Collections.IEnumerable)page.FindByName<Syncfusion.ListView.XForms.SfListView>("cmdList").ItemsSource).Cast<CLSInfo>(), c => c.Code == "JALRATO.Cache.SharedMemory.ResetCache");
+            var editor = page.FindByName<Editor>("CmdEditor");
+            async Task RunAsync(string pText) { editor.Text = pText; await ((ICommandRouter)page).LaunchActionAsync("Run"); }
+
+            await RunAsync("=1+2*3");
+            await RunAsync("=SLookup('pbs.BO.PS.SystemSettings','KeepCaches','none')");
+            await RunAsync("JALRATO.BO.Nothing" + _s);
+            Assert.Equal(new[] { "1+2*3 => 7", "SLookup('pbs.BO.PS.SystemSettings','KeepCaches','none') => none", $"JALRATO.BO.Nothing{_s} is not a function of this app" }, recorder.Messages);
+
+            var made = 0;
+            ServicesContainer.ShortCut.Cache.Get("t.cmd" + _s, () => ++made);
+            await RunAsync("JALRATO.Cache.SharedMemory.ResetCache");
+            ServicesContainer.ShortCut.Cache.Get("t.cmd" + _s, () => ++made);
+            Assert.Equal(2, made);
+
+            await RunAsync("JALRATO.BO.LOOKUP");
+            await WaitForPageAsync<JALRATO.Views.InfoList>();
+        }
+
+        [Fact]
+        public async Task The_command_page_lists_the_formula_functions_and_opens_the_help_of_the_one_picked()
+        {
+            StartApp();
+            var page = Show(new JALRATO.Views.Commands());
+            var urls = new Recorder();
+            ServicesContainer.Register<IRunURLService>(urls);
+            page.FindByName<Editor>("CmdEditor").Text = "=?";
+            var run = ((ICommandRouter)page).LaunchActionAsync("Run");
+            var dialog = await WaitForPageAsync<JALRATO.Views.Dialog.ValueSelector>();
+            var list = dialog.GetChildrenItems<Syncfusion.ListView.XForms.SfListView>().Single();
+            list.SendItemTapped(((System.Collections.IList)list.ItemsSource)[0]);
+            ButtonOf(dialog, "Select").SendClicked();
+            await run;
+            Assert.Equal(new[] { "https://help.example/reporttags/slookup" }, urls.Urls);
+        }
+
+        [Fact]
+        public async Task A_tile_dashboard_shows_its_groups_and_runs_the_url_of_a_tile_the_user_may_access()
+        {
+            const string tile = "<TileItem><Name>{0}</Name><Group>{1}</Group><ItemSize>Large</ItemSize><tile><Command>{2}</Command></tile>"
+                + "<AppearanceNormal>&lt;a&gt;&lt;BackColor&gt;Blue&lt;/BackColor&gt;&lt;/a&gt;</AppearanceNormal>"
+                + "<TileItemElement><Text>{3}</Text><Image>Refresh</Image><AppearanceNormal>&lt;a/&gt;</AppearanceNormal></TileItemElement></TileItem>";
+            await PutRFMSCAsync(TileView.RFMSCKind, "TV" + _s, "Desk", "<TileLayout><TileGroup name=\"G1\">Work</TileGroup><TileGroup name=\"G2\">Lists</TileGroup>"
+                + string.Format(tile, "T1", "G1", "JALRATO.Cache.SharedMemory.ResetCache", "Clear cache")
+                + string.Format(tile, "T2", "G2", "JALRATO.BO.LOOKUP", "Lookups") + "</TileLayout>");
+            try
+            {
+                foreach (var signedIn in new[] { true, false })
+                {
+                    StartApp(signedIn);
+                    var page = Show(new JALRATO.View.TileView(new CmdArg("JALRATO.View.TileView?Code=TV" + _s)));
+                    var urls = new Recorder();
+                    ServicesContainer.Register<IRunURLService>(urls);
+                    Assert.Equal("Desk", page.Title);
+                    var groups = page.FindByName<StackLayout>("Tileroot").Children.Cast<StackLayout>().ToList();
+                    Assert.Equal(new[] { "Work", "Lists" }, groups.Select(g => ((Label)g.Children[0]).Text));
+                    var tiles = groups.Select(g => ((FlexLayout)g.Children[1]).Children.Cast<JALRATO.Views.Tile>().Single()).ToList();
+                    Assert.Equal(new[] { "Clear cache", "Lookups" }, tiles.Select(t => t.Caption));
+
+                    tiles[1].GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(tiles[1]);
+                    await Task.Delay(100);
+                    Assert.Equal(signedIn ? new[] { "JALRATO.BO.LOOKUP" } : new string[0], urls.Urls);
+                }
+            }
+            finally
+            {
+                await SQLCommander.RunInsertUpdateAsync($"DELETE FROM pbs_RFMSC WHERE PBS_TB = 'TLV' AND KEY_FIELDS = 'TV{_s}'");
+            }
+        }
+
+        [Fact]
+        public async Task The_dialogs_give_a_date_dates_a_memo_a_text_and_a_list_item_and_nothing_when_cancelled()
+        {
+            StartApp();
+            Show(new ContentPage());
+
+            async Task<string> AskAsync<T>(Func<Task<string>> pAsk, Action<T> pAnswer) where T : Page
+            {
+                var answer = pAsk();
+                pAnswer(await WaitForPageAsync<T>());
+                return await answer;
+            }
+
+            Assert.Equal("2026-12-24", await AskAsync<JALRATO.Views.Dialog.DateSelector>(() => ValueSelector.SelectAsync("Calendar", "Date"), d =>
+            {
+                d.FindByName<Syncfusion.SfCalendar.XForms.SfCalendar>("calendar").SelectedDate = new DateTime(2026, 12, 24);
+                ButtonOf(d, "OK").SendClicked();
+            }));
+            Assert.Equal("", await AskAsync<JALRATO.Views.Dialog.DateSelector>(() => ValueSelector.SelectAsync("Calendar", "Date", "20261224"), d => ButtonOf(d, "Cancel").SendClicked()));
+
+            Assert.Equal("<<20261201..20261205|20261224..20261224", await AskAsync<JALRATO.Views.Dialog.DateMultiSelector>(() => ValueSelector.SelectAsync("Dates", "Dates"), d =>
+            {
+                d.FindByName<Syncfusion.SfCalendar.XForms.SfCalendar>("calendar").SelectedRange = new System.Collections.ObjectModel.ObservableCollection<Syncfusion.SfCalendar.XForms.SelectionRange>
+                {
+                    new Syncfusion.SfCalendar.XForms.SelectionRange(new DateTime(2026, 12, 1), new DateTime(2026, 12, 5)),
+                    new Syncfusion.SfCalendar.XForms.SelectionRange(new DateTime(2026, 12, 24), new DateTime(2026, 12, 24)),
+                };
+                ButtonOf(d, "OK").SendClicked();
+            }));
+            Assert.Equal("", await AskAsync<JALRATO.Views.Dialog.DateMultiSelector>(() => ValueSelector.SelectAsync("Dates", "Dates"), d => ButtonOf(d, "Cancel").SendClicked()));
+
+            Assert.Equal("Buyer asks to move", await AskAsync<MemoInput>(() => MemoEditService.GetStringAsync("Reason", "Buyer asks"), m =>
+            {
+                Assert.Equal(("Reason", "Buyer asks"), (m.Title, m.FindByName<Editor>("MemoValue").Text));
+                m.FindByName<Editor>("MemoValue").Text = "Buyer asks to move";
+                ButtonOf(m, "OK").SendClicked();
+            }));
+            Assert.Equal("", await AskAsync<MemoInput>(() => MemoEditService.GetStringAsync("Reason", "x"), m => ButtonOf(m, "Cancel").SendClicked()));
+
+            var input = Console.In;
+            try
+            {
+                Console.SetIn(new System.IO.StringReader("Flat 12\n\n"));
+                var text = ServicesContainer.Get<IUserInputService>();
+                Assert.Equal("Flat 12", await text.GetStringMatchRegexAsync(".+", "Unit", "Which unit?", ""));
+                Assert.Equal("", await text.GetStringMatchRegexAsync(".+", "Unit", "Which unit?", ""));
+            }
+            finally
+            {
+                Console.SetIn(input);
+            }
+
+            var items = new List<FormulaServiceImp.FunctionInfo>(FormulaServiceImp.GetLanletecSupportedFunctionsInfoList().Cast<FormulaServiceImp.FunctionInfo>());
+            Assert.Equal("IIF", await AskAsync<JALRATO.Views.Dialog.ValueSelector>(() => ValueSelector.SelectAsync(items, "Function"), d =>
+            {
+                var list = d.GetChildrenItems<Syncfusion.ListView.XForms.SfListView>().Single();
+                list.SendItemTapped(items[1]);
+                ButtonOf(d, "Select").SendClicked();
+            }));
+            Assert.Equal("", await AskAsync<JALRATO.Views.Dialog.ValueSelector>(() => ValueSelector.SelectAsync(items, "Function"), d => ButtonOf(d, "Cancel").SendClicked()));
+        }
+
+        [Fact]
+        public void Formulas_compute_arithmetic_lookups_and_context_fields()
+        {
+            IFormulaService formulas = new FormulaServiceImp();
+            Assert.Equal(7, formulas.Evaluate("1+2*3", null));
+            Assert.Equal("yes", formulas.Evaluate("IIF(2 > 1, 'yes', 'no')", null));
+            Assert.Equal("Flat 12", formulas.Evaluate("Name", new Item { Name = "Flat 12" }));
+            Assert.Equal(24, formulas.Evaluate("[Count] * 2", new Item { Count = 12 }));
+            Assert.Equal("none!", formulas.Evaluate("SLookup('pbs.BO.PS.SystemSettings','KeepCaches','none') + '!'", null));
+            Assert.StartsWith("#ERR: ", (string)formulas.Evaluate("1 +", null));
         }
 
         // ---------------- rules ----------------

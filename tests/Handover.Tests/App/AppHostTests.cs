@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using Handover.Host;
+using Xunit;
+
+namespace Handover.Tests.App
+{
+    /// <summary>The app as the host runs it: the real App started, its pages printed, commands typed on its input.</summary>
+    public class AppHostTests : IDisposable
+    {
+        private readonly string _oldData = Environment.GetEnvironmentVariable("HANDOVER_DATA");
+
+        public AppHostTests()
+        {
+            Environment.SetEnvironmentVariable("HANDOVER_DATA", Path.Combine(Path.GetTempPath(), "handover-app-" + Guid.NewGuid().ToString("N")));
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("HANDOVER_DATA", _oldData);
+        }
+
+        /// <summary>Runs the app on the given input lines (its console, as the stand-ins use it) and returns what it printed.</summary>
+        internal static string Run(params string[] pLines)
+        {
+            var (oldIn, oldOut) = (Console.In, Console.Out);
+            var output = new StringWriter();
+            Console.SetIn(new StringReader(string.Join("\n", pLines) + "\n"));
+            Console.SetOut(output);
+            try
+            {
+                new TextHost(() => new Handover.App()) { SettleTime = TimeSpan.FromMilliseconds(200) }.Run(Console.In, Console.Out);
+            }
+            finally
+            {
+                Console.SetIn(oldIn);
+                Console.SetOut(oldOut);
+            }
+            return output.ToString();
+        }
+
+        [Fact]
+        public void The_app_starts_on_the_sign_in_page_and_a_typed_name_reaches_its_model()
+        {
+            var shown = Run("type \"Enter user name\" someone@company.example", "quit");
+            Assert.Contains("== SignIn ==", shown);
+            Assert.Contains("[button SignIn] Sign in", shown);
+            Assert.Contains("[entry Enter user name] someone@company.example", shown);
+        }
+
+        [Fact]
+        public void Signing_in_leads_to_the_home_page_and_a_wrong_password_is_refused()
+        {
+            var refused = Run("type \"Enter user name\" anna@company.example", "type \"Enter your password\" wrong", "tap SignIn", "", "quit");
+            Assert.Contains("Sorry, you entered the wrong user id and/or password", refused);
+            Assert.DoesNotContain("== Home page", refused);
+
+            var home = Run("type \"Enter user name\" anna@company.example", "type \"Enter your password\" Anna#2024", "tap SignIn", "quit");
+            Assert.Contains("== Home page(DEMO) ==", home);
+            Assert.Contains("[tap InternalCheck] Internal check", home);
+        }
+
+        [Fact]
+        public void Signing_out_returns_to_the_sign_in_page_with_the_user_name_kept()
+        {
+            var shown = Run("type \"Enter user name\" anna@company.example", "type \"Enter your password\" Anna#2024", "tap SignIn", "tap Exit", "quit");
+            var afterExit = shown.Substring(shown.LastIndexOf("> tap Exit", StringComparison.Ordinal));
+            Assert.Contains("Goodbye Anna Tran!!!", afterExit);
+            Assert.Contains("[entry Enter user name] anna@company.example", afterExit);
+        }
+    }
+}
