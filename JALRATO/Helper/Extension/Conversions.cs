@@ -114,12 +114,19 @@ namespace JALRATO.Helper.Extension
 
         public static string LanletecCommandDesc(this object pObject) => LanletecCommandDesc(pObject?.GetType());
 
-        /// <summary>"LineNo" -> "Line no"; "LINE_NO" -> "Line no".</summary>
+        /// <summary>A key as a sentence: "LineNo" -> "Line no", "OfflineHOs" -> "Offline HOs", "LINE_NO" -> "Line no"; a text with spaces stays.</summary>
         public static string ToSentence(this string pKey)
         {
-            if (string.IsNullOrEmpty(pKey)) return string.Empty;
-            var words = GuessFieldName(pKey).Replace('_', ' ').ToLowerInvariant();
-            return char.ToUpperInvariant(words[0]) + words.Substring(1);
+            if (string.IsNullOrEmpty(pKey) || pKey.Contains(' ')) return pKey ?? string.Empty;
+            if (pKey == pKey.ToUpperInvariant())
+            {
+                var lower = pKey.Replace('_', ' ').ToLowerInvariant();
+                return char.ToUpperInvariant(lower[0]) + lower.Substring(1);
+            }
+            var words = System.Text.RegularExpressions.Regex.Split(pKey, "(?<=[a-z0-9])(?=[A-Z])");
+            for (int i = 1; i < words.Length; i++)
+                if (words[i].Length > 1 && words[i].Substring(1) == words[i].Substring(1).ToLowerInvariant()) words[i] = words[i].ToLowerInvariant();
+            return string.Join(" ", words);
         }
     }
 }

@@ -35,6 +35,15 @@ namespace Handover.Tests.App
             {
                 Console.SetIn(oldIn);
                 Console.SetOut(oldOut);
+                // the app's services show through its pages and wait for a user: the tests that run after this one have neither
+                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IValueSelectionService>();
+                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IMemoEditService>();
+                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IConfirmService>();
+                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IWaitingPanel>();
+                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IAlertService>();
+                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IRunURLService>();
+                // nor do they expect the app's vocabulary
+                JALRATO.Helper.Voca.Register(null);
             }
             return output.ToString();
         }
@@ -42,20 +51,20 @@ namespace Handover.Tests.App
         [Fact]
         public void The_app_starts_on_the_sign_in_page_and_a_typed_name_reaches_its_model()
         {
-            var shown = Run("type \"Enter user name\" someone@company.example", "quit");
+            var shown = Run("type \"Enter User Name\" someone@company.example", "quit");
             Assert.Contains("== SignIn ==", shown);
             Assert.Contains("[button SignIn] Sign in", shown);
-            Assert.Contains("[entry Enter user name] someone@company.example", shown);
+            Assert.Contains("[entry Enter User Name] someone@company.example", shown);
         }
 
         [Fact]
         public void Signing_in_leads_to_the_home_page_and_a_wrong_password_is_refused()
         {
-            var refused = Run("type \"Enter user name\" anna@company.example", "type \"Enter your password\" wrong", "tap SignIn", "", "quit");
+            var refused = Run("type \"Enter User Name\" anna@company.example", "type \"Enter Your Password\" wrong", "tap SignIn", "", "quit");
             Assert.Contains("Sorry, you entered the wrong user id and/or password", refused);
             Assert.DoesNotContain("== Home page", refused);
 
-            var home = Run("type \"Enter user name\" anna@company.example", "type \"Enter your password\" Anna#2024", "tap SignIn", "quit");
+            var home = Run("type \"Enter User Name\" anna@company.example", "type \"Enter Your Password\" Anna#2024", "tap SignIn", "quit");
             Assert.Contains("== Home page(DEMO) ==", home);
             Assert.Contains("[tap InternalCheck] Internal check", home);
         }
@@ -63,10 +72,10 @@ namespace Handover.Tests.App
         [Fact]
         public void Signing_out_returns_to_the_sign_in_page_with_the_user_name_kept()
         {
-            var shown = Run("type \"Enter user name\" anna@company.example", "type \"Enter your password\" Anna#2024", "tap SignIn", "tap Exit", "quit");
+            var shown = Run("type \"Enter User Name\" anna@company.example", "type \"Enter Your Password\" Anna#2024", "tap SignIn", "tap Exit", "quit");
             var afterExit = shown.Substring(shown.LastIndexOf("> tap Exit", StringComparison.Ordinal));
             Assert.Contains("Goodbye Anna Tran!!!", afterExit);
-            Assert.Contains("[entry Enter user name] anna@company.example", afterExit);
+            Assert.Contains("[entry Enter User Name] anna@company.example", afterExit);
         }
     }
 }
