@@ -57,7 +57,7 @@ namespace JALRATO
             foreach (var value in pValues.Where(v => !keys.Contains(v.Key, StringComparer.OrdinalIgnoreCase)))
             {
                 var property = type.GetProperty(value.Key, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-                if (property?.SetMethod?.IsPublic == true) property.SetValue(bo, value.Value);
+                if (property?.SetMethod != null) property.SetValue(bo, Csla.Reflection.ValueConverter.ConvertTo(value.Value ?? string.Empty, property.PropertyType));
             }
             return bo;
         }

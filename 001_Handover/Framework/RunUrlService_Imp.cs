@@ -13,7 +13,7 @@ namespace JALRATO.Services
     /// <summary>
     /// Runs a command URL for the app: a link (mail, SMS, web, file, other app) is handed to the app's launchers, a page,
     /// view or list that <see cref="ViewFactory"/> finds for it is opened, "$Action=Update" on a business object saves the
-    /// values given, a command (<see cref="IRunable"/>) runs, and a plain word is an action of the current page.
+    /// values given (if they change it), a command (<see cref="IRunable"/>) runs, and a plain word is an action of the current page.
     /// The app hears the messages this sends ("NavigateTo", "ShowDialog", "Launch*", "OpenFile").
     /// </summary>
     public class RunUrlService_Imp : IRunURLService
@@ -31,7 +31,7 @@ namespace JALRATO.Services
             if (pArg.Action.Equals("Update", StringComparison.OrdinalIgnoreCase) && JALRATOTypes.GetEditableTypes().ContainsKey(pArg.GetShortCutSegment(0)))
             {
                 var bo = await BOFactory.CreateBOIfNotExistsAsync(pArg.GetShortCutSegment(0), pArg.GetDictionary()) as IEditable;
-                await bo.SaveBOAsync();
+                if ((bo as Csla.Core.BusinessBase)?.IsDirty != false) await bo.SaveBOAsync();
                 return;
             }
 

@@ -90,9 +90,12 @@ namespace Handover.Host
             }
         }
 
+        // a handler awaiting a dialog page (list, date, memo) waits for the user while a modal page is open: print then
+        bool DialogOpen() => _app != null && _app.ModalPages.Count > 0;
+
         void Settle()
         {
-            if (!_ui.RunUntilIdle(SettleTime, MaxWait)) _out.WriteLine("(still busy after " + MaxWait.TotalSeconds + " s)");
+            if (!_ui.RunUntilIdle(SettleTime, MaxWait, DialogOpen)) _out.WriteLine("(still busy after " + MaxWait.TotalSeconds + " s)");
         }
 
         // ---------------- commands ----------------
@@ -451,7 +454,7 @@ namespace Handover.Host
             }
 
             /// <summary>Runs queued work until none is queued, no async void handler runs and nothing new came for <paramref name="settle"/>.</summary>
-            public bool RunUntilIdle(TimeSpan settle, TimeSpan maxWait)
+            public bool RunUntilIdle(TimeSpan settle, TimeSpan maxWait, Func<bool> waitingForUser = null)
             {
                 var deadline = DateTime.UtcNow + maxWait;
                 while (true)
@@ -464,8 +467,8 @@ namespace Handover.Host
                             var left = deadline - DateTime.UtcNow;
                             if (left <= TimeSpan.Zero) return false;
                             bool busy = Volatile.Read(ref _operations) > 0;
-                            var wait = busy ? left : (settle < left ? settle : left);
-                            if (!Monitor.Wait(_lock, wait) && _queue.Count == 0 && !busy) return true;
+                            var wait = busy && waitingForUser == null ? left : (settle < left ? settle : left);
+                            if (!Monitor.Wait(_lock, wait) && _queue.Count == 0 && (!busy || waitingForUser())) return true;
                         }
                         work = _queue.Dequeue();
                     }

@@ -40,6 +40,9 @@ namespace JALRATO.CORE
 
         public abstract Csla.Core.IObservableBindingList ItemsSource { get; }
 
+        /// <summary>Whether the last read gave no row (the page's "nothing to show" note).</summary>
+        public bool NoData => ItemsSource.Count == 0;
+
         public abstract void SetParameters(Dictionary<string, string> pParameters);
 
         /// <summary>Sets the parameters again, keeping those given before (the page refreshing).</summary>
@@ -69,6 +72,7 @@ namespace JALRATO.CORE
             var items = ItemsSource;
             items.Clear();
             foreach (var row in rows ?? new List<object>()) items.Add(row);
+            OnPropertyChanged(nameof(NoData));
         }
 
         /// <summary>The rows the user has selected.</summary>

@@ -413,7 +413,17 @@ namespace Xamarin.Forms
             _applying = true;
             try
             {
-                if (SourceRoot == null) { Unsubscribe(); return; }
+                if (SourceRoot == null)
+                {
+                    // as Xamarin.Forms does, a binding to the context itself runs its converter on a null context too
+                    // ("{Binding Converter={StaticResource Translate}, ConverterParameter=...}" on a page without one)
+                    Unsubscribe();
+                    if (Binding.Converter == null || Tokens().Count > 0 || Mode == BindingMode.OneWayToSource) return;
+                    object converted;
+                    try { converted = ConvertForTarget(null); } catch (Exception) { return; }
+                    if (converted != null && converted != BindableProperty.UnsetValue) _target.SetValueFromBinding(_property, converted);
+                    return;
+                }
                 bool ok = Resolve(out var value, out _, out _);
                 if (Mode == BindingMode.OneWayToSource) { ApplyToSource(); return; }
                 object result;

@@ -41,11 +41,12 @@ namespace JALRATO.Helper.Extension
             return string.Join("&", (pDic ?? new Dictionary<string, string>()).Where(p => pWithSystemKeys || !p.Key.StartsWith("$")).Select(p => p.Key + "=" + p.Value));
         }
 
-        /// <summary>The command as a URL; <paramref name="pWithSystemKeys"/> false leaves out the "$" keys.</summary>
+        /// <summary>The command as a URL; <paramref name="pWithSystemKeys"/> false leaves out the "$" keys but its action.</summary>
         public static string ToUrlCommandString(this CmdArg pArg, bool pWithSystemKeys)
         {
             if (pWithSystemKeys) return pArg.Url;
             var parameters = pArg.GetDictionary().ToParametersString(false);
+            if (pArg.Action.Length > 0) parameters += (parameters.Length == 0 ? "" : "&") + "$Action=" + pArg.Action;
             return parameters.Length == 0 ? pArg.ShortCut : pArg.ShortCut + "?" + parameters;
         }
 

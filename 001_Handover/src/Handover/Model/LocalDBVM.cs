@@ -78,7 +78,7 @@ namespace Handover.Model
                 await ((IRunable)theCommand).RunAsync(theCmdArg);
 
                 // Refresh viewmodel 
-                await ((IViewModel)NewLocalDBVM()).LoadAsync();
+                await ((IViewModel)this).LoadAsync();
 
                 // Display message
                 if (IsEntityExists)

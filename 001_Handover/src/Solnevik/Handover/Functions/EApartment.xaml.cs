@@ -84,7 +84,7 @@ public partial class EApartment : ContentPage, ICommandRouter, IHasActivityIndic
             {
                 var dict = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                 dict.Add("Purchaser", "<>!");
-                dict.Add("Dates", _searchCriteria);
+                dict.Add("Dates", JALRATO.BO.RE.Settings.GetSettings().GetDefaultHandOverDatesCriteria());
                 model.InvalidateCache();
                 model.SetParameters(dict);
                 await model.LoadAsync();
@@ -116,6 +116,7 @@ public partial class EApartment : ContentPage, ICommandRouter, IHasActivityIndic
             int count = 0;
             foreach (var item in lst)
             {
+                if (item.IsRead) continue;
                 if (item.TargetUserName == UserInfo.GetInfo("SubscriberId")
                 || item.TargetGroup == UserInfo.CurrentUserGroup
                 || item.TargetUserName == "")
@@ -127,6 +128,7 @@ public partial class EApartment : ContentPage, ICommandRouter, IHasActivityIndic
             {
                 NewMsg = count.ToString();
             }
+            else NewMsg = "";
         }
         catch (Exception ex)
         {
@@ -226,7 +228,7 @@ public partial class EApartment : ContentPage, ICommandRouter, IHasActivityIndic
 
             _refresh = true;
             await RunURLService.RunAsync(
-            new CmdArg($"Handover.Functions.DeclineSchedule"));
+            new CmdArg($"Handover.Functions.DeclineSchedule?PersonInCharge=" + _current.PersonInCharge));
         }
     }
 
