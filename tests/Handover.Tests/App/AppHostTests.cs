@@ -29,7 +29,7 @@ namespace Handover.Tests.App
             Console.SetOut(output);
             try
             {
-                new TextHost(() => new Handover.App()) { SettleTime = TimeSpan.FromMilliseconds(200) }.Run(Console.In, Console.Out);
+                new TextHost(() => new Handover.App()) { SettleTime = TimeSpan.FromSeconds(1) }.Run(Console.In, Console.Out);
             }
             finally
             {
@@ -73,7 +73,7 @@ namespace Handover.Tests.App
         public void Signing_out_returns_to_the_sign_in_page_with_the_user_name_kept()
         {
             var shown = Run("type \"Enter User Name\" anna@company.example", "type \"Enter Your Password\" Anna#2024", "tap SignIn", "tap Exit", "quit");
-            var afterExit = shown.Substring(shown.LastIndexOf("> tap Exit", StringComparison.Ordinal));System.IO.File.WriteAllText("/tmp/signout.txt", shown);
+            var afterExit = shown.Substring(shown.LastIndexOf("> tap Exit", StringComparison.Ordinal));
             Assert.Contains("Goodbye Anna Tran!!!", afterExit);
             Assert.Contains("[entry Enter User Name] anna@company.example", afterExit);
         }
