@@ -20,12 +20,15 @@ namespace Handover.Tests.App
             Environment.SetEnvironmentVariable("HANDOVER_DATA", _oldData);
         }
 
-        /// <summary>Runs the app on the given input lines (its console, as the stand-ins use it) and returns what it printed.</summary>
+        /// <summary>
+        /// Runs the app on the given input lines (its console, as the stand-ins use it) and returns what it printed.
+        /// A line "applink URI" hands the link to the app as the phone does (OnAppLinkRequestReceived) and is read as "show".
+        /// </summary>
         internal static string Run(params string[] pLines)
         {
             var (oldIn, oldOut) = (Console.In, Console.Out);
             var output = new StringWriter();
-            Console.SetIn(new StringReader(string.Join("\n", pLines) + "\n"));
+            Console.SetIn(new AppLinkLines(string.Join("\n", pLines) + "\n"));
             Console.SetOut(output);
             try
             {
@@ -46,6 +49,28 @@ namespace Handover.Tests.App
                 JALRATO.Helper.Voca.Register(null);
             }
             return output.ToString();
+        }
+
+        private sealed class AppLinkLines : StringReader
+        {
+            public AppLinkLines(string pText) : base(pText) { }
+
+            public override string ReadLine()
+            {
+                var line = base.ReadLine();
+                if (line == null || !line.StartsWith("applink ")) return line;
+                var link = new Uri(line.Substring(8));
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Application.Current.SendOnAppLinkRequestReceived(link));
+                return "show";
+            }
+        }
+
+        [Fact]
+        public void An_app_link_opens_the_page_its_url_names()
+        {
+            var shown = Run("type \"Enter User Name\" anna@company.example", "type \"Enter Your Password\" Anna#2024", "tap SignIn",
+                "applink https://x.applinks.example/applink/JALRATO.Views.Commands", "show", "quit");
+            Assert.Contains("== Commands ==", shown.Substring(shown.LastIndexOf("> show", StringComparison.Ordinal)));
         }
 
         [Fact]
