@@ -2,6 +2,7 @@
 # Makes the MariaDB database of the Handover program ready on this machine (see README).
 # Idempotent: installs mariadb-server if missing, starts mariadbd unless it runs,
 # creates the database and its user, loads schema.sql and seed.sql.
+# With --fresh (the tests' run) the database is dropped first, so that no rows of earlier runs are left.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 DB_NAME=${HANDOVER_DB_NAME:-handover}
@@ -29,6 +30,9 @@ if ! mariadb-admin --socket="$SOCK" ping >/dev/null 2>&1; then
   done
 fi
 
+if [ "${1:-}" = "--fresh" ]; then
+  mariadb --socket="$SOCK" -u root -e "DROP DATABASE IF EXISTS \`$DB_NAME\`;"
+fi
 mariadb --socket="$SOCK" -u root <<SQL
 CREATE DATABASE IF NOT EXISTS \`$DB_NAME\`;
 CREATE USER IF NOT EXISTS '$DB_USER'@'localhost' IDENTIFIED BY '$DB_PASS';

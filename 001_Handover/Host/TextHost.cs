@@ -5,7 +5,8 @@
 //   type TARGET TEXT    an entry, editor, search bar, entry cell or picker, by x:Name, AutomationId or placeholder
 //   back | show | quit  (end of input also quits; empty lines and lines starting with # are skipped)
 // After each command the UI thread runs until the work the command started is done (no queued continuation, no
-// running async void handler, and nothing new for SettleTime), then the page is printed again.
+// running async void handler or task let run on with TaskFireAndForget, and nothing new for SettleTime), then the page
+// is printed again.
 // Dialogs (DisplayAlert, DisplayActionSheet, DisplayPromptAsync) print their text and take the next input line
 // (Xamarin.Forms.Internals.HostDialogs); other stand-ins may read Console.In the same way, so the host reads its
 // commands line by line from the same reader and never ahead.

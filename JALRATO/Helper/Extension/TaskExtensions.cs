@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Threading.Tasks;
 using JALRATO.Services;
 
@@ -9,18 +10,28 @@ namespace JALRATO.Helper.Extension
         /// <summary>Lets a task run on without waiting for it; an error it ends with is logged.</summary>
         public static void TaskFireAndForget(Task pTask)
         {
-            pTask?.ContinueWith(t => TextLogger.Log(t.Exception.GetBaseException()), TaskContinuationOptions.OnlyOnFaulted);
+            Running(pTask)?.ContinueWith(t => TextLogger.Log(t.Exception.GetBaseException()), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>Lets a task run on without waiting for it; an error it ends with is shown to the user (and logged).</summary>
         public static void TaskFireAndAlertIfError(Task pTask)
         {
-            pTask?.ContinueWith(t =>
+            Running(pTask)?.ContinueWith(t =>
             {
                 var error = t.Exception.GetBaseException();
                 TextLogger.Log(error);
                 JALRATO.Services.UI.AlertService.ShowError(error);
             }, TaskContinuationOptions.OnlyOnFaulted);
+        }
+
+        // a task let run on is work of the UI thread still going, as an async void handler is: its context is told (a host waits for it)
+        private static Task Running(Task pTask)
+        {
+            var context = SynchronizationContext.Current;
+            if (pTask == null || context == null) return pTask;
+            context.OperationStarted();
+            pTask.ContinueWith(_ => context.OperationCompleted(), TaskContinuationOptions.ExecuteSynchronously);
+            return pTask;
         }
     }
 

@@ -57,6 +57,8 @@ namespace Handover.Tests.App
             var input = new Input(string.Join("\n", lines) + "\n");
             Console.SetIn(input);
             Console.SetOut(output);
+            // as AppHostTests.Run: nobody is signed in when the app starts
+            Csla.ApplicationContext.User = null;
             try
             {
                 new TextHost(() => new Handover.App()) { SettleTime = TimeSpan.FromMilliseconds(200), MaxItems = 100000 }.Run(input, output);

@@ -30,6 +30,8 @@ namespace Handover.Tests.App
             var output = new StringWriter();
             Console.SetIn(new AppLinkLines(string.Join("\n", pLines) + "\n"));
             Console.SetOut(output);
+            // the app starts as on a phone, in a new process: nobody is signed in (an earlier run's sign-in stays in this one)
+            Csla.ApplicationContext.User = null;
             try
             {
                 new TextHost(() => new Handover.App()) { SettleTime = TimeSpan.FromSeconds(1) }.Run(Console.In, Console.Out);

@@ -47,6 +47,8 @@ namespace Handover.Tests.App
             Console.SetIn(input);
             Console.SetOut(output);
             ForgetEarlierApps();
+            // as AppHostTests.Run: nobody is signed in when the app starts
+            Csla.ApplicationContext.User = null;
             try
             {
                 // the pages save in tasks they don't wait for (TaskFireAndForget): a longer quiet time lets them end before the page is printed

@@ -158,48 +158,16 @@ namespace Handover.Tests.App
             Assert.True(Ctx.AppConfig.IsOffline);
         }
 
-        /// <summary>On the server: a unit sold to a buyer with its check list and appointment (as OfflineTests makes it).</summary>
-        private async Task NewHandOver()
-        {
-            var hop = await HOP.NewHOPAsync("HOP" + _s);
-            hop.Description = "Apartments";
-            hop.Duration = "1:30";
-            var item = hop.CheckItems.AddNew();
-            item.LineNo = item.Sorting = "1";
-            item.Description = "Doors";
-            await hop.SaveBOAsync();
-            var cus = await CUS.NewCUSAsync("C" + _s);
-            cus.Name = "Buyer " + _s;
-            await cus.SaveBOAsync();
-            var unit = await PRO.NewPROAsync("U" + _s);
-            unit.Caption = "Apartment " + _s;
-            unit.Purchaser = "C" + _s;
-            unit.AnalP9 = "HOP" + _s;
-            unit.Status = "S1";
-            await unit.SaveBOAsync();
-            var ho = await HOCHK.GenerateHOAsync(UnitHandOver.GetUnitHandOverFor(PROInfoList.GetPROInfo("U" + _s)), new SmartDate(DateTime.Today).Text);
-            ho.CheckListNo = "HO-" + _s;
-            ho = (HOCHK)await ho.SaveBOAsync();
-            var aptm = await APTM.NewAPTMAsync("");
-            aptm.ApDate = new SmartDate(DateTime.Today).Text;
-            aptm.PropertyId = "U" + _s;
-            aptm.FromTime = "09:00";
-            aptm.ToTime = "10:30";
-            aptm.CustomerId = "C" + _s;
-            aptm.HandOverId = ho.LineNo;
-            aptm.Status = "Appointment";
-            await aptm.SaveBOAsync();
-        }
-
         [Fact]
         public async Task A_hand_over_pinned_from_the_apartment_list_is_listed_offline_and_uploaded_from_the_offline_hand_overs_page()
         {
             Recorder.Install();
             JALRATO.Cache.ModuleRegister.CheckIn();
-            await NewHandOver();
+            await Handover.Tests.RealEstate.OfflineTests.NewHandOverData(_s);
             var settings = Settings.GetSettings();
             var admin = settings.HandoverAdmin;
             settings.HandoverAdmin = "ANNA";
+            settings.HandOverDatesCriteria = "+30";
             await settings.SaveBOAsync();
             try
             {

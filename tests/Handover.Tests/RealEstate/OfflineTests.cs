@@ -83,7 +83,17 @@ namespace Handover.Tests.RealEstate
         /// <summary>On the server: a unit sold to a buyer, its check list (Doors, Keys) and its hand-over appointment; the unit's hand-over as the units page lists it.</summary>
         private async Task<UnitHandOver> NewHandOver()
         {
-            var hop = await HOP.NewHOPAsync("HOP" + _s);
+            await NewHandOverData(_s);
+            var screen = new HandOverStatus();
+            screen.SetParameters(F("Purchaser", "C" + _s));
+            await screen.LoadAsync();
+            return screen.ItemsSource.Cast<UnitHandOver>().Single();
+        }
+
+        /// <summary>The unit U+<paramref name="pKey"/> sold to the buyer C+<paramref name="pKey"/>, its check list (Doors, Keys) and its appointment today.</summary>
+        internal static async Task NewHandOverData(string pKey)
+        {
+            var hop = await HOP.NewHOPAsync("HOP" + pKey);
             hop.Description = "Apartments";
             hop.Duration = "1:30";
             foreach (var text in new[] { "Doors", "Keys" })
@@ -93,32 +103,27 @@ namespace Handover.Tests.RealEstate
                 item.Description = text;
             }
             await hop.SaveBOAsync();
-            var cus = await CUS.NewCUSAsync("C" + _s);
-            cus.Name = "Buyer " + _s;
+            var cus = await CUS.NewCUSAsync("C" + pKey);
+            cus.Name = "Buyer " + pKey;
             await cus.SaveBOAsync();
-            var unit = await PRO.NewPROAsync("U" + _s);
-            unit.Caption = "Apartment " + _s;
-            unit.Purchaser = "C" + _s;
-            unit.AnalP9 = "HOP" + _s;
+            var unit = await PRO.NewPROAsync("U" + pKey);
+            unit.Caption = "Apartment " + pKey;
+            unit.Purchaser = "C" + pKey;
+            unit.AnalP9 = "HOP" + pKey;
             unit.Status = "S1";
             await unit.SaveBOAsync();
-            var ho = await HOCHK.GenerateHOAsync(UnitHandOver.GetUnitHandOverFor(PROInfoList.GetPROInfo("U" + _s)), new SmartDate(DateTime.Today).Text);
-            ho.CheckListNo = "HO-" + _s;
+            var ho = await HOCHK.GenerateHOAsync(UnitHandOver.GetUnitHandOverFor(PROInfoList.GetPROInfo("U" + pKey)), new SmartDate(DateTime.Today).Text);
+            ho.CheckListNo = "HO-" + pKey;
             ho = (HOCHK)await ho.SaveBOAsync();
             var aptm = await APTM.NewAPTMAsync("");
             aptm.ApDate = new SmartDate(DateTime.Today).Text;
-            aptm.PropertyId = "U" + _s;
+            aptm.PropertyId = "U" + pKey;
             aptm.FromTime = "09:00";
             aptm.ToTime = "10:30";
-            aptm.CustomerId = "C" + _s;
+            aptm.CustomerId = "C" + pKey;
             aptm.HandOverId = ho.LineNo;
             aptm.Status = "Appointment";
             await aptm.SaveBOAsync();
-
-            var screen = new HandOverStatus();
-            screen.SetParameters(F("Purchaser", "C" + _s));
-            await screen.LoadAsync();
-            return screen.ItemsSource.Cast<UnitHandOver>().Single();
         }
 
         /// <summary>

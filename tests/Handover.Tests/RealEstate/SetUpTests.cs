@@ -130,6 +130,8 @@ namespace Handover.Tests.RealEstate
 
             read.HandOverDatesCriteria = "01/01/2030..31/01/2030";
             Assert.Equal("<<20300101..20300131", read.GetDefaultHandOverDatesCriteria());
+            Settings.InvalidateCache();             // the other tests start from the defaults again
+            await SQLCommander.RunInsertUpdateAsync("DELETE FROM pbs_RFMSC WHERE PBS_DB = 'DEMO' AND PBS_TB = 'PRT' AND KEY_FIELDS = 'RE_Settings'");
         }
     }
 }
