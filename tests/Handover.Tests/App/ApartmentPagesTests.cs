@@ -142,7 +142,8 @@ namespace Handover.Tests.App
             return (NOTI)await noti.SaveBOAsync();
         }
 
-        private static int Badge(string pShown) => int.Parse(Regex.Match(pShown, @"\[badgeview badge\] (\d+)").Groups[1].Value);
+        /// <summary>The number of new notifications the badge shows (none shown: 0).</summary>
+        private static int Badge(string pShown) => int.TryParse(Regex.Match(pShown, @"\[badgeview badge\] (\d+)").Groups[1].Value, out var count) ? count : 0;
 
         [Fact]
         public async Task The_apartment_list_shows_the_units_awaiting_hand_over_and_the_search_narrows_it()
