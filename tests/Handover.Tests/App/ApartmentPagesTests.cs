@@ -52,30 +52,8 @@ namespace Handover.Tests.App
         private static string Run(params string[] pLines)
         {
             var lines = new[] { "type \"Enter User Name\" anna@company.example", "type \"Enter Your Password\" Anna#2024", "tap SignIn" }.Concat(pLines);
-            var (oldIn, oldOut) = (Console.In, Console.Out);
-            var output = new StringWriter();
-            var input = new Input(string.Join("\n", lines) + "\n");
-            Console.SetIn(input);
-            Console.SetOut(output);
-            // as AppHostTests.Run: nobody is signed in when the app starts
-            Csla.ApplicationContext.User = null;
-            try
-            {
-                new TextHost(() => new Handover.App()) { SettleTime = TimeSpan.FromMilliseconds(200), MaxItems = 100000 }.Run(input, output);
-            }
-            finally
-            {
-                Console.SetIn(oldIn);
-                Console.SetOut(oldOut);
-                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IValueSelectionService>();
-                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IMemoEditService>();
-                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IConfirmService>();
-                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IWaitingPanel>();
-                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IAlertService>();
-                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IRunURLService>();
-                JALRATO.Helper.Voca.Register(null);
-            }
-            return output.ToString();
+            return AppHostTests.Run(new Input(string.Join("\n", lines) + "\n"),
+                new TextHost(() => new Handover.App()) { SettleTime = TimeSpan.FromMilliseconds(200), MaxItems = 100000 });
         }
 
         /// <summary>What was printed after the last time the command was typed.</summary>

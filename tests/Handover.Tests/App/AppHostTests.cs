@@ -25,16 +25,20 @@ namespace Handover.Tests.App
         /// A line "applink URI" hands the link to the app as the phone does (OnAppLinkRequestReceived) and is read as "show".
         /// </summary>
         internal static string Run(params string[] pLines)
+            => Run(new AppLinkLines(string.Join("\n", pLines) + "\n"), new TextHost(() => new Handover.App()) { SettleTime = TimeSpan.FromSeconds(1) });
+
+        /// <summary>Runs the app on the host given, on the input given (also the console's, as the stand-ins use it), and returns what it printed.</summary>
+        internal static string Run(TextReader pInput, TextHost pHost)
         {
             var (oldIn, oldOut) = (Console.In, Console.Out);
             var output = new StringWriter();
-            Console.SetIn(new AppLinkLines(string.Join("\n", pLines) + "\n"));
+            Console.SetIn(pInput);
             Console.SetOut(output);
             // the app starts as on a phone, in a new process: nobody is signed in (an earlier run's sign-in stays in this one)
             Csla.ApplicationContext.User = null;
             try
             {
-                new TextHost(() => new Handover.App()) { SettleTime = TimeSpan.FromSeconds(1) }.Run(Console.In, Console.Out);
+                pHost.Run(pInput, output);
             }
             finally
             {

@@ -41,34 +41,16 @@ namespace Handover.Tests.App
         /// </summary>
         private static string Run(params string[] pLines)
         {
-            var (oldIn, oldOut) = (Console.In, Console.Out);
-            var output = new StringWriter();
-            var input = new UrlLines(SignIn.Concat(pLines).Concat(new[] { "quit" }));
-            Console.SetIn(input);
-            Console.SetOut(output);
             ForgetEarlierApps();
-            // as AppHostTests.Run: nobody is signed in when the app starts
-            Csla.ApplicationContext.User = null;
             try
             {
-                // the pages save in tasks they don't wait for (TaskFireAndForget): a longer quiet time lets them end before the page is printed
-                new Handover.Host.TextHost(() => new Handover.App()) { SettleTime = TimeSpan.FromSeconds(1) }.Run(input, output);
+                return AppHostTests.Run(new UrlLines(SignIn.Concat(pLines).Concat(new[] { "quit" })),
+                    new Handover.Host.TextHost(() => new Handover.App()) { SettleTime = TimeSpan.FromSeconds(1) });
             }
             finally
             {
-                Console.SetIn(oldIn);
-                Console.SetOut(oldOut);
-                // as AppHostTests.Run: the app's services wait for a user that the next tests don't have
-                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IValueSelectionService>();
-                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IMemoEditService>();
-                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IConfirmService>();
-                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IWaitingPanel>();
-                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IAlertService>();
-                JALRATO.ServicesContainer.UnRegister<JALRATO.Services.UI.IRunURLService>();
-                JALRATO.Helper.Voca.Register(null);
                 ForgetEarlierApps();
             }
-            return output.ToString();
         }
 
         /// <summary>
