@@ -3,6 +3,7 @@
 //   tap TARGET          a button, image button, tile/element with a tap gesture, switch, cell or list item, by its
 //                       text, x:Name, AutomationId or command parameter; "N" or "N/TARGET" for list item N
 //   type TARGET TEXT    an entry, editor, search bar, entry cell or picker, by x:Name, AutomationId or placeholder
+//   applink URI         hands the link to the app as the phone does (OnAppLinkRequestReceived)
 //   back | show | quit  (end of input also quits; empty lines and lines starting with # are skipped)
 // After each command the UI thread runs until the work the command started is done (no queued continuation, no
 // running async void handler or task let run on with TaskFireAndForget, and nothing new for SettleTime), then the page
@@ -76,7 +77,8 @@ namespace Handover.Host
                         case "tap": _ui.Run(() => Tap(rest)); break;
                         case "type": _ui.Run(() => TypeText(rest)); break;
                         case "back": _ui.Run(Back); break;
-                        default: output.WriteLine("? commands: tap TARGET | type TARGET TEXT | back | show | quit"); break;
+                        case "applink": _ui.Run(() => _app.SendOnAppLinkRequestReceived(new Uri(rest))); break;
+                        default: output.WriteLine("? commands: tap TARGET | type TARGET TEXT | applink URI | back | show | quit"); break;
                     }
                     Settle();
                     Print();

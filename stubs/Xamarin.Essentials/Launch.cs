@@ -98,8 +98,8 @@ namespace Xamarin.Essentials
         public static Task OpenAsync(OpenFileRequest request)
         {
             var path = request?.File?.FullPath ?? throw new ArgumentNullException(nameof(request));
-            if (!File.Exists(path)) throw new FileNotFoundException("File not found", path);
-            HostOut.Line("[open file] " + path);
+            if (!File.Exists(path) && !Directory.Exists(path)) throw new FileNotFoundException("File not found", path);
+            HostOut.Line((File.Exists(path) ? "[open file] " : "[open folder] ") + path);
             return Task.CompletedTask;
         }
     }

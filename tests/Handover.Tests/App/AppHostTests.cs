@@ -20,12 +20,9 @@ namespace Handover.Tests.App
             Environment.SetEnvironmentVariable("HANDOVER_DATA", _oldData);
         }
 
-        /// <summary>
-        /// Runs the app on the given input lines (its console, as the stand-ins use it) and returns what it printed.
-        /// A line "applink URI" hands the link to the app as the phone does (OnAppLinkRequestReceived) and is read as "show".
-        /// </summary>
+        /// <summary>Runs the app on the given input lines (its console, as the stand-ins use it) and returns what it printed.</summary>
         internal static string Run(params string[] pLines)
-            => Run(new AppLinkLines(string.Join("\n", pLines) + "\n"), new TextHost(() => new Handover.App()) { SettleTime = TimeSpan.FromSeconds(1) });
+            => Run(new StringReader(string.Join("\n", pLines) + "\n"), new TextHost(() => new Handover.App()) { SettleTime = TimeSpan.FromSeconds(1) });
 
         /// <summary>Runs the app on the host given, on the input given (also the console's, as the stand-ins use it), and returns what it printed.</summary>
         internal static string Run(TextReader pInput, TextHost pHost)
@@ -57,26 +54,15 @@ namespace Handover.Tests.App
             return output.ToString();
         }
 
-        private sealed class AppLinkLines : StringReader
-        {
-            public AppLinkLines(string pText) : base(pText) { }
-
-            public override string ReadLine()
-            {
-                var line = base.ReadLine();
-                if (line == null || !line.StartsWith("applink ")) return line;
-                var link = new Uri(line.Substring(8));
-                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Application.Current.SendOnAppLinkRequestReceived(link));
-                return "show";
-            }
-        }
-
         [Fact]
-        public void An_app_link_opens_the_page_its_url_names()
+        public void An_app_link_opens_the_page_its_url_names_where_the_cache_folder_command_opens_the_folder()
         {
             var shown = Run("type \"Enter User Name\" anna@company.example", "type \"Enter Your Password\" Anna#2024", "tap SignIn",
-                "applink https://x.applinks.example/applink/JALRATO.Views.Commands", "show", "quit");
-            Assert.Contains("== Commands ==", shown.Substring(shown.LastIndexOf("> show", StringComparison.Ordinal)));
+                "applink https://x.applinks.example/applink/JALRATO.Views.Commands", "type CmdEditor JALRATO.Cache.LocalFile.CacheFolder", "tap Run", "quit");
+            Assert.Contains("== Commands ==", shown.Substring(shown.LastIndexOf("> applink", StringComparison.Ordinal)));
+            var run = shown.Substring(shown.LastIndexOf("> tap Run", StringComparison.Ordinal));
+            Assert.Contains("[open folder] " + Path.Combine(Path.GetTempPath(), "JALRATO"), run);
+            Assert.DoesNotContain("Error", run);
         }
 
         [Fact]
