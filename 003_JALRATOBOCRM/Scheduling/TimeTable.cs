@@ -63,9 +63,6 @@ namespace JALRATO.BO.CRM
             foreach (var appointment in pAppointments ?? Enumerable.Empty<IAppointment>()) AddAppointment(appointment);
         }
 
-        /// <summary>The appointments booked in this time table.</summary>
-        public IEnumerable<IAppointment> GetAppointments() => _appointments.ToList();
-
         /// <summary>A slot of a time table: its number and its time from .. to; kept as the XML element "ts".</summary>
         [Serializable]
         public class TimeSlot : BusinessBase<TimeSlot>

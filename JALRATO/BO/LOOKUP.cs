@@ -298,11 +298,6 @@ namespace JALRATO.BO
             return pCached ? Cache.Get(CacheKey(pCategory), () => Fetch(pCategory)) : Fetch(pCategory);
         }
 
-        public static Task<LOOKUPInfoList> GetLOOKUPInfoList_ByCategoryAsync(string pCategory, bool pCached = true)
-        {
-            return Task.FromResult(GetLOOKUPInfoList_ByCategory(pCategory, pCached));
-        }
-
         /// <summary>A value of a category; when it does not exist, null, or an empty info with the code when <paramref name="pEmptyInfo"/>.</summary>
         public static LOOKUPInfo GetLOOKUPInfo(string pCategory, string pCode, bool pEmptyInfo = false)
         {

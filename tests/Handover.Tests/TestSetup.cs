@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using JALRATO;
 using JALRATO.Services.UI;
@@ -14,7 +15,8 @@ namespace Handover.Tests
     public class Recorder : IAlertService, IRunURLService
     {
         public List<string> Messages { get; } = new List<string>();
-        public List<string> Urls { get; } = new List<string>();
+        public List<CmdArg> Args { get; } = new List<CmdArg>();
+        public List<string> Urls => Args.Select(a => a.Url).ToList();
 
         public static Recorder Install()
         {
@@ -30,8 +32,19 @@ namespace Handover.Tests
 
         Task IRunURLService.RunAsync(CmdArg pArg)
         {
-            Urls.Add(pArg.Url);
+            Args.Add(pArg);
             return Task.CompletedTask;
+        }
+    }
+
+    internal static class Filters
+    {
+        /// <summary>Filters (or values) by name, any case, from pairs of name and value.</summary>
+        internal static Dictionary<string, string> F(params string[] pairs)
+        {
+            var dic = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            for (int i = 0; i < pairs.Length; i += 2) dic[pairs[i]] = pairs[i + 1];
+            return dic;
         }
     }
 }

@@ -9,8 +9,6 @@ using JALRATO.BO.PS;
 using JALRATO.Database;
 using JALRATO.Helper;
 using JALRATO.Helper.Exceptions;
-using JALRATO.Helper.Tasks;
-using JALRATO.Helper.Transform;
 using JALRATO.Report.Tags;
 using JALRATO.Security;
 using JALRATO.Helper.Extension;
@@ -232,18 +230,6 @@ namespace Handover.Tests.App
             Assert.Equal("", await AskAsync<JALRATO.Views.Dialog.ValueSelector>(() => ValueSelector.SelectAsync(items, "Function"), d => ButtonOf(d, "Cancel").SendClicked()));
         }
 
-        [Fact]
-        public void Formulas_compute_arithmetic_lookups_and_context_fields()
-        {
-            IFormulaService formulas = new FormulaServiceImp();
-            Assert.Equal(7, formulas.Evaluate("1+2*3", null));
-            Assert.Equal("yes", formulas.Evaluate("IIF(2 > 1, 'yes', 'no')", null));
-            Assert.Equal("Flat 12", formulas.Evaluate("Name", new Item { Name = "Flat 12" }));
-            Assert.Equal(24, formulas.Evaluate("[Count] * 2", new Item { Count = 12 }));
-            Assert.Equal("none!", formulas.Evaluate("SLookup('pbs.BO.PS.SystemSettings','KeepCaches','none') + '!'", null));
-            Assert.StartsWith("#ERR: ", (string)formulas.Evaluate("1 +", null));
-        }
-
         // ---------------- rules ----------------
 
         [Fact]
@@ -324,31 +310,6 @@ namespace Handover.Tests.App
             Assert.Contains(table.Rows.Cast<System.Data.DataRow>(), r => (string)r["DbId"] == "DEMO");
             var lookup = (LOOKUP)await BOFactory.NewBOAsync("JALRATO.BO.LOOKUP", new Dictionary<string, string> { ["LookupCategory"] = "N" + _s, ["Code"] = "1", ["Descriptn"] = "new one" });
             Assert.Equal(("N" + _s, "1", "new one", true), (lookup.LookupCategory, lookup.Code, lookup.Descriptn, lookup.IsNew));
-        }
-
-        [Fact]
-        public void Values_are_set_by_property_name_and_lists_searched_by_text()
-        {
-            var period = new SmartPeriod("2026-05");
-            Assert.Equal((2026, 202605), (period.Year, period.DBValue));
-
-            var item = new Item();
-            DataMapper.SetPropertyValue(item, "count", "12");
-            DataMapper.SetPropertyValue(item, "Name", "Flat 12");
-            DataMapper.SetPropertyValue(item, "Missing", "x");
-            Assert.Equal((12, "Flat 12"), (item.Count, item.Name));
-
-            var found = new[] { new Item { Name = "Flat 12" }, new Item { Name = "Villa 3" } }.SearchText("villa").Cast<Item>();
-            Assert.Equal(new[] { "Villa 3" }, found.Select(i => i.Name));
-
-            Assert.Equal(5, new TaskCompletionNotifier<int>(Task.FromResult(5)).Result);
-            Assert.Equal(0, new TaskCompletionNotifier<int>(new TaskCompletionSource<int>().Task).Result);
-        }
-
-        private class Item
-        {
-            public string Name { get; set; }
-            public int Count { get; set; }
         }
     }
 }

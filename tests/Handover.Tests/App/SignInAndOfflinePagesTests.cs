@@ -151,9 +151,10 @@ namespace Handover.Tests.App
         }
 
         [Fact]
-        public void After_an_online_sign_in_the_operator_signs_in_offline_to_the_offline_home()
+        public void After_an_online_sign_in_the_operator_signs_in_offline_to_the_offline_home_with_the_same_password_only()
         {
-            var shown = Run(SignIn("anna@company.example", "Anna#2024"), new[] { "tap SystemSetup", "tap Setup LocalDB", "back", "tap Exit" }, SignIn("anna", "Anna#2024"));
+            var shown = Run(SignIn("anna@company.example", "Anna#2024"), new[] { "tap SystemSetup", "tap Setup LocalDB", "back", "tap Exit" }, SignIn("anna", "wrong"), new[] { "" }, SignIn("anna", "Anna#2024"));
+            Assert.Contains("wrong user id and/or password", After(shown, "type \"Enter Your Password\" wrong"));
             Assert.Contains("== Offline functions(DEMO) ==", After(shown, "tap SignIn"));
             Assert.True(Ctx.AppConfig.IsOffline);
         }

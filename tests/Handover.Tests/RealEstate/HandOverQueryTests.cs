@@ -12,6 +12,7 @@ using JALRATO.Services;
 using JALRATO.Services.UI;
 using JALRATO.SmartData;
 using Xunit;
+using static Handover.Tests.Filters;
 using APTM = JALRATO.BO.RE.APTM;
 using APTMInfoList = JALRATO.BO.RE.APTMInfoList;
 using Settings = JALRATO.BO.RE.Settings;
@@ -24,31 +25,10 @@ namespace Handover.Tests.RealEstate
     {
         private readonly string _s = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();
         private readonly Recorder _alerts = Recorder.Install();
-        private readonly UrlRecorder _urls = new UrlRecorder();
 
         public HandOverQueryTests()
         {
             JALRATO.Cache.ModuleRegister.CheckIn();
-            ServicesContainer.Register<IRunURLService>(_urls);
-        }
-
-        /// <summary>Keeps the commands the program runs by URL, as the app's URL service gets them.</summary>
-        private class UrlRecorder : IRunURLService
-        {
-            public List<CmdArg> Args { get; } = new List<CmdArg>();
-
-            Task IRunURLService.RunAsync(CmdArg pArg)
-            {
-                Args.Add(pArg);
-                return Task.CompletedTask;
-            }
-        }
-
-        private static Dictionary<string, string> F(params string[] pairs)
-        {
-            var dic = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            for (int i = 0; i < pairs.Length; i += 2) dic[pairs[i]] = pairs[i + 1];
-            return dic;
         }
 
         /// <summary>Runs a script of a screen the way the app's script runner does.</summary>
@@ -146,7 +126,7 @@ namespace Handover.Tests.RealEstate
 
             screen.UpdateSelectedLines(screen.ItemsSource);
             await RunScript(screen, "GenerateHandOvers");
-            var cmd = _urls.Args.Single();
+            var cmd = _alerts.Args.Single();
             Assert.Equal(("JALRATO.BO.RE.HOCHK", "TransferIn"), (cmd.ShortCut, cmd.Action));
             foreach (var ho in (List<HOCHK>)cmd._bo)          // as the page the hand-overs are transferred to saves them
             {
@@ -163,7 +143,7 @@ namespace Handover.Tests.RealEstate
 
             screen.UserSelectItem(rows[0]);           // a unit that has its hand-over already: not made again
             await RunScript(screen, "GenerateHandOvers");
-            Assert.Single(_urls.Args);
+            Assert.Single(_alerts.Args);
             Assert.Contains(_alerts.Messages, m => m.Contains("already created for the property U1" + _s));
         }
 
@@ -208,7 +188,7 @@ namespace Handover.Tests.RealEstate
                 Assert.Equal(("U1" + _s, "Buyer " + _s, "HO-0042"), (offline.PropertyId, offline.ClientName, offline.HandOverNo));
 
                 await HandOverStatus.ExecuteLoggingAsync("ApConfirmed", row);
-                Assert.Contains($"JALRATO.BO.CRM.CRMLOG?Unit=U1{_s}&Buyer=Buyer {_s}&Run={_s}", _urls.Args.Select(a => a.Url));
+                Assert.Contains($"JALRATO.BO.CRM.CRMLOG?Unit=U1{_s}&Buyer=Buyer {_s}&Run={_s}", _alerts.Args.Select(a => a.Url));
             }
             finally
             {

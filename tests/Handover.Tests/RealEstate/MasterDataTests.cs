@@ -10,6 +10,7 @@ using JALRATO.Cache;
 using JALRATO.Helper.Exceptions;
 using JALRATO.Interfaces;
 using Xunit;
+using static Handover.Tests.Filters;
 
 namespace Handover.Tests.RealEstate
 {
@@ -20,13 +21,6 @@ namespace Handover.Tests.RealEstate
         public MasterDataTests()
         {
             ModuleRegister.CheckIn();
-        }
-
-        private static Dictionary<string, string> F(params string[] pairs)
-        {
-            var dic = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            for (int i = 0; i < pairs.Length; i += 2) dic[pairs[i]] = pairs[i + 1];
-            return dic;
         }
 
         private static async Task<PRO> NewUnit(string pId, string pBlock, string pStatus, string pPropType = "")

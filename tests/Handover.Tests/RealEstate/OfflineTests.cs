@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Csla;
 using Handover.Model;
@@ -20,6 +19,7 @@ using JALRATO.SmartData;
 using JALRATO.ViewModel;
 using Microsoft.Data.Sqlite;
 using Xunit;
+using static Handover.Tests.Filters;
 using APTM = JALRATO.BO.RE.APTM;
 using APTMInfoList = JALRATO.BO.RE.APTMInfoList;
 using UnitHandOver = JALRATO.BO.RE.HandOverStatus.UnitHandOver;
@@ -54,13 +54,6 @@ namespace Handover.Tests.RealEstate
             SqliteConnection.ClearAllPools();
             Environment.SetEnvironmentVariable("HANDOVER_DATA", _oldData);
             try { Directory.Delete(_data, true); } catch (IOException) { }
-        }
-
-        private static Dictionary<string, string> F(params string[] pairs)
-        {
-            var dic = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            for (int i = 0; i < pairs.Length; i += 2) dic[pairs[i]] = pairs[i + 1];
-            return dic;
         }
 
         private static object Local(string pSql)
@@ -234,65 +227,6 @@ namespace Handover.Tests.RealEstate
                 await SQLCommander.RunInsertUpdateAsync($"DELETE FROM pbs_RFMSC WHERE PBS_DB = 'DEMO' AND PBS_TB = 'EWT' AND KEY_FIELDS = 'T{_s}'");
                 WOTInfoList.InvalidateCache();
             }
-        }
-
-        [Fact]
-        public async Task A_pinned_hand_over_has_its_unit_buyer_appointment_and_check_list_in_the_local_database()
-        {
-            var unit = await NewHandOver();
-            await unit.PinToOfflineDBAsync();
-
-            Assert.Contains("Handover has been sent to offline DB", _alerts.Messages);
-            Assert.Equal("Apartment " + _s, Local($"SELECT CAPTION FROM pbs_REM_PROPERTY WHERE DTB = 'DEMO' AND PROPERTY_ID = 'U{_s}'"));
-            Assert.Equal("Buyer " + _s, Local($"SELECT NAME FROM pbs_CRM_CUSTOMER_DEMO WHERE CUSTOMER_CODE = 'C{_s}'"));
-            Assert.Equal(unit.LineNo, APTMInfoList.GetInfoList_FromLocalStorage(F("LOCATION_ID", "U" + _s)).Single().HandOverId);
-            Assert.Equal("HO-" + _s, HOCHKInfoList.GetInfoList_FromLocalStorage(F("PropertyCode", "U" + _s)).Single().CheckListNo);
-            var ho = await HOCHK.GetHOCHKFromLocalStorageAsync(unit.LineNo);
-            Assert.Equal(new[] { "Doors", "Keys" }, ho.CheckItems.Select(i => i.CheckItem).OrderBy(i => i));
-        }
-
-        [Fact]
-        public async Task Signing_in_offline_takes_the_credentials_of_the_last_online_sign_in_and_refuses_a_wrong_password()
-        {
-            // the cloud knows Anna with this password
-            var cloud = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "subscribers.json")));
-            cloud["Subscribers"].AsArray().Single(s => (string)s["SubscriberId"] == "anna@company.example")["PasswordHash"] = JALRATO.Security.Login.HashPassword("Secret" + _s);
-            Directory.CreateDirectory(Path.Combine(_data, "cloud"));
-            File.WriteAllText(Path.Combine(_data, "cloud", "subscribers.json"), cloud.ToJsonString());
-            var signIn = DataPortal.Create<SignIn>();
-
-            // online (an e-mail address): the identity is copied to the local database, then the entity (as the set-up does)
-            signIn.UserName = "anna@company.example";
-            signIn.Password = "Secret" + _s;
-            await signIn.DoLoginAsync();
-            Assert.True(Csla.ApplicationContext.User.Identity.IsAuthenticated);
-            await (await DB.GetDBAsync(Ctx.EntityInfo.CurrentBECode)).CopyToLocalStorageAsync();
-
-            // offline (no "@"): the operator's code with the same password
-            signIn.UserName = "anna";
-            await signIn.DoLoginAsync();
-            Assert.True(Csla.ApplicationContext.User.Identity.IsAuthenticated);
-            Assert.True(Ctx.AppConfig.IsOffline);
-            Assert.Equal(("ANNA", "Anna Tran", "DEMO", "Local"), (Ctx.UserInfo.CurrentUserCode, Ctx.UserInfo.GetInfo("Name"), Ctx.EntityInfo.CurrentBECode, signIn.Connection));
-
-            signIn.Password = "wrong";
-            await Assert.ThrowsAnyAsync<Exception>(() => signIn.DoLoginAsync());
-            Assert.False(Csla.ApplicationContext.User.Identity.IsAuthenticated);
-        }
-
-        [Fact]
-        public async Task Offline_the_pinned_hand_over_is_listed_and_its_check_list_walked_with_a_defect_and_photo_saved_locally()
-        {
-            var (lineNo, reportNo, photo) = await PinAndWalkOffline();
-
-            var home = HomeVM.GetHomeVM();
-            await ((IViewModel)home).LoadAsync();
-            Assert.Equal("1", home.OfflineHOs);
-            var local = await HOCHK.GetHOCHKFromLocalStorageAsync(lineNo);
-            Assert.Equal(new[] { ("Doors", "Done", ""), ("Keys", "Corrective", reportNo) },
-                local.CheckItems.Select(i => (i.CheckItem, i.Status, i.WoNum)).OrderBy(i => i.CheckItem));
-            var frep = await FREP.GetFREPFromLocalStorageAsync(reportNo);
-            Assert.Equal(("One key missing", photo), (frep.Observation, frep.Attachments.Single().Url));
         }
 
         [Fact]

@@ -14,6 +14,7 @@ using JALRATO.Interfaces;
 using JALRATO.Services;
 using JALRATO.Services.UI;
 using Xunit;
+using static Handover.Tests.Filters;
 using Convert = JALRATO.Helper.Transform.Convert;
 
 namespace Handover.Tests.RealEstate
@@ -26,25 +27,6 @@ namespace Handover.Tests.RealEstate
         public WorkOrderTests()
         {
             JALRATO.Cache.ModuleRegister.CheckIn();
-        }
-
-        /// <summary>Keeps the commands the program runs by URL, as the app's URL service would get them.</summary>
-        private class UrlRecorder : IRunURLService
-        {
-            public List<CmdArg> Args { get; } = new List<CmdArg>();
-
-            Task IRunURLService.RunAsync(CmdArg pArg)
-            {
-                Args.Add(pArg);
-                return Task.CompletedTask;
-            }
-        }
-
-        private static Dictionary<string, string> F(params string[] pairs)
-        {
-            var dic = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            for (int i = 0; i < pairs.Length; i += 2) dic[pairs[i]] = pairs[i + 1];
-            return dic;
         }
 
         private static string Photo(string pName)
@@ -94,8 +76,7 @@ namespace Handover.Tests.RealEstate
             link.Merge("WoNum", "[ReportNo]", true);
             cmd.MySubCmdArgs.Add(link);
 
-            var urls = new UrlRecorder();
-            ServicesContainer.Register<IRunURLService>(urls);
+            var urls = Recorder.Install();
             await ((IRunable)Activator.CreateInstance(cmd.ShortCut.GetClassType())).RunAsync(cmd);
 
             var page = urls.Args.Single();
