@@ -8,8 +8,8 @@ namespace JALRATO
 {
     /// <summary>
     /// Business objects by class name: the class's own static factory methods (<c>ExistsAsync</c>, <c>Get{X}Async</c>,
-    /// <c>New{X}Async</c>, <c>{X}InfoList.GetInfoListAsync</c>) are called, their parameters filled from a dictionary by name
-    /// ("pCode" takes the value of "Code").
+    /// <c>New{X}Async</c>, <c>{X}InfoList.GetInfoListAsync</c>, else the list's <c>GetInfoList</c> or other static method giving it) are called,
+    /// their parameters filled from a dictionary by name ("pCode" takes the value of "Code"; a dictionary parameter takes the dictionary).
     /// </summary>
     public static class BOFactory
     {
@@ -30,6 +30,7 @@ namespace JALRATO
             {
                 var key = pValues.Keys.FirstOrDefault(k => k.Equals(ParameterKey(p.Name), StringComparison.OrdinalIgnoreCase));
                 if (key != null) return pValues[key];
+                if (p.ParameterType.IsInstanceOfType(pValues)) return pValues;
                 return p.HasDefaultValue ? p.DefaultValue : (p.ParameterType == typeof(string) ? string.Empty : null);
             }).ToArray();
         }
@@ -51,9 +52,11 @@ namespace JALRATO
         public static async Task<object> CreateBOIfNotExistsAsync(string pClassName, Dictionary<string, string> pValues)
         {
             var type = GetClassType(pClassName) ?? throw new TypeLoadException(pClassName);
-            var exists = (bool)await CallAsync(type, "ExistsAsync", pValues);
-            var bo = await CallAsync(type, (exists ? "Get" : "New") + type.Name + "Async", pValues);
-            var keys = type.GetMethod("ExistsAsync").GetParameters().Select(p => ParameterKey(p.Name)).ToList();
+            var exists = type.GetMethod("ExistsAsync");
+            // an object without ExistsAsync is the one of its entity (settings): its static getter gives it
+            var bo = exists == null ? type.GetMethod("Get" + type.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)
+                : await CallAsync(type, ((bool)await CallAsync(type, "ExistsAsync", pValues) ? "Get" : "New") + type.Name + "Async", pValues);
+            var keys = exists?.GetParameters().Select(p => ParameterKey(p.Name)).ToList() ?? new List<string>();
             foreach (var value in pValues.Where(v => !keys.Contains(v.Key, StringComparer.OrdinalIgnoreCase)))
             {
                 var property = type.GetProperty(value.Key, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
@@ -104,8 +107,10 @@ namespace JALRATO
 
         private static async Task<object> CallListAsync(Type pListType, Dictionary<string, string> pFilters)
         {
-            var method = pListType.GetMethod("GetInfoListAsync", new[] { typeof(Dictionary<string, string>) });
-            var task = (Task)method.Invoke(null, new object[] { pFilters });
+            var method = pListType.GetMethod("GetInfoListAsync", new[] { typeof(Dictionary<string, string>) })
+                ?? pListType.GetMethods(BindingFlags.Public | BindingFlags.Static).Where(m => m.ReturnType == pListType).OrderBy(m => m.Name != "GetInfoList").First();
+            var result = method.Invoke(null, Arguments(method, pFilters));
+            if (!(result is Task task)) return result;
             await task;
             return task.GetType().GetProperty("Result").GetValue(task);
         }

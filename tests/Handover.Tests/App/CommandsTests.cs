@@ -120,6 +120,44 @@ namespace Handover.Tests.App
         }
 
         [Fact]
+        public void The_lists_of_the_business_objects_open_with_the_rows_entered_by_url_and_a_visit_keeps_its_duration()
+        {
+            // the list's URL, the values of a row ({0} its code) and what the list shows of it
+            var lists = new[]
+            {
+                ("JALRATO.BO.RE.PRJ", "ProjectCode={0}&Name=Project {0}", "Project {0}"),
+                ("JALRATO.BO.RE.PropType", "Code={0}&Description=Type {0}", "Type {0}"),
+                ("JALRATO.BO.RE.HOStatus", "Code={0}&Description=Status {0}", "Status {0}"),
+                ("JALRATO.BO.RE.HandOverPerson", "Code={0}&Name=Person {0}", "Person {0}"),
+                ("JALRATO.BO.CRM.CustomerGroup", "Code={0}&Name=Group {0}", "Group {0}"),
+                ("JALRATO.BO.CRM.VisitType", "Code={0}&Descriptn=Visit {0}", "Visit {0}"),
+                ("JALRATO.BO.CRM.NewsCategory", "Code={0}&Name=News {0}", "News {0}"),
+                ("JALRATO.BO.RE.RENTCTR", "ContractId={0}&ClientId=Client {0}&ContrDate=T&StartDate=T&FeeDate=T&EndDate=31/12/2030", "Client {0}"),
+                ("JALRATO.BO.RE.PEV", "EventType={0}&EventDate=T&Descriptn=Keys", "Event {0}"),
+                ("JALRATO.BO.LOOKUP?Category=L" + _s, "LookupCategory=L" + _s + "&Code={0}&Descriptn=Lookup {0}", "Lookup {0}"),
+                ("JALRATO.BO.CRM.APTM", "ApDate=T&FromTime=09:00&ToTime=10:00&CustomerId=C1&VisitType={0}", ". {0}"),
+                ("JALRATO.BO.CRM.VBKG", "RegDate=T&Name=Visitor&VisitType={0}&EstVisitTime=0:30", ". {0} 0:30"),
+            };
+            var lines = new List<string> { "type \"Enter User Name\" anna@company.example", "type \"Enter Your Password\" Anna#2024", "tap SignIn", "tap SystemSetup", "tap Commands" };
+            foreach (var (url, values, _) in lists)
+            {
+                foreach (var code in new[] { "A" + _s, "B" + _s })
+                    lines.AddRange(new[] { $"type CmdEditor {url.Split('?')[0]}?{string.Format(values, code)}&$Action=Update", "tap Run" });
+                lines.AddRange(new[] { "type CmdEditor " + url, "tap Run", "back" });
+            }
+            var shown = AppHostTests.Run(new System.IO.StringReader(string.Join("\n", lines) + "\nquit\n"),
+                new global::Handover.Host.TextHost(() => new global::Handover.App()) { SettleTime = TimeSpan.FromMilliseconds(200), MaxItems = 100000 });
+
+            foreach (var (url, _, row) in lists)
+            {
+                var list = shown.Substring(shown.IndexOf("> type CmdEditor " + url + "\n", StringComparison.Ordinal));
+                list = list.Substring(0, list.IndexOf("> back", StringComparison.Ordinal));
+                Assert.Contains(string.Format(row, "A" + _s), list);
+                Assert.Contains(string.Format(row, "B" + _s), list);
+            }
+        }
+
+        [Fact]
         public async Task The_command_page_lists_the_formula_functions_and_opens_the_help_of_the_one_picked()
         {
             StartApp();

@@ -287,7 +287,7 @@ public class VBKGInfo : ReadOnlyBase<VBKGInfo> , JALRATO.Interfaces.IDocLink, JA
     LoadPropertyConvert<SmartInt32, int>(AppointmentNoProperty, dr.GetInt32("APPOINTMENT_NO")); 
     LoadProperty(VisitTypeProperty, dr.GetString("VISIT_TYPE").TrimEnd()
     ); 
-    EstVisitTime = dr.GetInt32("EST_VISIT_TIME").ToString();
+    LoadPropertyConvert<SmartDuration, decimal>(EstVisitTimeProperty, dr.GetDecimal("EST_VISIT_TIME"));
     LoadProperty(DescriptionProperty, dr.GetString("DESCRIPTION").TrimEnd()
     ); 
     LoadProperty(DaysOfWeekProperty, dr.GetString("DAYS_OF_WEEK").TrimEnd()

@@ -31,7 +31,7 @@ public class VBKGInfoList : ReadOnlyListBase<VBKGInfoList, VBKGInfo>
 	/// A parameterless constructor is required by the MobileFormatter.
 	/// </summary>
 	[Serializable()]
-	private class QueryCriteria : CriteriaBase<QueryCriteria>
+	private class QueryCriteria : CORE.CRB<QueryCriteria>
 	{
     public static readonly PropertyInfo<string> SqlTextProperty = RegisterProperty<string>(c => c.SqlText);
     public string SqlText
@@ -147,7 +147,7 @@ public class VBKGInfoList : ReadOnlyListBase<VBKGInfoList, VBKGInfo>
         using (var cn = cm.CreateSQLCommand(CommandType.Text))
         {
           cn.CommandType = CommandType.Text;
-          cn.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? ("SELECT * FROM pbs_CRM_VISIT_BOOKING_" + _DTB + " -- WHERE '") : criteria.SqlText;
+          cn.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? ("SELECT * FROM pbs_CRM_VISIT_BOOKING_" + criteria.DB + " -- WHERE '") : criteria.SqlText;
 
           using (var dr = new SafeDataReader(cn.ExecuteReader()))
           {

@@ -629,7 +629,7 @@ public static readonly PropertyInfo<int> LineNoProperty = RegisterProperty<int>(
                 LoadProperty(EmailProperty, dr.GetString("EMAIL").TrimEnd());
                 AppointmentNo = dr.GetInt32("APPOINTMENT_NO").ToString();
                 LoadProperty(VisitTypeProperty, dr.GetString("VISIT_TYPE").TrimEnd());
-                EstVisitTime = dr.GetInt32("EST_VISIT_TIME").ToString();
+                LoadPropertyConvert<SmartDuration, decimal>(EstVisitTimeProperty, dr.GetDecimal("EST_VISIT_TIME"));
                 LoadProperty(DescriptionProperty, dr.GetString("DESCRIPTION").TrimEnd());
                 LoadProperty(DaysOfWeekProperty, dr.GetString("DAYS_OF_WEEK").TrimEnd());
                 LoadProperty(DayPeriodsProperty, dr.GetString("DAY_PERIODS").TrimEnd());
@@ -677,7 +677,7 @@ public static readonly PropertyInfo<int> LineNoProperty = RegisterProperty<int>(
             cm.Parameters.AddWithValue("@EMAIL", ReadProperty(EmailProperty));
             cm.Parameters.AddWithValue("@APPOINTMENT_NO", ReadProperty(AppointmentNoProperty));
             cm.Parameters.AddWithValue("@VISIT_TYPE", ReadProperty(VisitTypeProperty));
-            cm.Parameters.AddWithValue("@EST_VISIT_TIME", ReadPropertyConvert<SmartDuration, int>(EstVisitTimeProperty));
+            cm.Parameters.AddWithValue("@EST_VISIT_TIME", ReadPropertyConvert<SmartDuration, decimal>(EstVisitTimeProperty));
             cm.Parameters.AddWithValue("@DESCRIPTION", ReadProperty(DescriptionProperty));
             cm.Parameters.AddWithValue("@DAYS_OF_WEEK", ReadProperty(DaysOfWeekProperty));
             cm.Parameters.AddWithValue("@DAY_PERIODS", ReadProperty(DayPeriodsProperty));

@@ -203,7 +203,7 @@ namespace JALRATO.BO.CRM
           using (var cmd = ctx.CreateSQLCommand(System.Data.CommandType.Text))
           {
             cmd.CommandType = System.Data.CommandType.Text;
-            cmd.CommandText = String.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_APPOINTMENT_" + APTMInfoList._DTB : criteria.SqlText;
+            cmd.CommandText = String.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_APPOINTMENT_" + criteria.DB : criteria.SqlText;
             using (SafeDataReader dr = new SafeDataReader(cmd.ExecuteReader()))
             {
               while (dr.Read())
