@@ -15,8 +15,9 @@ namespace JALRATO.Services
     /// <summary>
     /// The app's formulas (behind <see cref="FormulaService"/>): arithmetic, comparisons and the functions of
     /// <see cref="GetLanletecSupportedFunctionsInfoList"/>, such as <c>SLookup('JALRATO.BO.PS.SystemSettings','KeepCaches','')</c> or
-    /// <c>IIF(2 &gt; 1, 'yes', 'no')</c>. "[Field]" tags are filled from the context object, and a formula that is only a property
-    /// name gives the context's property. A formula that cannot be evaluated gives "#ERR: " and the reason.
+    /// <c>IIF(2 &gt; 1, 'yes', 'no')</c>, with or without a leading "=". "[Field]" tags are filled from the context object (a text
+    /// field quoted), and a formula that is only a property name gives the context's property. A formula that cannot be evaluated
+    /// gives "#ERR: " and the reason.
     /// </summary>
     public class FormulaServiceImp : IFormulaService
     {
@@ -56,7 +57,7 @@ namespace JALRATO.Services
 
         object IFormulaService.Evaluate(string pFormula, object pContext)
         {
-            var formula = (pFormula ?? string.Empty).Trim();
+            var formula = (pFormula ?? string.Empty).Trim().TrimStart('=').Trim();
             if (formula.Length == 0) return null;
             try
             {
@@ -67,7 +68,8 @@ namespace JALRATO.Services
                         var property = pContext.GetType().GetProperty(formula, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
                         if (property != null) return property.GetValue(pContext);
                     }
-                    formula = formula.DecorateWithDictionary(JALRATO.Helper.Transform.Convert.Obj2Dictionary(pContext));
+                    var texts = pContext.GetType().GetProperties().Where(p => p.PropertyType == typeof(string)).Select(p => p.Name).ToList();
+                    formula = formula.DecorateWithDictionary(JALRATO.Helper.Transform.Convert.Obj2Dictionary(pContext).ToDictionary(v => v.Key, v => texts.Contains(v.Key) ? Quote(v.Value) : v.Value));
                 }
 
                 var whole = SLookupCall.Match(formula);

@@ -272,5 +272,29 @@ namespace Handover.Tests.App
             Assert.Contains($"[entrycell Name] Name: Buyer {_s}", buyer);
             Assert.Contains($"[entrycell Email] Email: buyer{_s}@mail.example", buyer);
         }
+
+        [Fact]
+        public async Task The_settings_saved_by_url_on_the_command_page_set_the_apartment_list_s_dates_and_unit_caption()
+        {
+            await NewBuyer();
+            await NewUnit("U1");                                       // its appointment is in two days
+            const string save = "type CmdEditor JALRATO.BO.RE.Settings?{0}&$Action=Update";
+            try
+            {
+                var shown = Run("tap SystemSetup", "tap Commands", string.Format(save, "HandOverDatesCriteria=+1"), "tap Run", "back", "tap InternalCheck", "back",
+                    "tap SystemSetup", "tap Commands", string.Format(save, "HandOverDatesCriteria=+3&HandoverUnitCaption==[Caption] + ' (' + [PropertyId] + ')'"), "tap Run", "back",
+                    "tap InternalCheck", "quit");
+                var lists = shown.Split("> tap InternalCheck");
+                Assert.DoesNotContain($"Apartment U1{_s}", lists[1]);
+                Assert.Contains($"Apartment U1{_s} (U1{_s}) | Status: S2.", lists[2]);
+            }
+            finally
+            {
+                var settings = Settings.GetSettings();                 // the other tests' list: the next 30 days, the units' own captions
+                settings.HandOverDatesCriteria = "+30";
+                settings.HandoverUnitCaption = "";
+                if (settings.IsDirty) await settings.SaveBOAsync();
+            }
+        }
     }
 }
