@@ -100,16 +100,12 @@ namespace Xamarin.Forms
         bool _contextExplicit;
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event PropertyChangingEventHandler PropertyChanging;
-        public event EventHandler BindingContextChanged;
 
         public object BindingContext
         {
             get => _bindingContext;
             set { _contextExplicit = true; ApplyBindingContext(value); }
         }
-
-        internal bool HasExplicitBindingContext => _contextExplicit;
 
         /// <summary>Gives <paramref name="bindable"/> its parent's binding context unless it has its own.</summary>
         public static void SetInheritedBindingContext(BindableObject bindable, object value)
@@ -120,7 +116,6 @@ namespace Xamarin.Forms
         void ApplyBindingContext(object value)
         {
             if (ReferenceEquals(_bindingContext, value)) return;
-            OnPropertyChanging(nameof(BindingContext));
             _bindingContext = value;
             foreach (var slot in _slots.Values.ToList())
                 if (slot.Binding != null && slot.Binding.UsesBindingContext) slot.Binding.Apply();
@@ -128,13 +123,10 @@ namespace Xamarin.Forms
             OnPropertyChanged(nameof(BindingContext));
         }
 
-        protected virtual void OnBindingContextChanged() => BindingContextChanged?.Invoke(this, EventArgs.Empty);
+        protected virtual void OnBindingContextChanged() { }
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
             => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null)
-            => PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
 
         Slot GetSlot(BindableProperty p, bool create)
         {
@@ -155,12 +147,6 @@ namespace Xamarin.Forms
                 return s.Value;
             }
             return property.DefaultValue;
-        }
-
-        public bool IsSet(BindableProperty property)
-        {
-            var s = GetSlot(property, false);
-            return s != null && s.IsSet && !s.FromStyle;
         }
 
         /// <summary>Sets a local value. Like Xamarin.Forms, this drops a OneWay binding and a dynamic resource on the property.</summary>
@@ -208,11 +194,7 @@ namespace Xamarin.Forms
             var old = GetValue(property);
             var s = GetSlot(property, true);
             bool same = Equals(old, value);
-            if (!same)
-            {
-                property.PropertyChanging?.Invoke(this, old, value);
-                OnPropertyChanging(property.PropertyName);
-            }
+            if (!same) property.PropertyChanging?.Invoke(this, old, value);
             s.Value = value; s.IsSet = true; s.FromStyle = fromStyle;
             if (!same)
             {
@@ -220,20 +202,6 @@ namespace Xamarin.Forms
                 OnPropertyChanged(property.PropertyName);
             }
             if (!fromBinding && s.Binding != null) s.Binding.ApplyToSource();
-        }
-
-        public void ClearValue(BindableProperty property)
-        {
-            var s = GetSlot(property, false);
-            if (s == null || !s.IsSet) return;
-            var old = s.Value;
-            s.IsSet = false; s.Value = null; s.DynamicKey = null;
-            var now = GetValue(property);
-            if (!Equals(old, now))
-            {
-                property.PropertyChanged?.Invoke(this, old, now);
-                OnPropertyChanged(property.PropertyName);
-            }
         }
 
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
@@ -246,15 +214,6 @@ namespace Xamarin.Forms
             s.Binding = new BindingExpression(this, targetProperty, (Binding)binding);
             s.Binding.Apply();
         }
-
-        public void RemoveBinding(BindableProperty property)
-        {
-            var s = GetSlot(property, false);
-            if (s?.Binding == null) return;
-            s.Binding.Unapply(); s.Binding = null;
-        }
-
-        internal BindingBase GetBinding(BindableProperty property) => GetSlot(property, false)?.Binding?.Binding;
 
         // ---- dynamic resources ----
         internal void SetDynamicResourceKey(BindableProperty property, string key, bool fromStyle)
@@ -283,17 +242,6 @@ namespace Xamarin.Forms
             foreach (var kv in _slots.ToList())
                 if (kv.Value.DynamicKey != null) RefreshDynamicResource(kv.Key, kv.Value, kv.Value.FromStyle);
         }
-
-        internal bool HasDynamicResources => _slots.Values.Any(s => s.DynamicKey != null);
-
-        internal IEnumerable<BindableProperty> SetProperties => _slots.Where(kv => kv.Value.IsSet).Select(kv => kv.Key);
-    }
-
-    public static class BindableObjectExtensions
-    {
-        public static void SetBinding(this BindableObject self, BindableProperty targetProperty, string path,
-            BindingMode mode = BindingMode.Default, IValueConverter converter = null, string stringFormat = null)
-            => self.SetBinding(targetProperty, new Binding(path, mode, converter, null, stringFormat));
     }
 
     public abstract class BindingBase

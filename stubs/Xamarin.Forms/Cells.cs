@@ -1,7 +1,7 @@
 // Stand-in for Xamarin.Forms DataTemplate / DataTemplateSelector, ListView and its cells (ViewCell, TextCell,
-// ImageCell, EntryCell, SwitchCell) and TableView (TableRoot, TableSection), written from how the Handover app
+// EntryCell, SwitchCell) and TableView (TableRoot, TableSection), written from how the Handover app
 // uses them. A ListView makes one cell per item from its ItemTemplate (with the item as BindingContext) when the
-// host asks for its rows; a tap selects the item and raises ItemSelected / ItemTapped.
+// host asks for its rows; a tap selects the item and raises ItemTapped.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,27 +15,15 @@ namespace Xamarin.Forms
     public class DataTemplate
     {
         public DataTemplate() { }
-        public DataTemplate(Type type) { LoadTemplate = () => Activator.CreateInstance(type); }
         public DataTemplate(Func<object> loadTemplate) { LoadTemplate = loadTemplate ?? throw new ArgumentNullException(nameof(loadTemplate)); }
 
         public Func<object> LoadTemplate { get; set; }
-        public IDictionary<BindableProperty, BindingBase> Bindings { get; } = new Dictionary<BindableProperty, BindingBase>();
-        public IDictionary<BindableProperty, object> Values { get; } = new Dictionary<BindableProperty, object>();
-
-        public void SetBinding(BindableProperty property, BindingBase binding) { Values.Remove(property); Bindings[property] = binding; }
-        public void SetValue(BindableProperty property, object value) { Bindings.Remove(property); Values[property] = value; }
 
         public object CreateContent()
         {
             if (LoadTemplate == null) throw new InvalidOperationException("LoadTemplate should not be null");
             if (this is DataTemplateSelector) throw new InvalidOperationException("Cannot call CreateContent directly on a DataTemplateSelector");
-            var item = LoadTemplate();
-            if (item is BindableObject b)
-            {
-                foreach (var kv in Values) b.SetValue(kv.Key, kv.Value);
-                foreach (var kv in Bindings) b.SetBinding(kv.Key, kv.Value);
-            }
-            return item;
+            return LoadTemplate();
         }
     }
 
@@ -56,18 +44,10 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(Cell), true);
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
         public double Height { get; set; } = -1;
-        public bool HasContextActions => false;
         public event EventHandler Tapped;
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
         protected virtual void OnTapped() => Tapped?.Invoke(this, EventArgs.Empty);
-        protected virtual void OnAppearing() => Appearing?.Invoke(this, EventArgs.Empty);
-        protected virtual void OnDisappearing() => Disappearing?.Invoke(this, EventArgs.Empty);
         /// <summary>The user tapped the cell.</summary>
         public void SendTapped() { if (IsEnabled) OnTapped(); }
-        public void SendAppearing() => OnAppearing();
-        public void SendDisappearing() => OnDisappearing();
-        public void ForceUpdateSize() { }
     }
 
     [ContentProperty("View")]
@@ -94,13 +74,11 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TextCell), null);
         public static readonly BindableProperty DetailProperty = BindableProperty.Create(nameof(Detail), typeof(string), typeof(TextCell), null);
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(TextCell), Color.Default);
-        public static readonly BindableProperty DetailColorProperty = BindableProperty.Create(nameof(DetailColor), typeof(Color), typeof(TextCell), Color.Default);
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TextCell), null);
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TextCell), null);
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public string Detail { get => (string)GetValue(DetailProperty); set => SetValue(DetailProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-        public Color DetailColor { get => (Color)GetValue(DetailColorProperty); set => SetValue(DetailColorProperty, value); }
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         protected override void OnTapped()
@@ -110,43 +88,28 @@ namespace Xamarin.Forms
         }
     }
 
-    public class ImageCell : TextCell
-    {
-        public static readonly BindableProperty ImageSourceProperty = BindableProperty.Create(nameof(ImageSource), typeof(ImageSource), typeof(ImageCell), null);
-        public ImageSource ImageSource { get => (ImageSource)GetValue(ImageSourceProperty); set => SetValue(ImageSourceProperty, value); }
-    }
-
     public class EntryCell : Cell
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(EntryCell), null, BindingMode.TwoWay);
         public static readonly BindableProperty LabelProperty = BindableProperty.Create(nameof(Label), typeof(string), typeof(EntryCell), null);
         public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(EntryCell), null);
-        public static readonly BindableProperty LabelColorProperty = BindableProperty.Create(nameof(LabelColor), typeof(Color), typeof(EntryCell), Color.Default);
         public static readonly BindableProperty KeyboardProperty = BindableProperty.Create(nameof(Keyboard), typeof(Keyboard), typeof(EntryCell), Keyboard.Default);
         public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(EntryCell), TextAlignment.Start);
         public static readonly BindableProperty VerticalTextAlignmentProperty = BindableProperty.Create(nameof(VerticalTextAlignment), typeof(TextAlignment), typeof(EntryCell), TextAlignment.Center);
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public string Label { get => (string)GetValue(LabelProperty); set => SetValue(LabelProperty, value); }
         public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
-        public Color LabelColor { get => (Color)GetValue(LabelColorProperty); set => SetValue(LabelColorProperty, value); }
         public Keyboard Keyboard { get => (Keyboard)GetValue(KeyboardProperty); set => SetValue(KeyboardProperty, value); }
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
         public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
-        public TextAlignment XAlign { get => HorizontalTextAlignment; set => HorizontalTextAlignment = value; }
-        public event EventHandler Completed;
-        public void SendCompleted() => Completed?.Invoke(this, EventArgs.Empty);
     }
 
     public class SwitchCell : Cell
     {
-        public static readonly BindableProperty OnProperty = BindableProperty.Create(nameof(On), typeof(bool), typeof(SwitchCell), false, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((SwitchCell)b).OnChanged?.Invoke(b, new ToggledEventArgs((bool)n)));
+        public static readonly BindableProperty OnProperty = BindableProperty.Create(nameof(On), typeof(bool), typeof(SwitchCell), false, BindingMode.TwoWay);
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(SwitchCell), null);
-        public static readonly BindableProperty OnColorProperty = BindableProperty.Create(nameof(OnColor), typeof(Color), typeof(SwitchCell), Color.Default);
         public bool On { get => (bool)GetValue(OnProperty); set => SetValue(OnProperty, value); }
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-        public Color OnColor { get => (Color)GetValue(OnColorProperty); set => SetValue(OnColorProperty, value); }
-        public event EventHandler<ToggledEventArgs> OnChanged;
     }
 
     // ---- table view ----
@@ -213,38 +176,16 @@ namespace Xamarin.Forms
             set { if (ReferenceEquals(_root, value)) return; RemoveLogicalChild(_root); _root = value; AddLogicalChild(value); OnPropertyChanged(); }
         }
         public TableIntent Intent { get; set; } = TableIntent.Data;
-        public bool HasUnevenRows { get; set; }
-        public int RowHeight { get; set; } = -1;
         public override IEnumerable<Element> LogicalChildren => _root == null ? base.LogicalChildren : base.LogicalChildren.Concat(new Element[] { _root });
     }
 
     // ---- list view ----
     public enum ListViewSelectionMode { None, Single }
-    public enum ListViewCachingStrategy { RetainElement = 0, RecycleElement = 1, RecycleElementAndDataTemplate = 3 }
-    public enum SeparatorVisibility { Default, None }
 
     public class ItemTappedEventArgs : EventArgs
     {
-        public ItemTappedEventArgs(object group, object item, int itemIndex) { Group = group; Item = item; ItemIndex = itemIndex; }
-        public ItemTappedEventArgs(object group, object item) : this(group, item, -1) { }
-        public object Group { get; }
+        public ItemTappedEventArgs(object item) { Item = item; }
         public object Item { get; }
-        public int ItemIndex { get; }
-    }
-
-    public class SelectedItemChangedEventArgs : EventArgs
-    {
-        public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex) { SelectedItem = selectedItem; SelectedItemIndex = selectedItemIndex; }
-        public SelectedItemChangedEventArgs(object selectedItem) : this(selectedItem, -1) { }
-        public object SelectedItem { get; }
-        public int SelectedItemIndex { get; }
-    }
-
-    public class ItemVisibilityEventArgs : EventArgs
-    {
-        public ItemVisibilityEventArgs(object item, int itemIndex) { Item = item; ItemIndex = itemIndex; }
-        public object Item { get; }
-        public int ItemIndex { get; }
     }
 
     public class ListView : View, IHostItemsView
@@ -253,60 +194,17 @@ namespace Xamarin.Forms
             propertyChanged: (b, o, n) => ((ListView)b).OnItemsSourceChanged((IEnumerable)o, (IEnumerable)n));
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ListView), null,
             propertyChanged: (b, o, n) => ((ListView)b).ResetCells());
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
-            propertyChanged: (b, o, n) => ((ListView)b).OnSelectedItemChanged(n));
+        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource);
         public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(ListViewSelectionMode), typeof(ListView), ListViewSelectionMode.Single);
-        public static readonly BindableProperty IsRefreshingProperty = BindableProperty.Create(nameof(IsRefreshing), typeof(bool), typeof(ListView), false, BindingMode.TwoWay);
-        public static readonly BindableProperty RefreshCommandProperty = BindableProperty.Create(nameof(RefreshCommand), typeof(ICommand), typeof(ListView), null);
-        public static readonly BindableProperty IsPullToRefreshEnabledProperty = BindableProperty.Create(nameof(IsPullToRefreshEnabled), typeof(bool), typeof(ListView), false);
-        public static readonly BindableProperty HasUnevenRowsProperty = BindableProperty.Create(nameof(HasUnevenRows), typeof(bool), typeof(ListView), false);
-        public static readonly BindableProperty RowHeightProperty = BindableProperty.Create(nameof(RowHeight), typeof(int), typeof(ListView), -1);
-        public static readonly BindableProperty IsGroupingEnabledProperty = BindableProperty.Create(nameof(IsGroupingEnabled), typeof(bool), typeof(ListView), false);
-        public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(object), typeof(ListView), null);
-        public static readonly BindableProperty FooterProperty = BindableProperty.Create(nameof(Footer), typeof(object), typeof(ListView), null);
-        public static readonly BindableProperty SeparatorVisibilityProperty = BindableProperty.Create(nameof(SeparatorVisibility), typeof(SeparatorVisibility), typeof(ListView), SeparatorVisibility.Default);
-        public static readonly BindableProperty SeparatorColorProperty = BindableProperty.Create(nameof(SeparatorColor), typeof(Color), typeof(ListView), Color.Default);
 
         readonly Dictionary<object, Cell> _cells = new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance);
 
-        public ListView() { }
-        public ListView(ListViewCachingStrategy strategy) { CachingStrategy = strategy; }
-
-        public ListViewCachingStrategy CachingStrategy { get; }
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public ListViewSelectionMode SelectionMode { get => (ListViewSelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
-        public bool IsRefreshing { get => (bool)GetValue(IsRefreshingProperty); set => SetValue(IsRefreshingProperty, value); }
-        public ICommand RefreshCommand { get => (ICommand)GetValue(RefreshCommandProperty); set => SetValue(RefreshCommandProperty, value); }
-        public bool IsPullToRefreshEnabled { get => (bool)GetValue(IsPullToRefreshEnabledProperty); set => SetValue(IsPullToRefreshEnabledProperty, value); }
-        public bool HasUnevenRows { get => (bool)GetValue(HasUnevenRowsProperty); set => SetValue(HasUnevenRowsProperty, value); }
-        public int RowHeight { get => (int)GetValue(RowHeightProperty); set => SetValue(RowHeightProperty, value); }
-        public bool IsGroupingEnabled { get => (bool)GetValue(IsGroupingEnabledProperty); set => SetValue(IsGroupingEnabledProperty, value); }
-        public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
-        public object Footer { get => GetValue(FooterProperty); set => SetValue(FooterProperty, value); }
-        public SeparatorVisibility SeparatorVisibility { get => (SeparatorVisibility)GetValue(SeparatorVisibilityProperty); set => SetValue(SeparatorVisibilityProperty, value); }
-        public Color SeparatorColor { get => (Color)GetValue(SeparatorColorProperty); set => SetValue(SeparatorColorProperty, value); }
-        public BindingBase GroupDisplayBinding { get; set; }
-        public BindingBase GroupShortNameBinding { get; set; }
-        public DataTemplate GroupHeaderTemplate { get; set; }
-        public Color RefreshControlColor { get; set; }
 
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
-        public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
-        public event EventHandler Refreshing;
-        public event EventHandler<ItemVisibilityEventArgs> ItemAppearing;
-        public event EventHandler<ItemVisibilityEventArgs> ItemDisappearing;
-
-        public void BeginRefresh()
-        {
-            IsRefreshing = true;
-            Refreshing?.Invoke(this, EventArgs.Empty);
-            if (RefreshCommand != null && RefreshCommand.CanExecute(null)) RefreshCommand.Execute(null);
-        }
-        public void EndRefresh() => IsRefreshing = false;
-        public void ScrollTo(object item, ScrollToPosition position, bool animated) { }
-        public void ScrollTo(object item, object group, ScrollToPosition position, bool animated) { }
 
         void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
         {
@@ -329,26 +227,10 @@ namespace Xamarin.Forms
             _cells.Clear();
         }
 
-        void OnSelectedItemChanged(object item)
-        {
-            ItemSelected?.Invoke(this, new SelectedItemChangedEventArgs(item, IndexOf(item)));
-        }
-
-        int IndexOf(object item)
-        {
-            int i = 0;
-            if (ItemsSource != null) foreach (var o in Items()) { if (Equals(o, item)) return i; i++; }
-            return -1;
-        }
-
         IEnumerable<object> Items()
         {
             if (ItemsSource == null) yield break;
-            foreach (var o in ItemsSource)
-            {
-                if (IsGroupingEnabled && o is IEnumerable g && !(o is string)) { foreach (var x in g) yield return x; }
-                else yield return o;
-            }
+            foreach (var o in ItemsSource) yield return o;
         }
 
         /// <summary>The cell shown for <paramref name="item"/> (made from ItemTemplate on first use, then kept).</summary>
@@ -367,16 +249,13 @@ namespace Xamarin.Forms
 
         public override IEnumerable<Element> LogicalChildren => base.LogicalChildren.Concat(_cells.Values);
 
-        /// <summary>A tap on the row of <paramref name="item"/>: selects it (ItemSelected), taps the cell, raises ItemTapped.</summary>
+        /// <summary>A tap on the row of <paramref name="item"/>: selects it, taps the cell, raises ItemTapped.</summary>
         public void NotifyRowTapped(object item)
         {
             var cell = GetCell(item);
             if (SelectionMode != ListViewSelectionMode.None) SelectedItem = item;
             cell?.SendTapped();
-            object group = null;
-            if (IsGroupingEnabled && ItemsSource != null)
-                foreach (var g in ItemsSource) if (g is IEnumerable e && e.Cast<object>().Contains(item)) { group = g; break; }
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(group, item, IndexOf(item)));
+            ItemTapped?.Invoke(this, new ItemTappedEventArgs(item));
         }
 
         IEnumerable<object> IHostItemsView.HostItems => Items().ToList();

@@ -10,12 +10,6 @@ using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
-    public class ElementEventArgs : EventArgs
-    {
-        public ElementEventArgs(Element element) { Element = element; }
-        public Element Element { get; }
-    }
-
     /// <summary>Names given with x:Name in one XAML document (or one template instance).</summary>
     public sealed class NameScope
     {
@@ -28,7 +22,6 @@ namespace Xamarin.Forms
         }
         public object FindByName(string name)
             => _names.TryGetValue(name, out var o) ? o : Parent?.FindByName(name);
-        internal bool TryFindLocal(string name, out object o) => _names.TryGetValue(name, out o);
     }
 
     public abstract class Element : BindableObject
@@ -48,26 +41,18 @@ namespace Xamarin.Forms
 
         internal NameScope NameScope { get; set; }
 
-        public event EventHandler<ElementEventArgs> ChildAdded;
-        public event EventHandler<ElementEventArgs> ChildRemoved;
-
         public Element Parent
         {
             get => _parent;
             set
             {
                 if (ReferenceEquals(_parent, value)) return;
-                OnParentSetting();
                 _parent = value;
                 SetInheritedBindingContext(this, value?.BindingContext);
-                OnParentSet();
                 OnPropertyChanged(nameof(Parent));
                 if (value != null) ResourceLookup.RefreshSubtree(this);
             }
         }
-
-        protected virtual void OnParentSetting() { }
-        protected virtual void OnParentSet() { }
 
         /// <summary>The logical children (layout children, content, cells, pages of a navigation stack...).</summary>
         public virtual IEnumerable<Element> LogicalChildren => Enumerable.Empty<Element>();
@@ -75,13 +60,11 @@ namespace Xamarin.Forms
         protected virtual void OnChildAdded(Element child)
         {
             child.Parent = this;
-            ChildAdded?.Invoke(this, new ElementEventArgs(child));
         }
 
         protected virtual void OnChildRemoved(Element child)
         {
             if (ReferenceEquals(child.Parent, this)) child.Parent = null;
-            ChildRemoved?.Invoke(this, new ElementEventArgs(child));
         }
 
         internal void AddLogicalChild(Element child) { if (child != null) OnChildAdded(child); }
@@ -103,9 +86,6 @@ namespace Xamarin.Forms
         }
 
         public T FindByName<T>(string name) => FindByName(name) is T t ? t : default;
-
-        /// <summary>Gives <paramref name="property"/> the resource <paramref name="key"/>, again whenever the resources change.</summary>
-        public void SetDynamicResource(BindableProperty property, string key) => SetDynamicResourceKey(property, key, false);
 
         // ---- styles ----
         internal Style AppliedStyle;
@@ -184,17 +164,11 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
         public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d);
         public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
             propertyChanged: (b, o, n) => ((VisualElement)b).ApplyStyle((Style)n, true));
         public static readonly BindableProperty IsFocusedProperty = BindableProperty.Create(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
-        public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
-        public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
 
         ResourceDictionary _resources;
 
@@ -203,16 +177,10 @@ namespace Xamarin.Forms
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
         public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
-        public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty); set => SetValue(MinimumWidthRequestProperty, value); }
         public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
-        public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
         public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
-        public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
-        public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
-        public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
-        public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
 
         // No renderer: there is no layout pass, so sizes stay as requested (or -1).
         public double Width => WidthRequest;
@@ -240,7 +208,6 @@ namespace Xamarin.Forms
         }
 
         public void ForceLayout() => SizeChanged?.Invoke(this, EventArgs.Empty);
-        public virtual void InvalidateMeasure() { }
 
         public ResourceDictionary Resources
         {
@@ -272,7 +239,7 @@ namespace Xamarin.Forms
         }
     }
 
-    public class View : VisualElement, IGestureRecognizers
+    public class View : VisualElement
     {
         public static readonly BindableProperty HorizontalOptionsProperty = BindableProperty.Create(nameof(HorizontalOptions), typeof(LayoutOptions), typeof(View), LayoutOptions.Fill);
         public static readonly BindableProperty VerticalOptionsProperty = BindableProperty.Create(nameof(VerticalOptions), typeof(LayoutOptions), typeof(View), LayoutOptions.Fill);
@@ -297,7 +264,6 @@ namespace Xamarin.Forms
         public override IEnumerable<Element> LogicalChildren => _gestures.OfType<Element>();
     }
 
-    public interface IGestureRecognizers { IList<IGestureRecognizer> GestureRecognizers { get; } }
     public interface IGestureRecognizer { }
 
     public class GestureRecognizer : Element, IGestureRecognizer { }
@@ -327,93 +293,5 @@ namespace Xamarin.Forms
             Tapped?.Invoke(sender, new TappedEventArgs(p));
             if (Command != null && Command.CanExecute(p)) Command.Execute(p);
         }
-    }
-
-    public class ClickGestureRecognizer : GestureRecognizer
-    {
-        public event EventHandler Clicked;
-        public void SendClicked(View sender) => Clicked?.Invoke(sender, EventArgs.Empty);
-    }
-
-    // Drag, drop, pan and swipe: the host has no pointer, so these are never raised; they exist for the XAML.
-    public class DragStartingEventArgs : EventArgs { public bool Cancel { get; set; } public bool Handled { get; set; } public DataPackage Data { get; } = new DataPackage(); }
-    public class DropCompletedEventArgs : EventArgs { }
-    public class DragEventArgs : EventArgs
-    {
-        public DragEventArgs(DataPackage data) { Data = data; }
-        public DataPackage Data { get; }
-        public DataPackageOperation AcceptedOperation { get; set; } = DataPackageOperation.Copy;
-    }
-    public class DropEventArgs : EventArgs
-    {
-        public DropEventArgs(DataPackageView view) { Data = view; }
-        public DataPackageView Data { get; }
-        public bool Handled { get; set; }
-    }
-    public enum DataPackageOperation { None, Copy }
-    public class DataPackage
-    {
-        public DataPackagePropertySet Properties { get; } = new DataPackagePropertySet();
-        public string Text { get; set; }
-        public ImageSource Image { get; set; }
-        public DataPackageView View => new DataPackageView(this);
-    }
-    public class DataPackageView
-    {
-        readonly DataPackage _p;
-        public DataPackageView(DataPackage p) { _p = p; }
-        public DataPackagePropertySet Properties => _p.Properties;
-        public System.Threading.Tasks.Task<string> GetTextAsync() => System.Threading.Tasks.Task.FromResult(_p.Text);
-    }
-    public class DataPackagePropertySet : Dictionary<string, object> { }
-
-    public class DragGestureRecognizer : GestureRecognizer
-    {
-        public bool CanDrag { get; set; } = true;
-        public event EventHandler<DragStartingEventArgs> DragStarting;
-        public event EventHandler<DropCompletedEventArgs> DropCompleted;
-    }
-
-    public class DropGestureRecognizer : GestureRecognizer
-    {
-        public bool AllowDrop { get; set; } = true;
-        public event EventHandler<DragEventArgs> DragOver;
-        public event EventHandler<DragEventArgs> DragLeave;
-        public event EventHandler<DropEventArgs> Drop;
-    }
-
-    public enum GestureStatus { Started, Running, Completed, Canceled }
-
-    public class PanUpdatedEventArgs : EventArgs
-    {
-        public PanUpdatedEventArgs(GestureStatus type, int gestureId, double totalx = 0, double totaly = 0)
-        { StatusType = type; GestureId = gestureId; TotalX = totalx; TotalY = totaly; }
-        public GestureStatus StatusType { get; }
-        public int GestureId { get; }
-        public double TotalX { get; }
-        public double TotalY { get; }
-    }
-
-    public class PanGestureRecognizer : GestureRecognizer
-    {
-        public int TouchPoints { get; set; } = 1;
-        public event EventHandler<PanUpdatedEventArgs> PanUpdated;
-    }
-
-    public enum SwipeDirection { Right = 1, Left = 2, Up = 4, Down = 8 }
-
-    public class SwipedEventArgs : EventArgs
-    {
-        public SwipedEventArgs(object parameter, SwipeDirection direction) { Parameter = parameter; Direction = direction; }
-        public object Parameter { get; }
-        public SwipeDirection Direction { get; }
-    }
-
-    public class SwipeGestureRecognizer : GestureRecognizer
-    {
-        public SwipeDirection Direction { get; set; }
-        public ICommand Command { get; set; }
-        public object CommandParameter { get; set; }
-        public event EventHandler<SwipedEventArgs> Swiped;
     }
 }

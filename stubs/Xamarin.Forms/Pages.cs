@@ -1,7 +1,7 @@
 // Stand-in for Xamarin.Forms Application, Page, ContentPage, NavigationPage and INavigation, written from how the
-// Handover app uses them: MainPage, the modal stack and NavigationPage stacks (push, pop, insert, remove, pop to
-// root), OnAppearing/OnDisappearing when a page is shown or hidden, OnStart/OnSleep/OnResume and app links (sent
-// by the host), resources, and the DisplayAlert / DisplayActionSheet / DisplayPromptAsync dialogs, which go to
+// Handover app uses them: MainPage, the modal stack and NavigationPage stacks (push, pop, insert),
+// OnAppearing/OnDisappearing when a page is shown or hidden, OnStart and app links (sent by the host), resources,
+// and the DisplayAlert / DisplayActionSheet / DisplayPromptAsync dialogs, which go to
 // the host's text console (Xamarin.Forms.Internals.HostDialogs).
 using System;
 using System.Collections.Generic;
@@ -17,16 +17,9 @@ namespace Xamarin.Forms
         IReadOnlyList<Page> NavigationStack { get; }
         void InsertPageBefore(Page page, Page before);
         Task<Page> PopAsync();
-        Task<Page> PopAsync(bool animated);
         Task<Page> PopModalAsync();
-        Task<Page> PopModalAsync(bool animated);
-        Task PopToRootAsync();
-        Task PopToRootAsync(bool animated);
         Task PushAsync(Page page);
-        Task PushAsync(Page page, bool animated);
         Task PushModalAsync(Page page);
-        Task PushModalAsync(Page page, bool animated);
-        void RemovePage(Page page);
     }
 
     /// <summary>A page's Navigation: its NavigationPage's stack, and the application's modal stack.</summary>
@@ -67,36 +60,23 @@ namespace Xamarin.Forms
 
         public void InsertPageBefore(Page page, Page before) => Required.InsertPageBefore(page, before);
         public Task<Page> PopAsync() => Required.PopAsync();
-        public Task<Page> PopAsync(bool animated) => Required.PopAsync(animated);
-        public Task<Page> PopModalAsync() => PopModalAsync(true);
-        public Task<Page> PopModalAsync(bool animated)
+        public Task<Page> PopModalAsync()
             => (App ?? throw new InvalidOperationException("No Application")).PopModal();
-        public Task PopToRootAsync() => Required.PopToRootAsync();
-        public Task PopToRootAsync(bool animated) => Required.PopToRootAsync(animated);
         public Task PushAsync(Page page) => Required.PushAsync(page);
-        public Task PushAsync(Page page, bool animated) => Required.PushAsync(page, animated);
-        public Task PushModalAsync(Page page) => PushModalAsync(page, true);
-        public Task PushModalAsync(Page page, bool animated)
+        public Task PushModalAsync(Page page)
             => (App ?? throw new InvalidOperationException("No Application")).PushModal(page);
-        public void RemovePage(Page page) => Required.RemovePage(page);
     }
 
     public class Page : VisualElement
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
-        public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false);
-        public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
-        public static readonly BindableProperty BackgroundImageSourceProperty = BindableProperty.Create(nameof(BackgroundImageSource), typeof(ImageSource), typeof(Page), null);
 
         NavigationProxy _navigation;
         bool _hasAppeared;
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
-        public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
-        public ImageSource BackgroundImageSource { get => (ImageSource)GetValue(BackgroundImageSourceProperty); set => SetValue(BackgroundImageSourceProperty, value); }
 
         internal INavigation PageNavigation => _navigation ?? (_navigation = new NavigationProxy(this));
 
@@ -105,12 +85,10 @@ namespace Xamarin.Forms
 
         public event EventHandler Appearing;
         public event EventHandler Disappearing;
-        public event EventHandler LayoutChanged;
 
         protected virtual void OnAppearing() { }
         protected virtual void OnDisappearing() { }
         protected virtual bool OnBackButtonPressed() => false;
-        protected virtual void LayoutChildren(double x, double y, double width, double height) => LayoutChanged?.Invoke(this, EventArgs.Empty);
 
         public virtual void SendAppearing()
         {
@@ -157,32 +135,14 @@ namespace Xamarin.Forms
         public override IEnumerable<Element> LogicalChildren => Content == null ? Enumerable.Empty<Element>() : new Element[] { Content };
     }
 
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(Page page) { Page = page; }
-        public Page Page { get; }
-    }
-
     public class NavigationPage : Page
     {
         public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), Color.Default);
         public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
         public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(Page), true);
-        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(Page), null);
-        public static readonly BindableProperty TitleIconImageSourceProperty = BindableProperty.CreateAttached("TitleIconImageSource", typeof(ImageSource), typeof(NavigationPage), null);
-        public static readonly BindableProperty TitleViewProperty = BindableProperty.CreateAttached("TitleView", typeof(View), typeof(NavigationPage), null);
 
         public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-        public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
-        public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
-        public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
-        public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
-        public static ImageSource GetTitleIconImageSource(BindableObject b) => (ImageSource)b.GetValue(TitleIconImageSourceProperty);
-        public static void SetTitleIconImageSource(BindableObject b, ImageSource value) => b.SetValue(TitleIconImageSourceProperty, value);
-        public static View GetTitleView(BindableObject b) => (View)b.GetValue(TitleViewProperty);
-        public static void SetTitleView(BindableObject b, View value) => b.SetValue(TitleViewProperty, value);
 
         readonly List<Page> _stack = new List<Page>();
 
@@ -192,12 +152,7 @@ namespace Xamarin.Forms
         public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
         public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
         public Page CurrentPage => _stack.LastOrDefault();
-        public Page RootPage => _stack.FirstOrDefault();
         internal IReadOnlyList<Page> Pages => _stack.ToList();
-
-        public event EventHandler<NavigationEventArgs> Pushed;
-        public event EventHandler<NavigationEventArgs> Popped;
-        public event EventHandler<NavigationEventArgs> PoppedToRoot;
 
         public override IEnumerable<Element> LogicalChildren => _stack;
 
@@ -210,45 +165,24 @@ namespace Xamarin.Forms
             page.Parent = this;
         }
 
-        public Task PushAsync(Page page) => PushAsync(page, true);
-
-        public Task PushAsync(Page page, bool animated)
+        public Task PushAsync(Page page)
         {
             var old = CurrentPage;
             PushPage(page);
             if (HasAppeared) { old?.SendDisappearing(); page.SendAppearing(); }
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
             OnPropertyChanged(nameof(CurrentPage));
             return Task.CompletedTask;
         }
 
-        public Task<Page> PopAsync() => PopAsync(true);
-
-        public Task<Page> PopAsync(bool animated)
+        public Task<Page> PopAsync()
         {
             if (_stack.Count <= 1) return Task.FromResult<Page>(null);
             var page = _stack[_stack.Count - 1];
             _stack.RemoveAt(_stack.Count - 1);
             if (HasAppeared) { page.SendDisappearing(); CurrentPage?.SendAppearing(); }
             page.Parent = null;
-            Popped?.Invoke(this, new NavigationEventArgs(page));
             OnPropertyChanged(nameof(CurrentPage));
             return Task.FromResult(page);
-        }
-
-        public Task PopToRootAsync() => PopToRootAsync(true);
-
-        public Task PopToRootAsync(bool animated)
-        {
-            if (_stack.Count <= 1) return Task.CompletedTask;
-            var top = CurrentPage;
-            var removed = _stack.Skip(1).ToList();
-            _stack.RemoveRange(1, _stack.Count - 1);
-            if (HasAppeared) { top.SendDisappearing(); CurrentPage.SendAppearing(); }
-            foreach (var p in removed) p.Parent = null;
-            PoppedToRoot?.Invoke(this, new NavigationEventArgs(RootPage));
-            OnPropertyChanged(nameof(CurrentPage));
-            return Task.CompletedTask;
         }
 
         public void InsertPageBefore(Page page, Page before)
@@ -258,13 +192,6 @@ namespace Xamarin.Forms
             if (_stack.Contains(page)) throw new ArgumentException("Cannot insert page which is already in the navigation stack");
             _stack.Insert(i, page);
             page.Parent = this;
-        }
-
-        public void RemovePage(Page page)
-        {
-            if (ReferenceEquals(page, CurrentPage)) { PopAsync(); return; }
-            if (ReferenceEquals(page, RootPage) && _stack.Count == 1) throw new InvalidOperationException("Cannot remove root page when it is also the currently displayed page.");
-            if (_stack.Remove(page)) page.Parent = null;
         }
 
         public override void SendAppearing()
@@ -288,14 +215,6 @@ namespace Xamarin.Forms
             return base.OnBackButtonPressed();
         }
     }
-
-    public class ModalEventArgs : EventArgs
-    {
-        public ModalEventArgs(Page modal) { Modal = modal; }
-        public Page Modal { get; }
-    }
-    public class ModalPushedEventArgs : ModalEventArgs { public ModalPushedEventArgs(Page modal) : base(modal) { } }
-    public class ModalPoppedEventArgs : ModalEventArgs { public ModalPoppedEventArgs(Page modal) : base(modal) { } }
 
     public class Application : Element, IResourcesProvider
     {
@@ -350,9 +269,6 @@ namespace Xamarin.Forms
         bool IResourcesProvider.IsResourcesCreated => _resources != null;
         internal bool IsResourcesCreated => _resources != null;
 
-        public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
-        public Task SavePropertiesAsync() => Task.CompletedTask;
-
         public override IEnumerable<Element> LogicalChildren
             => (_mainPage == null ? Enumerable.Empty<Element>() : new Element[] { _mainPage }).Concat(_modal);
 
@@ -362,9 +278,6 @@ namespace Xamarin.Forms
         /// <summary>What is on screen: the top modal page, else MainPage.</summary>
         public Page TopPage => _modal.Count > 0 ? _modal[_modal.Count - 1] : _mainPage;
 
-        public event EventHandler<ModalPushedEventArgs> ModalPushed;
-        public event EventHandler<ModalPoppedEventArgs> ModalPopped;
-
         internal Task PushModal(Page page)
         {
             if (page == null) throw new ArgumentNullException(nameof(page));
@@ -373,7 +286,6 @@ namespace Xamarin.Forms
             _modal.Add(page);
             page.Parent = this;
             if (_started) { below?.SendDisappearing(); page.SendAppearing(); }
-            ModalPushed?.Invoke(this, new ModalPushedEventArgs(page));
             return Task.CompletedTask;
         }
 
@@ -384,7 +296,6 @@ namespace Xamarin.Forms
             _modal.RemoveAt(_modal.Count - 1);
             if (_started) { page.SendDisappearing(); TopPage?.SendAppearing(); }
             page.Parent = null;
-            ModalPopped?.Invoke(this, new ModalPoppedEventArgs(page));
             return Task.FromResult(page);
         }
 
@@ -398,20 +309,6 @@ namespace Xamarin.Forms
         {
             OnStart();
             _started = true;
-            TopPage?.SendAppearing();
-        }
-
-        public void SendSleep()
-        {
-            OnSleep();
-            TopPage?.SendDisappearing();
-            _started = false;
-        }
-
-        public void SendResume()
-        {
-            _started = true;
-            OnResume();
             TopPage?.SendAppearing();
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms ResourceDictionary, Style / Setter, OnPlatform<T> / On, OnIdiom<T>,
+// Stand-in for Xamarin.Forms ResourceDictionary, Style / Setter, OnPlatform<T> / On,
 // ContentPropertyAttribute and XmlnsDefinitionAttribute, written from how the Handover app and its XAML use them:
 // keyed and implicit styles, merged dictionaries (themes) whose changes re-apply DynamicResources, and values
 // that depend on the platform.
@@ -59,7 +59,6 @@ namespace Xamarin.Forms
         }
 
         public ICollection<ResourceDictionary> MergedDictionaries => _merged;
-        public Uri Source { get; set; }
 
         public object this[string key]
         {
@@ -124,7 +123,6 @@ namespace Xamarin.Forms
     {
         public BindableProperty Property { get; set; }
         public object Value { get; set; }
-        public string TargetName { get; set; }
         /// <summary>Set by the XAML loader when the target type has a plain property (no BindableProperty) of this name.</summary>
         internal string ClrPropertyName { get; set; }
 
@@ -154,17 +152,11 @@ namespace Xamarin.Forms
         public Style() { }
         public Style(Type targetType) { TargetType = targetType; }
         public Type TargetType { get; set; }
-        public Style BasedOn { get; set; }
-        public string BaseResourceKey { get; set; }
         public bool ApplyToDerivedTypes { get; set; }
-        public bool CanCascade { get; set; }
-        public string Class { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
 
         internal void ApplyTo(BindableObject target)
         {
-            BasedOn?.ApplyTo(target);
-            if (BasedOn == null && BaseResourceKey != null && ResourceLookup.TryFind(target, BaseResourceKey, out var b) && b is Style bs) bs.ApplyTo(target);
             foreach (var s in Setters) s.Apply(target);
         }
     }
@@ -193,29 +185,6 @@ namespace Xamarin.Forms
                 if (BindingExpression.TryConvert(v, typeof(T), out var c)) return (T)c;
             }
             return onPlatform.Default;
-        }
-    }
-
-    public class OnIdiom<T>
-    {
-        public T Phone { get; set; }
-        public T Tablet { get; set; }
-        public T Desktop { get; set; }
-        public T TV { get; set; }
-        public T Watch { get; set; }
-        public T Default { get; set; }
-
-        public static implicit operator T(OnIdiom<T> onIdiom)
-        {
-            switch (Device.Idiom)
-            {
-                case TargetIdiom.Phone: return onIdiom.Phone;
-                case TargetIdiom.Tablet: return onIdiom.Tablet;
-                case TargetIdiom.Desktop: return onIdiom.Desktop;
-                case TargetIdiom.TV: return onIdiom.TV;
-                case TargetIdiom.Watch: return onIdiom.Watch;
-                default: return onIdiom.Default;
-            }
         }
     }
 }

@@ -28,7 +28,6 @@ namespace Xamarin.Forms
 
         /// <summary>The app was written for phones; the stand-in reports Android unless the host says otherwise.</summary>
         public static string RuntimePlatform => PlatformServices?.RuntimePlatform ?? Android;
-        public static TargetIdiom Idiom { get; set; } = TargetIdiom.Phone;
         public static FlowDirection FlowDirection { get; set; } = FlowDirection.LeftToRight;
         public static bool IsInvokeRequired => PlatformServices?.IsInvokeRequired ?? false;
 
