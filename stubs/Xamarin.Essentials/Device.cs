@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Essentials DevicePlatform and Connectivity, written from the app's calls:
-// the platform names the app keys file types by, and a host that is always online.
+// Stand-in for Xamarin.Essentials DevicePlatform, written from the app's calls:
+// the platform names the app keys file types by.
 namespace Xamarin.Essentials
 {
     public sealed class DevicePlatform
@@ -11,12 +11,5 @@ namespace Xamarin.Essentials
         public static DevicePlatform UWP { get; } = new DevicePlatform("UWP");
         public static DevicePlatform macOS { get; } = new DevicePlatform("macOS");
         public override string ToString() => name;
-    }
-
-    public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
-
-    public static class Connectivity
-    {
-        public static NetworkAccess NetworkAccess => NetworkAccess.Internet;
     }
 }

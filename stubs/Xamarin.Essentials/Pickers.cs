@@ -17,17 +17,10 @@ namespace Xamarin.Essentials
         {
             FullPath = fullPath ?? throw new ArgumentNullException(nameof(fullPath));
             FileName = Path.GetFileName(fullPath);
-            ContentType = Path.GetExtension(fullPath).ToLowerInvariant() switch
-            {
-                ".png" => "image/png", ".jpg" or ".jpeg" => "image/jpeg", ".gif" => "image/gif", ".bmp" => "image/bmp",
-                ".pdf" => "application/pdf", ".mp4" => "video/mp4", ".mov" => "video/quicktime", ".txt" => "text/plain",
-                _ => "application/octet-stream"
-            };
         }
 
         public string FullPath { get; }
         public string FileName { get; set; }
-        public string ContentType { get; set; }
         public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
     }
 
@@ -79,8 +72,6 @@ namespace Xamarin.Essentials
 
     public static class MediaPicker
     {
-        public static bool IsCaptureSupported => true;
-
         public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) =>
             Task.FromResult(HostPick.Ask("photos", options?.Title, "photo file path?", false).FirstOrDefault());
 
