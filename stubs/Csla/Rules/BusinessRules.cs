@@ -25,17 +25,12 @@ namespace Csla.Rules
 
     public interface IRuleContext
     {
-        object Target { get; }
-        IBusinessRule Rule { get; }
         Dictionary<IPropertyInfo, object> InputPropertyValues { get; }
         void AddErrorResult(string description);
-        void AddWarningResult(string description);
-        void AddInformationResult(string description);
     }
 
     /// <summary>
-    /// Base of a rule. Override Execute(IRuleContext) (CSLA 5 form) or Execute(RuleContext);
-    /// the first calls the second by default.
+    /// Base of a rule. Override Execute(IRuleContext) (CSLA 5 form).
     /// </summary>
     [Serializable]
     public abstract class BusinessRule : IBusinessRule
@@ -55,12 +50,7 @@ namespace Csla.Rules
         /// <summary>Properties whose values the rule reads (context.InputPropertyValues).</summary>
         public List<IPropertyInfo> InputProperties { get; protected set; }
 
-        protected virtual void Execute(IRuleContext context)
-        {
-            Execute((RuleContext)context);
-        }
-
-        protected virtual void Execute(RuleContext context) { }
+        protected virtual void Execute(IRuleContext context) { }
 
         void IBusinessRule.Execute(IRuleContext context) => Execute(context);
     }
@@ -69,45 +59,31 @@ namespace Csla.Rules
     {
         private readonly List<BrokenRule> _results = new List<BrokenRule>();
 
-        internal RuleContext(object target, IBusinessRule rule, string ruleName, Dictionary<IPropertyInfo, object> inputValues)
+        internal RuleContext(string ruleName, Dictionary<IPropertyInfo, object> inputValues)
         {
-            Target = target;
-            Rule = rule;
             RuleName = ruleName;
             InputPropertyValues = inputValues;
         }
 
-        public object Target { get; }
-        public IBusinessRule Rule { get; }
         public Dictionary<IPropertyInfo, object> InputPropertyValues { get; }
         internal string RuleName { get; }
         internal List<BrokenRule> Results => _results;
 
-        public void AddErrorResult(string description) => Add(description, RuleSeverity.Error);
-        public void AddWarningResult(string description) => Add(description, RuleSeverity.Warning);
-        public void AddInformationResult(string description) => Add(description, RuleSeverity.Information);
-
-        private void Add(string description, RuleSeverity severity)
-        {
-            _results.Add(new BrokenRule(RuleName, description, Rule.PrimaryProperty?.Name, severity));
-        }
+        public void AddErrorResult(string description) => _results.Add(new BrokenRule(RuleName, description, RuleSeverity.Error));
     }
 
     [Serializable]
     public class BrokenRule
     {
-        internal BrokenRule(string ruleName, string description, string property, RuleSeverity severity)
+        internal BrokenRule(string ruleName, string description, RuleSeverity severity)
         {
             RuleName = ruleName;
             Description = description;
-            Property = property;
             Severity = severity;
         }
 
         public string RuleName { get; }
         public string Description { get; }
-        /// <summary>Name of the property the rule is about (null for an object rule).</summary>
-        public string Property { get; }
         public RuleSeverity Severity { get; }
 
         public override string ToString() => Description;
@@ -118,8 +94,6 @@ namespace Csla.Rules
     public class BrokenRulesCollection : ReadOnlyCollection<BrokenRule>
     {
         internal BrokenRulesCollection(IList<BrokenRule> rules) : base(rules) { }
-
-        public int ErrorCount => this.Count(r => r.Severity == RuleSeverity.Error);
 
         public override string ToString() => string.Join(Environment.NewLine, this.Select(r => r.Description));
     }
@@ -208,7 +182,7 @@ namespace Csla.Rules
                 foreach (var p in rule.InputProperties) values[p] = _target.ReadPropertyInternal(p);
             if (rule.PrimaryProperty != null && !values.ContainsKey(rule.PrimaryProperty))
                 values[rule.PrimaryProperty] = _target.ReadPropertyInternal(rule.PrimaryProperty);
-            var context = new RuleContext(_target, rule, RuleName(rule, index), values);
+            var context = new RuleContext(RuleName(rule, index), values);
             rule.Execute(context);
             _broken.AddRange(context.Results);
             if (rule.PrimaryProperty != null && !names.Contains(rule.PrimaryProperty.Name)) names.Add(rule.PrimaryProperty.Name);
@@ -227,8 +201,6 @@ namespace Csla.Rules
     [Serializable]
     public class ValidationException : Exception
     {
-        public ValidationException() { }
         public ValidationException(string message) : base(message) { }
-        public ValidationException(string message, Exception innerException) : base(message, innerException) { }
     }
 }
