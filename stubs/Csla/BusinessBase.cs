@@ -18,14 +18,8 @@ namespace Csla
         protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, object>> propertyLambdaExpression, RelationshipTypes relationship)
             => PropertyInfoManager.Register(propertyLambdaExpression, null, default(P), relationship);
 
-        protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, object>> propertyLambdaExpression, string friendlyName, P defaultValue, RelationshipTypes relationship)
-            => PropertyInfoManager.Register(propertyLambdaExpression, friendlyName, defaultValue, relationship);
-
         protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, P>> propertyLambdaExpression, string friendlyName = null, P defaultValue = default)
             => PropertyInfoManager.Register(propertyLambdaExpression, friendlyName, defaultValue, RelationshipTypes.None);
-
-        protected static PropertyRegistration RegisterProperty(Expression<Func<T, object>> propertyLambdaExpression)
-            => PropertyInfoManager.Pending(propertyLambdaExpression);
 
         #endregion
 

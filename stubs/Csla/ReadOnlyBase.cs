@@ -1,32 +1,12 @@
 // Stand-in for CSLA .NET 5, written from its callers in 001/003/004: the read-only business object
 // (the *Info classes): registered properties read with Get/Read/LoadProperty (+Convert).
 using System;
-using System.Linq.Expressions;
 
 namespace Csla
 {
     [Serializable]
-    public abstract class ReadOnlyBase<T> : Core.ManagedObjectBase where T : ReadOnlyBase<T>
+    public abstract class ReadOnlyBase<T> : Core.ManagedObjectBase<T> where T : ReadOnlyBase<T>
     {
-        #region RegisterProperty
-
-        protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, object>> propertyLambdaExpression, string friendlyName = null, P defaultValue = default)
-            => PropertyInfoManager.Register(propertyLambdaExpression, friendlyName, defaultValue, RelationshipTypes.None);
-
-        protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, object>> propertyLambdaExpression, RelationshipTypes relationship)
-            => PropertyInfoManager.Register(propertyLambdaExpression, null, default(P), relationship);
-
-        protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, object>> propertyLambdaExpression, string friendlyName, P defaultValue, RelationshipTypes relationship)
-            => PropertyInfoManager.Register(propertyLambdaExpression, friendlyName, defaultValue, relationship);
-
-        protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, P>> propertyLambdaExpression, string friendlyName = null, P defaultValue = default)
-            => PropertyInfoManager.Register(propertyLambdaExpression, friendlyName, defaultValue, RelationshipTypes.None);
-
-        protected static PropertyRegistration RegisterProperty(Expression<Func<T, object>> propertyLambdaExpression)
-            => PropertyInfoManager.Pending(propertyLambdaExpression);
-
-        #endregion
-
         protected P GetProperty<P>(PropertyInfo<P> propertyInfo) => ReadProperty(propertyInfo);
 
         /// <summary>Gets the field (type F) converted to P.</summary>

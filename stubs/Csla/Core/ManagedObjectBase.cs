@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Linq.Expressions;
 using Csla.Reflection;
 
 namespace Csla.Core
@@ -97,6 +98,23 @@ namespace Csla.Core
         void CopyState();
         void UndoChanges();
         void AcceptChanges();
+    }
+
+    /// <summary>The RegisterProperty forms of ReadOnlyBase and CriteriaBase (T: the class registering).</summary>
+    [Serializable]
+    public abstract class ManagedObjectBase<T> : ManagedObjectBase where T : ManagedObjectBase<T>
+    {
+        protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, object>> propertyLambdaExpression, string friendlyName = null, P defaultValue = default)
+            => PropertyInfoManager.Register(propertyLambdaExpression, friendlyName, defaultValue, RelationshipTypes.None);
+
+        protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, object>> propertyLambdaExpression, RelationshipTypes relationship)
+            => PropertyInfoManager.Register(propertyLambdaExpression, null, default(P), relationship);
+
+        protected static PropertyInfo<P> RegisterProperty<P>(Expression<Func<T, P>> propertyLambdaExpression, string friendlyName = null, P defaultValue = default)
+            => PropertyInfoManager.Register(propertyLambdaExpression, friendlyName, defaultValue, RelationshipTypes.None);
+
+        protected static PropertyRegistration RegisterProperty(Expression<Func<T, object>> propertyLambdaExpression)
+            => PropertyInfoManager.Pending(propertyLambdaExpression);
     }
 
     /// <summary>The managed property values of one object, keyed by property name.</summary>
