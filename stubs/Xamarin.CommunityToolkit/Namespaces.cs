@@ -98,15 +98,4 @@ namespace Xamarin.CommunityToolkit.Markup
             return rows;
         }
     }
-
-    /// <summary>Grid columns in one call: Columns.Define(60, GridLength.Star).</summary>
-    public static class Columns
-    {
-        public static ColumnDefinitionCollection Define(params GridLength[] widths)
-        {
-            var columns = new ColumnDefinitionCollection();
-            foreach (var w in widths) columns.Add(new ColumnDefinition(w));
-            return columns;
-        }
-    }
 }
