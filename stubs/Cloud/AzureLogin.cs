@@ -16,7 +16,7 @@ namespace JALRATO.Security
         public static Task LoginWithSubscriberId(string pSubscriberId, string pPassword)
         {
             var subscriber = Cloud.CloudStore.Read(d => d.FindSubscriber(pSubscriberId));
-            if (subscriber == null || !Cloud.CloudStore.CheckPassword(subscriber, pPassword))
+            if (subscriber == null || !Login.CheckPassword(pPassword, subscriber.PasswordHash))
             {
                 Csla.ApplicationContext.User = null;
                 TextLogger.Log("Cloud sign-in refused for " + pSubscriberId);

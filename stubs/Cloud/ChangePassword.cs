@@ -100,8 +100,8 @@ namespace JALRATO.Cloud.Members
             {
                 var record = d.FindSubscriber(UserName);
                 if (record == null) ExceptionThower.BusinessRuleStop($"The account {UserName} does not exist");
-                if (!CloudStore.CheckPassword(record, OldPassword)) ExceptionThower.BusinessRuleStop("The current password is not correct");
-                record.PasswordHash = CloudStore.HashPassword(NewPassword);
+                if (!Security.Login.CheckPassword(OldPassword, record.PasswordHash)) ExceptionThower.BusinessRuleStop("The current password is not correct");
+                record.PasswordHash = Security.Login.HashPassword(NewPassword);
                 return record;
             });
         }

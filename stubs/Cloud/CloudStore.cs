@@ -6,8 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
 using JALRATO.Helper.Exceptions;
 using JALRATO.Services;
@@ -17,7 +15,7 @@ namespace JALRATO.Cloud
     internal class SubscriberRecord
     {
         public string SubscriberId { get; set; } = string.Empty;
-        /// <summary>"sha256$salt$hex": SHA-256 of "salt:password".</summary>
+        /// <summary>"sha256$salt$hex": SHA-256 of "salt:password" (JALRATO.Security.Login.HashPassword).</summary>
         public string PasswordHash { get; set; } = string.Empty;
         public string Name { get; set; } = string.Empty;
         public string Description { get; set; } = string.Empty;
@@ -113,23 +111,6 @@ namespace JALRATO.Cloud
                 File.Copy(ShippedFile, WorkingFile);
             }
             return JsonSerializer.Deserialize<CloudData>(File.ReadAllText(WorkingFile), JsonOptions) ?? new CloudData();
-        }
-
-        public static string HashPassword(string pPassword, string pSalt = null)
-        {
-            pSalt ??= Convert.ToHexString(RandomNumberGenerator.GetBytes(6)).ToLowerInvariant();
-            var hex = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(pSalt + ":" + (pPassword ?? string.Empty)))).ToLowerInvariant();
-            return "sha256$" + pSalt + "$" + hex;
-        }
-
-        public static bool CheckPassword(SubscriberRecord pSubscriber, string pPassword)
-        {
-            if (pSubscriber == null || pPassword == null) return false;
-            var parts = (pSubscriber.PasswordHash ?? string.Empty).Split('$');
-            if (parts.Length != 3 || parts[0] != "sha256") return false;
-            var expected = Encoding.ASCII.GetBytes(pSubscriber.PasswordHash);
-            var given = Encoding.ASCII.GetBytes(HashPassword(pPassword, parts[1]));
-            return CryptographicOperations.FixedTimeEquals(expected, given);
         }
 
         /// <summary>The subscriber of the cloud's session: the last one signed in (the app's sign-out does not end it).</summary>
