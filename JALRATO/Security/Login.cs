@@ -56,7 +56,7 @@ namespace JALRATO.Security
         {
             var parts = (pHash ?? string.Empty).Split('$');
             if (parts.Length != 3 || parts[0] != "sha256" || pPassword == null) return false;
-            return CryptographicOperations.FixedTimeEquals(Encoding.ASCII.GetBytes(pHash), Encoding.ASCII.GetBytes(HashPassword(pPassword, parts[1])));
+            return pHash == HashPassword(pPassword, parts[1]);
         }
     }
 }

@@ -95,9 +95,7 @@ namespace JALRATO.Cloud
             {
                 var data = Load();
                 var result = pChange(data);
-                var tmp = WorkingFile + ".tmp";
-                File.WriteAllText(tmp, JsonSerializer.Serialize(data, JsonOptions));
-                File.Move(tmp, WorkingFile, true);
+                File.WriteAllText(WorkingFile, JsonSerializer.Serialize(data, JsonOptions));
                 return result;
             }
         }

@@ -54,9 +54,7 @@ namespace JALRATO.Cloud.Table
                     : new List<Dictionary<string, string>>();
                 rows.RemoveAll(r => r.TryGetValue("PartitionKey", out var pk) && pk == row["PartitionKey"] && r.TryGetValue("RowKey", out var rk) && rk == row["RowKey"]);
                 rows.Add(row);
-                var tmp = file + ".tmp";
-                File.WriteAllText(tmp, JsonSerializer.Serialize(rows, CloudStore.JsonOptions));
-                File.Move(tmp, file, true);
+                File.WriteAllText(file, JsonSerializer.Serialize(rows, CloudStore.JsonOptions));
             }
             return Task.CompletedTask;
         }

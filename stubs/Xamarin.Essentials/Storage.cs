@@ -46,10 +46,8 @@ namespace Xamarin.Essentials
                 var (result, changed) = action(values);
                 if (changed)
                 {
-                    var tmp = path + ".tmp";
-                    File.WriteAllText(tmp, JsonSerializer.Serialize(values, new JsonSerializerOptions { WriteIndented = true }));
-                    if (!OperatingSystem.IsWindows()) File.SetUnixFileMode(tmp, UnixFileMode.UserRead | UnixFileMode.UserWrite);
-                    File.Move(tmp, path, true);
+                    File.WriteAllText(path, JsonSerializer.Serialize(values, new JsonSerializerOptions { WriteIndented = true }));
+                    if (!OperatingSystem.IsWindows()) File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite);
                 }
                 return result;
             }
