@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -8,13 +7,11 @@ using JALRATO;
 using JALRATO.BO.CRM;
 using JALRATO.BO.RE;
 using JALRATO.Database;
-using JALRATO.Interfaces;
 using JALRATO.SmartData;
 using Microsoft.Data.Sqlite;
 using Xunit;
 using APTM = JALRATO.BO.RE.APTM;
 using Settings = JALRATO.BO.RE.Settings;
-using UnitHandOver = JALRATO.BO.RE.HandOverStatus.UnitHandOver;
 
 namespace Handover.Tests.App
 {
@@ -165,43 +162,33 @@ namespace Handover.Tests.App
             JALRATO.Cache.ModuleRegister.CheckIn();
             await Handover.Tests.RealEstate.OfflineTests.NewHandOverData(_s);
             var settings = Settings.GetSettings();
-            var admin = settings.HandoverAdmin;
+            var (admin, dates) = (settings.HandoverAdmin, settings.HandOverDatesCriteria);
             settings.HandoverAdmin = "ANNA";
-            settings.HandOverDatesCriteria = "+30";
+            settings.HandOverDatesCriteria = "";        // all dates (offline, the local database's view compares no date range)
             await settings.SaveBOAsync();
             try
             {
-                var shown = Run(SignIn("anna@company.example", "Anna#2024"), new[] { "tap InternalCheck" });
-                Assert.Contains("== EApartment ==", After(shown, "tap InternalCheck"));
-
-                // the apartment list's "PinOffline" action on the unit chosen (its pin button is a swipe button of the list)
-                var alerts = Recorder.Install();
-                var page = new Handover.Functions.EApartment();
-                Xamarin.Forms.Application.Current.MainPage = new Xamarin.Forms.NavigationPage(page);
-                page.SendAppearing();
-                var list = page.FindByName<Syncfusion.ListView.XForms.SfListView>("AList");
-                UnitHandOver unit = null;
-                for (var i = 0; i < 600 && unit == null; i++)
-                {
-                    await Task.Delay(50);
-                    unit = ((IEnumerable)list.ItemsSource)?.Cast<UnitHandOver>().FirstOrDefault(u => u.PropertyId == "U" + _s);
-                }
-                Assert.NotNull(unit);
-                list.SendItemTapped(unit);
-                await ((ICommandRouter)page).LaunchActionAsync("PinOffline");
-                Assert.Single(HOCHKInfoList.GetInfoList_FromLocalStorage(null));
-
-                shown = Run(SignIn("anna@company.example", "Anna#2024"), new[] { "tap OfflineHOs", "tap 1/Submit" });
-                var offline = After(shown, "tap OfflineHOs");
+                // the search bar filters after a pause: "show" lets it
+                var shown = Run(SignIn("anna@company.example", "Anna#2024"), new[] { "tap InternalCheck", "type SearchBar " + _s, "show", "tap 1/Send Offline", "back", "tap Exit" },
+                    SignIn("anna", "Anna#2024"), new[] { "", "tap InternalCheck", "back", "tap Exit" },
+                    SignIn("anna@company.example", "Anna#2024"), new[] { "tap OfflineHOs", "tap 1/BuyerInfo", "back", "tap 1/Submit" });
+                var pinned = After(shown, "tap 1/Send Offline");
+                Assert.Contains("[toast] Handover has been sent to offline DB", pinned);
+                Assert.Contains("[badgeview] 1", pinned.Substring(0, pinned.IndexOf("> tap Exit", StringComparison.Ordinal)));
+                var offline = After(shown, "tap InternalCheck");          // signed in offline
+                offline = offline.Substring(0, offline.IndexOf("> back", StringComparison.Ordinal));
+                Assert.Contains("== EApartment ==", offline);
                 Assert.Contains("[list AList] 1 item", offline);
                 Assert.Contains("Apartment " + _s, offline);
+                Assert.Contains("Apartment " + _s, After(shown, "tap OfflineHOs"));
+                Assert.Contains($"[entrycell Name] Name: Buyer {_s}", After(shown, "tap 1/BuyerInfo"));
                 Assert.Contains("Handover has been uploaded.", After(shown, "tap 1/Submit"));
                 Assert.Empty(HOCHKInfoList.GetInfoList_FromLocalStorage(null));
             }
             finally
             {
                 settings = Settings.GetSettings();
-                settings.HandoverAdmin = admin;
+                (settings.HandoverAdmin, settings.HandOverDatesCriteria) = (admin, dates);
                 await settings.SaveBOAsync();
             }
         }

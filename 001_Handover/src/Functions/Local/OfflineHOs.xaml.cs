@@ -59,6 +59,9 @@ namespace Handover.Functions
                     case "SubmitHandover":
                         await SubmitHandoverAsync();
                         break;
+                    case "BuyerInfo":
+                        await RunURLService.RunAsync(new CmdArg("Handover.Functions.BuyerInfo?Client=" + this._current.Client));
+                        break;
                     case "Back":
                         MessagingCenter.Send(this as ICommandRouter, "ClosePageAsync", this.Id.ToString());
                         break;
