@@ -6,7 +6,7 @@ using Xamarin.Forms;
 
 namespace JALRATO.Services.UI
 {
-    /// <summary>The app's messages: alerts and confirmations on the current page, toasts through the dialogs library.</summary>
+    /// <summary>The app's messages: alerts and yes/no confirmations on the current page, toasts through the dialogs library.</summary>
     public class AlertService_Imp : IAlertService, IConfirmService
     {
         private static Page CurrentPage => (Application.Current as IMainApp)?.GetCurrentPage() ?? Application.Current?.MainPage;
@@ -30,8 +30,8 @@ namespace JALRATO.Services.UI
 
         async Task<bool> IConfirmService.ConfirmAsync(string pMessage)
         {
-            await ShowAsync(string.Empty, pMessage);
-            return true;
+            var page = CurrentPage;
+            return page != null && await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => page.DisplayAlert(string.Empty, pMessage, "Yes", "No"));
         }
     }
 }

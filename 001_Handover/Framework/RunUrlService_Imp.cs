@@ -13,7 +13,9 @@ namespace JALRATO.Services
     /// <summary>
     /// Runs a command URL for the app: a link (mail, SMS, web, file, other app) is handed to the app's launchers, a page,
     /// view or list that <see cref="ViewFactory"/> finds for it is opened, "$Action=Update" on a business object saves the
-    /// values given (if they change it), a command (<see cref="IRunable"/>) runs, and a plain word is an action of the current page.
+    /// values given (if they change it), "Create"/"TransferIn" with objects handed on (<see cref="CmdArg._bo"/>) saves each as
+    /// the object edit service returns it (a new one first taking its next reference), a command (<see cref="IRunable"/>) runs,
+    /// and a plain word is an action of the current page.
     /// The app hears the messages this sends ("NavigateTo", "ShowDialog", "Launch*", "OpenFile").
     /// </summary>
     public class RunUrlService_Imp : IRunURLService
@@ -32,6 +34,17 @@ namespace JALRATO.Services
             {
                 var bo = await BOFactory.CreateBOIfNotExistsAsync(pArg.GetShortCutSegment(0), pArg.GetDictionary()) as IEditable;
                 if ((bo as Csla.Core.BusinessBase)?.IsDirty != false) await bo.SaveBOAsync();
+                return;
+            }
+
+            if ((pArg.Action.Equals("Create", StringComparison.OrdinalIgnoreCase) || pArg.Action.Equals("TransferIn", StringComparison.OrdinalIgnoreCase)) && pArg._bo != null)
+            {
+                foreach (var bo in pArg._bo as System.Collections.IList ?? new[] { pArg._bo })
+                {
+                    var edited = await ServicesContainer.Get<IObjectEditService>().EditObjectAsync(bo, pArg.GetDictionary());
+                    if (edited is ISupportAutoReference reference) await reference.TakeNextReferenceAsync();
+                    if (edited is IEditable editable) await editable.SaveBOAsync();
+                }
                 return;
             }
 

@@ -148,6 +148,53 @@ namespace Handover.Tests.App
         }
 
         [Fact]
+        public async Task A_hand_over_is_generated_for_a_unit_that_has_none_with_the_profile_s_items_and_number_then_its_appointment()
+        {
+            await NewBuyer();
+            var unit = await PRO.NewPROAsync("U3" + _s);              // sold, no hand-over yet
+            unit.Caption = "Apartment U3" + _s;
+            unit.Purchaser = "C" + _s;
+            unit.AnalP9 = "HOP" + _s;
+            unit.PLegalRep = "HP" + _s;
+            unit.Status = "S2";
+            await unit.SaveBOAsync();
+            var person = await HandOverPerson.NewHandOverPersonAsync("HP" + _s);
+            person.Name = "Anna";
+            await ((IEditable)person).SaveBOAsync();
+            var table = await TIMETBL.NewTIMETBLAsync("0");          // working days 08:00 to 17:00 in slots of 1:30
+            table.HandoverPerson = "HP" + _s;
+            table.DayType = "W";
+            table.EffectiveDate = new SmartDate(DateTime.Today).Text;
+            var slots = ((ISupportScripts)table).GetScriptDictionary()["GenerateTimeSlots"].GetEntryTask();
+            await slots.RunMethodAsync(new CmdArg("callmethod?$id=" + slots.URLCommand));
+            await table.SaveBOAsync();
+            var settings = Settings.GetSettings();
+            settings.HandOverDatesCriteria = "";                      // the units without an appointment are listed too
+            await settings.SaveBOAsync();
+            var day = DateTime.Today.AddDays(3);
+            while (!JALRATO.Calendar.IsWorkingDay(day)) day = day.AddDays(1);
+            try
+            {
+                var open = new[] { "tap InternalCheck", "type SearchBar " + _s, "#wait", "tap 1", "back" };
+                var shown = Run(open.Concat(new[] { "tap GenerateHandOvers", $"type calendar {day:yyyy-MM-dd}", "tap OK", "back" })
+                    .Concat(open).Concat(new[] { "tap GenerateAppointments", "tap GenerateHandOvers", "tap OK", "No", "back" }).Concat(open).Concat(new[] { "quit" }).ToArray());
+                Assert.Contains("Keys  [imagebutton Complete]", After(shown, "tap 1"));
+                Assert.Contains("already created for the property U3" + _s, After(shown, "tap GenerateHandOvers"));
+                Assert.Contains("[Yes / No]", After(shown, "tap GenerateHandOvers"));
+                Assert.Contains($"Apartment U3{_s} | Status: S2. | {new SmartDate(day).Text} | 08:00 - 09:30", After(shown, "show"));
+                var row = (await HOCHKInfoList.GetInfoListAsync(new Dictionary<string, string> { ["PropertyCode"] = "U3" + _s })).Single();
+                Assert.Equal("HO-0001", row.CheckListNo);
+                Assert.Equal(new[] { "Keys" }, (await HOCHK.GetHOCHKAsync(row.LineNo)).CheckItems.Select(i => i.CheckItem));
+            }
+            finally
+            {
+                settings = Settings.GetSettings();
+                settings.HandOverDatesCriteria = "+30";
+                await settings.SaveBOAsync();
+            }
+        }
+
+        [Fact]
         public async Task Confirming_a_schedule_confirms_the_appointment_sets_the_unit_to_CF_and_refreshes_the_list()
         {
             await NewBuyer();
@@ -176,6 +223,22 @@ namespace Handover.Tests.App
             Assert.Equal("Cancel", cancelled.Status);
             Assert.Contains("Cancel", cancelled.Notes);
             Assert.Equal("RS", (await PRO.GetPROAsync("U1" + _s)).Status);
+        }
+
+        [Fact]
+        public async Task A_cancellation_takes_the_reason_typed_and_is_refused_without_one()
+        {
+            await NewBuyer();
+            var aptm = await NewUnit("U1");
+            var no = aptm.LineNo.ToInteger();
+
+            var shown = Run("tap SystemSetup", "tap Commands", $"type CmdEditor JALRATO.BO.CRM.CancelAPTM?LineNo={no}", "tap Run", "tap OK",
+                "tap Run", "type MemoValue Buyer is abroad", "tap OK", "quit");
+            Assert.Contains("[toast] You should enter the comment for the cancellation", shown);
+            Assert.Contains($"[toast] Appointment# {no} has been cancelled", After(shown, "tap OK"));
+            var cancelled = await JALRATO.BO.CRM.APTM.GetAPTMAsync(aptm.LineNo);
+            Assert.Equal("Cancel", cancelled.Status);
+            Assert.Contains("Buyer is abroad", cancelled.Notes);
         }
 
         [Fact]
@@ -210,6 +273,18 @@ namespace Handover.Tests.App
             Assert.Contains($"The keys of U1{_s} are ready", After(shown, "tap Keys ready"));
             Assert.True((await NOTIInfoList.GetInfoListAsync(new Dictionary<string, string> { ["DeviceNo"] = "!" })).Single(n => n.LineNo == noti.LineNo).IsRead);
             Assert.Equal(before - 1, Badge(After(shown, "back")));
+        }
+
+        [Fact]
+        public async Task Both_apartment_lists_open_the_user_profile()
+        {
+            await NewBuyer();
+            await NewUnit("U1");
+
+            var shown = Run("tap InternalCheck", "tap UserProfile", "back", "back", "tap HandoverToCustomer", "type FilterText " + _s, "#wait", "tap 1", "tap UserProfile", "quit");
+            Assert.Contains("== UserProfile ==", After(shown.Substring(0, shown.IndexOf("> back", StringComparison.Ordinal)), "tap UserProfile"));
+            Assert.Contains("== ApartmentList ==", After(shown, "tap 1"));
+            Assert.Contains("== UserProfile ==", After(shown, "tap UserProfile"));
         }
 
         [Fact]

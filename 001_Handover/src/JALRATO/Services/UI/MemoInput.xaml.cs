@@ -50,6 +50,7 @@ namespace JALRATO.Services.UI
             //建立Dlg實體畫面
             var dlg = new MemoInput();
             dlg.MemoValue.Text = DefaultValue;
+            dlg.MemoValue.IsReadOnly = false;
             dlg.Title = Title;//將傳入的Title文字設定到頁面標題中
             //當畫面消失的時候會操作Event
             dlg.Disappearing += (sender, e) =>
