@@ -47,6 +47,7 @@ namespace JALRATO.BO.EAM
             var qd = QD.QD.GetSystemQD("FREP_QUERY");
             qd.Descriptn = "System query";
             qd.AnalQ0 = "FREP";
+            if (pFilters != null && pFilters.ContainsKey("ReportNo")) pFilters.InsertUpdate("WO_NUM", pFilters["ReportNo"]);
             qd.InsertUpdateFilterDictionary(pFilters);
             qd.XL_DTB = (pFilters ?? new Dictionary<string, string>()).GetSystemKey("$Entity", string.Empty);
             qd.AddFilter("FREP\\WORK_TYPE", string.Empty, "<<" + string.Join("|", WOTInfoList.GetFailureReportingTypes()), string.Empty);

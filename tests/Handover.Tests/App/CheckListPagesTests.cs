@@ -256,5 +256,33 @@ namespace Handover.Tests.App
             Assert.Contains($"== Defect# {sink.WoNum} ==", After(shown, "tap 1"));
             Assert.Contains("[editor DetailsInfo] Tap leaks", After(shown, "tap 1"));
         }
+
+        [Fact]
+        public async Task Corrective_tasks_of_a_unit_with_two_work_orders_list_only_its_two_reports_and_one_opens()
+        {
+            var (ho, _) = await NewUnitWithCheckList();
+            foreach (var (report, unit, item) in new[] { ("F1", "U", "Doors"), ("F2", "U", "Sink"), ("FX", "X", "") })   // FX: another unit's report
+            {
+                var frep = await JALRATO.BO.EAM.FREP.NewFREPAsync(report + _s);
+                frep.WorkType = "CORWO";
+                frep.Location = unit + _s;
+                frep.Observation = item + " to mend";
+                await frep.SaveBOAsync();
+                if (item == "") continue;
+                var hochi = await Item(ho, item);
+                hochi.WoNum = report + _s;
+                await hochi.SaveBOAsync();
+                await hochi.ResetInternalStatusAsync("Corrective");
+            }
+
+            var shown = Run("tap CorrectiveTasks", "type FilterText U" + _s, "show", "tap 1", "tap 2");
+            Assert.Contains($"[item 1] 2 | Apartment {_s} (U{_s}) | WOs:F1{_s},F2{_s}", After(shown, "show"));
+            var reports = After(shown, "tap 1");
+            Assert.Contains("[list AList] 2 items", reports);
+            Assert.Contains($"[item 1] F1{_s}", reports);
+            Assert.Contains($"[item 2] F2{_s}", reports);
+            Assert.Contains($"== Defect# F2{_s} ==", After(shown, "tap 2"));
+            Assert.Contains("[editor DetailsInfo] Sink to mend", After(shown, "tap 2"));
+        }
     }
 }

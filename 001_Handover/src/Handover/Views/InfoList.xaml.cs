@@ -88,6 +88,8 @@ namespace JALRATO.Views
             CUSInfo item = _current as CUSInfo;
             if (item != null)
                 JALRATO.Services.UI.RunURLService.RunAsync(new CmdArg(typeof(Handover.Functions.BuyerInfo).ToString()+"?Client=" + item.CustomerCode)).TaskFireAndForget();
+            if (_current is JALRATO.BO.EAM.FREPInfo report)
+                JALRATO.Services.UI.RunURLService.RunAsync(new CmdArg(typeof(JALRATO.BO.EAM.FREP) + "?ReportNo=" + report.ReportNo + "&$Action=Amend")).TaskFireAndForget();
 
         }
 

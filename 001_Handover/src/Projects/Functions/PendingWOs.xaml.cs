@@ -124,7 +124,7 @@ namespace Handover.Functions
                 // Start checklist if there is only one WO
                 if (hwo.WOCount > 1)
                 {
-                    await RunURLService.RunAsync(new CmdArg($"{typeof(JALRATO.BO.EAM.FREP)}?ReportNo=<<{hwo.WorkOrders}"));
+                    await RunURLService.RunAsync(new CmdArg($"{typeof(JALRATO.BO.EAM.FREP)}?ReportNo=<<{hwo.WorkOrders.Replace(',', '|')}"));
                 }
                 else if (hwo.WOCount == 1)
                 {
