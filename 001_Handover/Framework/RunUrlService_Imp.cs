@@ -13,9 +13,9 @@ namespace JALRATO.Services
     /// <summary>
     /// Runs a command URL for the app: a link (mail, SMS, web, file, other app) is handed to the app's launchers, a page,
     /// view or list that <see cref="ViewFactory"/> finds for it is opened, "$Action=Update" on a business object saves the
-    /// values given (if they change it), "Create"/"TransferIn" with objects handed on (<see cref="CmdArg._bo"/>) saves each as
-    /// the object edit service returns it (a new one first taking its next reference), a command (<see cref="IRunable"/>) runs,
-    /// and a plain word is an action of the current page.
+    /// values given (if they change it), "Create"/"TransferIn" with objects handed on (<see cref="CmdArg._bo"/>) that have no
+    /// page of their own (only the list) saves each as the object edit service returns it (a new one first taking its next
+    /// reference), a command (<see cref="IRunable"/>) runs, and a plain word is an action of the current page.
     /// The app hears the messages this sends ("NavigateTo", "ShowDialog", "Launch*", "OpenFile").
     /// </summary>
     public class RunUrlService_Imp : IRunURLService
@@ -37,7 +37,8 @@ namespace JALRATO.Services
                 return;
             }
 
-            if ((pArg.Action.Equals("Create", StringComparison.OrdinalIgnoreCase) || pArg.Action.Equals("TransferIn", StringComparison.OrdinalIgnoreCase)) && pArg._bo != null)
+            var page = await ViewFactory.SearchSuitableViewForAsync(pArg);
+            if (page is InfoList && pArg._bo != null && (pArg.Action.Equals("Create", StringComparison.OrdinalIgnoreCase) || pArg.Action.Equals("TransferIn", StringComparison.OrdinalIgnoreCase)))
             {
                 foreach (var bo in pArg._bo as System.Collections.IList ?? new[] { pArg._bo })
                 {
@@ -47,8 +48,6 @@ namespace JALRATO.Services
                 }
                 return;
             }
-
-            var page = await ViewFactory.SearchSuitableViewForAsync(pArg);
             if (page != null)
             {
                 MessagingCenter.Send(this, pArg.Action.Equals("Dialog", StringComparison.OrdinalIgnoreCase) ? "ShowDialog" : "NavigateTo", page);

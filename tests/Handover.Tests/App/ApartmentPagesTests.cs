@@ -169,7 +169,9 @@ namespace Handover.Tests.App
             await slots.RunMethodAsync(new CmdArg("callmethod?$id=" + slots.URLCommand));
             await table.SaveBOAsync();
             var settings = Settings.GetSettings();
-            settings.HandOverDatesCriteria = "";                      // the units without an appointment are listed too
+            var admin = settings.HandoverAdmin;
+            settings.HandoverAdmin = "ANNA";                          // Anna sees the units of another person in charge
+            settings.HandOverDatesCriteria = "";                      // and the units without an appointment
             await settings.SaveBOAsync();
             var day = DateTime.Today.AddDays(3);
             while (!JALRATO.Calendar.IsWorkingDay(day)) day = day.AddDays(1);
@@ -189,7 +191,7 @@ namespace Handover.Tests.App
             finally
             {
                 settings = Settings.GetSettings();
-                settings.HandOverDatesCriteria = "+30";
+                (settings.HandoverAdmin, settings.HandOverDatesCriteria) = (admin, "+30");
                 await settings.SaveBOAsync();
             }
         }
