@@ -165,7 +165,7 @@ namespace Handover.Tests.App
             var settings = Settings.GetSettings();
             var (admin, dates) = (settings.HandoverAdmin, settings.HandOverDatesCriteria);
             settings.HandoverAdmin = "ANNA";
-            settings.HandOverDatesCriteria = "";        // all dates (offline, the local database's view compares no date range)
+            settings.HandOverDatesCriteria = "+30";
             await settings.SaveBOAsync();
             try
             {
