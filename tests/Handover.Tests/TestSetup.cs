@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using JALRATO;
+using JALRATO.Interfaces;
 using JALRATO.Services.UI;
 using Xunit;
 
@@ -45,6 +46,16 @@ namespace Handover.Tests
             var dic = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < pairs.Length; i += 2) dic[pairs[i]] = pairs[i + 1];
             return dic;
+        }
+    }
+
+    internal static class Scripts
+    {
+        /// <summary>Runs a script of an object the way the app's script runner does.</summary>
+        internal static async Task RunScript(ISupportScripts pBO, string pScript)
+        {
+            var task = pBO.GetScriptDictionary()[pScript].GetEntryTask();
+            await task.RunMethodAsync(new CmdArg("callmethod?$id=" + new CmdArg(task.URLCommand).GetShortCutSegment(0)));
         }
     }
 }

@@ -14,6 +14,7 @@ using JALRATO.Helper.Extension;
 using JALRATO.Interfaces;
 using JALRATO.SmartData;
 using Xunit;
+using static Handover.Tests.Scripts;
 using APTM = JALRATO.BO.RE.APTM;
 using Settings = JALRATO.BO.RE.Settings;
 using UnitHandOver = JALRATO.BO.RE.HandOverStatus.UnitHandOver;
@@ -165,8 +166,7 @@ namespace Handover.Tests.App
             table.HandoverPerson = "HP" + _s;
             table.DayType = "W";
             table.EffectiveDate = new SmartDate(DateTime.Today).Text;
-            var slots = ((ISupportScripts)table).GetScriptDictionary()["GenerateTimeSlots"].GetEntryTask();
-            await slots.RunMethodAsync(new CmdArg("callmethod?$id=" + slots.URLCommand));
+            await RunScript(table, "GenerateTimeSlots");
             await table.SaveBOAsync();
             var settings = Settings.GetSettings();
             var admin = settings.HandoverAdmin;

@@ -12,6 +12,7 @@ using JALRATO.Helper.Extension;
 using JALRATO.Interfaces;
 using JALRATO.SmartData;
 using Xunit;
+using static Handover.Tests.Scripts;
 using APTM = JALRATO.BO.RE.APTM;
 using APTMInfoList = JALRATO.BO.RE.APTMInfoList;
 using Settings = JALRATO.BO.RE.Settings;
@@ -189,8 +190,7 @@ namespace Handover.Tests.RealEstate
             table.HandoverPerson = "HP" + _s;
             table.DayType = "W";
             table.EffectiveDate = new SmartDate(date).Text;
-            var task = ((ISupportScripts)table).GetScriptDictionary()["GenerateTimeSlots"].GetEntryTask();
-            await task.RunMethodAsync(new CmdArg("callmethod?$id=" + new CmdArg(task.URLCommand).GetShortCutSegment(0)));
+            await RunScript(table, "GenerateTimeSlots");
             await table.SaveBOAsync();
             await NewAppointment("HP" + _s, date, "09:30", "11:00");
 

@@ -12,6 +12,7 @@ using JALRATO.Services;
 using JALRATO.Services.UI;
 using JALRATO.SmartData;
 using Xunit;
+using static Handover.Tests.Scripts;
 using static Handover.Tests.Filters;
 using APTM = JALRATO.BO.RE.APTM;
 using APTMInfoList = JALRATO.BO.RE.APTMInfoList;
@@ -29,13 +30,6 @@ namespace Handover.Tests.RealEstate
         public HandOverQueryTests()
         {
             JALRATO.Cache.ModuleRegister.CheckIn();
-        }
-
-        /// <summary>Runs a script of a screen the way the app's script runner does.</summary>
-        private static async Task RunScript(ISupportScripts pScreen, string pScript)
-        {
-            var task = pScreen.GetScriptDictionary()[pScript].GetEntryTask();
-            await task.RunMethodAsync(new CmdArg("callmethod?$id=" + new CmdArg(task.URLCommand).GetShortCutSegment(0)));
         }
 
         private static DateTime WorkingDay(int pFromToday)

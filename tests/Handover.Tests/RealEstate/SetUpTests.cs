@@ -9,6 +9,7 @@ using JALRATO.Helper.Exceptions;
 using JALRATO.Interfaces;
 using JALRATO.SmartData;
 using Xunit;
+using static Handover.Tests.Scripts;
 
 namespace Handover.Tests.RealEstate
 {
@@ -23,12 +24,6 @@ namespace Handover.Tests.RealEstate
         }
 
         /// <summary>Runs a script of an object the way the app's script runner does.</summary>
-        private static async Task RunScript(ISupportScripts pBO, string pScript)
-        {
-            var task = pBO.GetScriptDictionary()[pScript].GetEntryTask();
-            await task.RunMethodAsync(new CmdArg("callmethod?$id=" + new CmdArg(task.URLCommand).GetShortCutSegment(0)));
-        }
-
         [Fact]
         public async Task A_profile_with_check_items_is_saved_listed_reset_and_estimates_for_a_unit()
         {
