@@ -76,7 +76,7 @@ namespace JALRATO.Dashboard
             {
                 if(originalList != null)
                 {
-                    lv.ItemsSource = this.originalList;
+                    lv.ItemsSource = this.originalList.SearchText(searchText);
                 }
                 else if (lv is IGadget iListGadget)
                 {
