@@ -27,7 +27,6 @@ namespace JALRATO.Views.Dialog
 
             calendar.SelectionChanged += Calendar_SelectionChanged;
             calendar.OnDateCellHolding += Calendar_OnDateCellHolding;
-            calendar.OnCalendarTapped += Calendar_OnCalendarTapped;
             btnOK.Clicked += BtnOK_Clicked;
             btnCancel.Clicked += BtnCancel_Clicked;
         }
@@ -38,6 +37,7 @@ namespace JALRATO.Views.Dialog
             if (calendar.ViewMode == ViewMode.Month && ReturnMode == "M")
             {
 				_currentMonth = String.Format("{0:yyyy-MM}", e.DateTime);
+                _selected = _currentMonth;
                 Navigation.PopModalAsync();
             }
             else
@@ -158,6 +158,8 @@ namespace JALRATO.Views.Dialog
                 waitHandle.Set();
             };
 
+            if ((Application.Current as IMainApp)?.GetCurrentPage() == null)
+                return string.Empty;
             await ShowDialogAsync(dlg);
 
             await Task.Run(() => waitHandle.WaitOne());
