@@ -105,7 +105,7 @@ namespace JALRATO.ViewModel
                     BadgeQuery = pTileLayout.Element("tile").GetStringAttribute("BadgeQuery");
                     Command = pTileLayout.Element("tile").GetString("Command");
 
-                    var theAppearanceNormal= XElement.Parse(pTileLayout.GetString("AppearanceNormal"));
+                    var theAppearanceNormal= string.IsNullOrWhiteSpace(pTileLayout.GetString("AppearanceNormal")) ? null : XElement.Parse(pTileLayout.GetString("AppearanceNormal"));
                     if (theAppearanceNormal != null)
                     {
                         BackColor = theAppearanceNormal.GetString("BackColor");
@@ -114,7 +114,7 @@ namespace JALRATO.ViewModel
                     {
                         Text = item.GetString("Text");
                         ImageData = item.GetString("Image");
-                        var ae = XElement.Parse(item.Element("AppearanceNormal").Value);
+                        var ae = string.IsNullOrWhiteSpace(item.Element("AppearanceNormal")?.Value) ? null : XElement.Parse(item.Element("AppearanceNormal").Value);
                         if (ae == null) break;
                         ForeColor = ae.GetString("ForeColor");
                         break;
