@@ -80,6 +80,7 @@ namespace Handover.Functions {
                 pagetitle.Text = Title;
             }
             catch (Exception ex) {
+                model.AI.Done();
                 AlertService.ShowError(ex);
             }
             finally {
