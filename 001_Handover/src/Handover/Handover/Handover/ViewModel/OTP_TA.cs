@@ -115,7 +115,7 @@ namespace Handover.ViewModel
         {
             string endpoint = AppConfig.GetAppConfigInfo("HANDOVER_OTP_SERVICE").Nz("https://otp-services.example/api/VerifyOTPService");
             var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            headers.Add("phoneno", PhoneNo.Replace(" ", String.Empty));
+            headers.Add("phoneno", CountryCode.Trim().Replace("+", "") == "84" ? PhoneNo.Replace(" ", String.Empty) : "+" + CountryCode.Trim().Replace("+", "") + PhoneNo.Replace(" ", String.Empty));
             headers.Add("otp", OtpCode.Replace(" ", String.Empty));
             HttpRequestMessage request = BuildRequest(HttpMethod.Get, endpoint, headers);
             var client = new HttpClient();
