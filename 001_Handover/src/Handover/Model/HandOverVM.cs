@@ -197,6 +197,9 @@ namespace Handover.Model
                     CheckItems.Add(theCheckItem);
                 }
             }
+
+            this.OnPropertyChanged(nameof(this.CanSubmitPhase1));
+            this.OnPropertyChanged(nameof(this.CanSubmitPhase2));
         }
 
         internal async Task ClearAllCorrectiveWOsAsync()
