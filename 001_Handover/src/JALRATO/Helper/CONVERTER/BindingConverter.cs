@@ -25,7 +25,7 @@ namespace JALRATO.View.BindingConverters
 
                 var vArg = new CmdArg(cmdText);
 
-                return new TaskCompletionNotifier<DataTable>(DataTableFactory.GetDataTableAsync(cmdText, keys)).Result;
+                return new TaskCompletionNotifier<DataTable>(DataTableFactory.GetDataTableAsync(cmdText, keys));
             }
 
             return null;
@@ -51,7 +51,7 @@ namespace JALRATO.View.BindingConverters
 
                 var vArg = new CmdArg(cmdText);
 
-                return new TaskCompletionNotifier<Object>(BOFactory.NewBOAsync(vArg.GetShortCutSegment(0), vArg.GetDictionary())).Result;
+                return new TaskCompletionNotifier<Object>(BOFactory.NewBOAsync(vArg.GetShortCutSegment(0), vArg.GetDictionary()));
             }
 
             return null;
@@ -75,7 +75,7 @@ namespace JALRATO.View.BindingConverters
 
                 cmdText = cmdText.DecorateWithDictionary(keys);
 
-                return new TaskCompletionNotifier<Object>(BOFactory.GetDataListAsync(new CmdArg(cmdText))).Result;
+                return new TaskCompletionNotifier<Object>(BOFactory.GetDataListAsync(new CmdArg(cmdText)));
             }
 
             return null;
