@@ -59,6 +59,8 @@ namespace JALRATO.Services.UI
                 waitHandle.Set();
             };
 
+            //沒有可顯示的頁面時直接回傳取消結果
+            if ((Xamarin.Forms.Application.Current as JALRATO.Interfaces.IMainApp)?.GetCurrentPage() == default) return null;
             //顯示此volatile的對話盒
             await ShowDialogAsync(dlg);
             await Task.Run(() =>
