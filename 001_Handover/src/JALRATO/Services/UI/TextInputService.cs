@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using System.Text.RegularExpressions;
 using Acr.UserDialogs;
 
 namespace JALRATO.Services.UI
@@ -16,7 +17,7 @@ namespace JALRATO.Services.UI
                 OkText="OK"
             });
 
-            if (result.Ok && !string.IsNullOrEmpty(result.Text))
+            if (result.Ok && !string.IsNullOrEmpty(result.Text) && (RegexRule == null || Regex.IsMatch(result.Text, RegexRule)))
             {
                  return result.Text;
             }
