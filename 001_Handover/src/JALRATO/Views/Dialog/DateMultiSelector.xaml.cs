@@ -59,6 +59,8 @@ namespace JALRATO.Views.Dialog
                 waitHandle.Set();
             };
 
+            if ((Application.Current as IMainApp)?.GetCurrentPage() == null)
+                return dlg._selected;
             await ShowDialogAsync(dlg);
             await Task.Run(() => waitHandle.WaitOne());
             return dlg._selected;
