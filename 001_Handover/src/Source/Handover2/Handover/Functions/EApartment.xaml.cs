@@ -14,7 +14,7 @@ namespace Handover.Functions
 {
     public partial class EApartment : ContentPage, ICommandRouter, IHasActivityIndicator
     {
-        public string NewMsg { get; set; } = string.Empty;
+        public string NewMsg { get => (string)GetValue(NewMsgProperty); set => SetValue(NewMsgProperty, value); }
         public static readonly BindableProperty NewMsgProperty = BindableProperty.Create(nameof(NewMsg), typeof(string), typeof(EApartment), string.Empty, BindingMode.OneWay);
     }
 }
