@@ -74,6 +74,7 @@ public class ImageConverter : IValueConverter
 
     public static ImageSource GetMediaImage(string pCode)
     {
+        pCode = pCode.RegExpReplace(@"^M\:", string.Empty);
         pCode = pCode.Replace(@"\", "/");
         string vIdSCORS = EntitySettings.GetEntitySettings().RegistratedTaxID;
         if (string.IsNullOrEmpty(vIdSCORS))
