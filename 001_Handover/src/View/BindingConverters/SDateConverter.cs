@@ -11,7 +11,7 @@ public class SDateConverter : IValueConverter
 {
     object IValueConverter.Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        var sDate = new SmartDate() { Text = value.ToString() };
+        var sDate = new SmartDate() { Text = value?.ToString() ?? string.Empty };
 
         string vParameter = parameter.DNz(string.Empty);
         if (!string.IsNullOrEmpty(vParameter))
