@@ -11,7 +11,7 @@ public class SPeriodConverter : IValueConverter
 {
     object IValueConverter.Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        var sPeriod = new SmartPeriod() { Text = value.ToString() };
+        var sPeriod = new SmartPeriod() { Text = value?.ToString() ?? string.Empty };
 
         string vParameter = parameter.DNz(string.Empty);
 
