@@ -11,6 +11,7 @@ public class SValueConverter : IValueConverter
 {
     object IValueConverter.Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
+        if (value == null) return string.Empty;
         var sValue = new SmartFloat() { Text = value.ToString() };
         string format = parameter.DNz(string.Empty);
         if (!string.IsNullOrEmpty(format))
