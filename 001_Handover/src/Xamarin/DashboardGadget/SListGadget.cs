@@ -172,7 +172,7 @@ namespace JALRATO.Dashboard
 
                 this.ScrollTo(_viewIndex.Value, true);
             }
-            if(_currentItem!= null)
+            if(_currentItem!= null && this.ItemsSource is System.Collections.IEnumerable)
             {
                 foreach(var row in this.ItemsSource as System.Collections.IEnumerable)
                 {
@@ -206,6 +206,10 @@ namespace JALRATO.Dashboard
             {
                 return;
             }
+            query = Regex.Replace(query, "\\[Q[0-9]+\\]", "<ALL>");
+            query = Regex.Replace(query, "<ALL>..<ALL>", "<ALL>");
+            query = Regex.Replace(query, "<<<ALL>", "<ALL>");
+
             CmdArg q = new CmdArg(query);
 
             this.ShowWaiting(ResStrConst.LoadingItem("Gadget Data"), q.GetShortCutSegment(0));
