@@ -57,13 +57,20 @@ namespace Handover
             {
                 Voca.Register(new Handover.Localization.AppVoca());
 
-                var deviceculture = await UserRepositoryService.LoadFromRepositoryAsync("language");
+                try
+                {
+                    var deviceculture = await UserRepositoryService.LoadFromRepositoryAsync("language");
 
-                var selectedculture = new CultureInfo(deviceculture.Nz("en"));
+                    var selectedculture = new CultureInfo(deviceculture.Nz("en"));
 
-                CultureInfo.DefaultThreadCurrentUICulture = selectedculture;
+                    CultureInfo.DefaultThreadCurrentUICulture = selectedculture;
 
-                Thread.CurrentThread.CurrentUICulture = selectedculture;
+                    Thread.CurrentThread.CurrentUICulture = selectedculture;
+                }
+                catch (Exception ex)
+                {
+                    TextLogger.Log(ex);
+                }
 
                 MessagingCenter.Unsubscribe<IPageView, bool>(this, "SwitchNavigationStack");
                 MessagingCenter.Subscribe<ICommandRouter, bool>(this, "SwitchNavigationStack", SwitchNavigationStack);
@@ -109,7 +116,7 @@ namespace Handover
             }
             catch (Exception e)
             {
-
+                TextLogger.Log(e);
             }
 
 
