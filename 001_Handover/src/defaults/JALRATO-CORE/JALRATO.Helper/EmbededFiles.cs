@@ -209,9 +209,9 @@ namespace JALRATO.Helper
             var lookFor = "";
             var dispField = "";
             if (parameters.Count() > 0)
-                listUrl = parameters[0];
+                lookFor = parameters[0];
             if (parameters.Count() > 1)
-                lookFor = parameters[1];
+                listUrl = parameters[1];
             if (parameters.Count() > 2)
                 dispField = parameters[2];
 
