@@ -61,6 +61,7 @@ public class VBKGInfoList : ReadOnlyListBase<VBKGInfoList, VBKGInfo>
             _DTB = EntityInfo.GetMasterEntityCode(typeof(VBKG));
 
                 _list = await FetchInfoListAsync(pFilters);
+                _dic = null;
 
             }
             return _list;
