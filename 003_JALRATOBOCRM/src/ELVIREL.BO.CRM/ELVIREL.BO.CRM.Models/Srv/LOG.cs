@@ -148,19 +148,21 @@ namespace JALRATO.BO.CRM
         /// </summary>
         private static async Task<Dictionary<string, LOGInfo>> GetInfoDicAsync()
         {
-            if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(LOG)))
+            var dic = _dic;
+            if (dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(LOG)))
             {
                 var _InfoList = await GetInfoListAsync(null);
-                _dic = new Dictionary<string, LOGInfo>(System.StringComparer.OrdinalIgnoreCase);
+                dic = new Dictionary<string, LOGInfo>(System.StringComparer.OrdinalIgnoreCase);
                 foreach (var i in _InfoList)
                 {
-                    if (!_dic.ContainsKey(i.ToString()))
+                    if (!dic.ContainsKey(i.ToString()))
                     {
-                        _dic.Add(i.ToString(), i);
+                        dic.Add(i.ToString(), i);
                     }
                 }
+                _dic = dic;
             }
-            return _dic;
+            return dic;
         }
 
         #endregion
