@@ -30,6 +30,7 @@ namespace JALRATO.BO.CRM
 				lQD.Descriptn = "System query";
 				lQD.AnalQ0 = "CRMNOTI";
 
+				pFilters = pFilters ?? new Dictionary<string, string>();
 				lQD.AddFilterDictionary(pFilters);
 
 				string mobileUser;
