@@ -145,7 +145,6 @@ namespace JALRATO.BO.CRM
 		{
 			lock (_lockObj)
 			{
-				_DTB = criteria.DB;
 				RaiseListChangedEvents = false;
 				IsReadOnly = false;
 				using (IDbConnection Cnn = ConnectionFactory.GetDBConnection(true))
@@ -153,7 +152,7 @@ namespace JALRATO.BO.CRM
 					using (var cmd = Cnn.CreateSQLCommand(CommandType.Text))
 					{
 						cmd.CommandType = CommandType.Text;
-						cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_PROSPECT_" + _DTB : criteria.SqlText;
+						cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_PROSPECT_" + EntityInfo.GetMasterEntityCode(typeof(PROS)) : criteria.SqlText;
 
 						using (var dr = new SafeDataReader(cmd.ExecuteReader()))
 						{
