@@ -20,6 +20,7 @@ namespace JALRATO.BO.CRM
         private void Create() { }
 
         static string _DTB = string.Empty;
+        static string _listDTB = string.Empty;
         [NonSerialized]
         static NRSTATUSInfoList _list = null;
         [NotUndoable, NonSerialized]
@@ -29,12 +30,21 @@ namespace JALRATO.BO.CRM
         {
             if (pFilters == null || pFilters.Count == 0)
             {
-                if (_list == null || _DTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS)))
+                string lDTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS));
+                NRSTATUSInfoList lList;
+                lock (_lockObj)
+                    lList = (_list != null && _listDTB == lDTB) ? _list : null;
+                if (lList == null)
                 {
-                    _DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS));
-                    _list = await FetchInfoListAsync(pFilters);
+                    lList = await DataPortal.FetchAsync<NRSTATUSInfoList>(new Criteria { DB = lDTB, SqlText = Query.BuildSQLText(pFilters) });
+                    lock (_lockObj)
+                    {
+                        _DTB = lDTB;
+                        _list = lList;
+                        _listDTB = lDTB;
+                    }
                 }
-                return Helper.Transform.DataFilter.FilterInfoList<NRSTATUSInfoList>(_list, "", null);
+                return Helper.Transform.DataFilter.FilterInfoList<NRSTATUSInfoList>(lList, "", null);
             }
             else
                 return Helper.Transform.DataFilter.FilterInfoList<NRSTATUSInfoList>(await FetchInfoListAsync(pFilters), "", null);
@@ -44,12 +54,21 @@ namespace JALRATO.BO.CRM
         {
             if (pFilters == null || pFilters.Count == 0)
             {
-                if (_list == null || _DTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS)))
+                string lDTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS));
+                NRSTATUSInfoList lList;
+                lock (_lockObj)
+                    lList = (_list != null && _listDTB == lDTB) ? _list : null;
+                if (lList == null)
                 {
-                    _DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS));
-                    _list = FetchInfoList(pFilters);
+                    lList = DataPortal.Fetch<NRSTATUSInfoList>(new Criteria { DB = lDTB, SqlText = Query.BuildSQLText(pFilters) });
+                    lock (_lockObj)
+                    {
+                        _DTB = lDTB;
+                        _list = lList;
+                        _listDTB = lDTB;
+                    }
                 }
-                return Helper.Transform.DataFilter.FilterInfoList<NRSTATUSInfoList>(_list, "", null);
+                return Helper.Transform.DataFilter.FilterInfoList<NRSTATUSInfoList>(lList, "", null);
             }
             else
                 return Helper.Transform.DataFilter.FilterInfoList<NRSTATUSInfoList>(FetchInfoList(pFilters), "", null);
@@ -81,6 +100,7 @@ namespace JALRATO.BO.CRM
 
         [NonSerialized]
         static Dictionary<string, NRSTATUSInfo> _dic;
+        static string _dicDTB = string.Empty;
 
         public static async Task<NRSTATUSInfo> GetNRSTATUSInfoAsync(string pLineNo, bool EmptyInfo = false)
         {
@@ -133,7 +153,7 @@ namespace JALRATO.BO.CRM
                     {
                         cm.CommandType = CommandType.Text;
 
-                        cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_NREADSTATUS_" + _DTB : criteria.SqlText;
+                        cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_NREADSTATUS_" + criteria.DB : criteria.SqlText;
                         using (var dr = new SafeDataReader(cm.ExecuteReader()))
                         {
                             while (dr.Read())
@@ -152,8 +172,9 @@ namespace JALRATO.BO.CRM
 
         static async Task<Dictionary<string, NRSTATUSInfo>> GetInfoDicAsync()
         {
-            if (_dic == null || _DTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS)))
+            if (_dic == null || _dicDTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS)))
             {
+                _dicDTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS));
                 NRSTATUSInfoList ic = await GetInfoListAsync(null);
                 _dic = new Dictionary<string, NRSTATUSInfo>(StringComparer.OrdinalIgnoreCase);
                 foreach (NRSTATUSInfo di in ic)
