@@ -136,20 +136,22 @@ namespace JALRATO.BO.CRM
 
         private static Dictionary<string, VisitTypeInfo> GetInfoDic()
         {
-            if ((_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(VisitType))))
+            var dic = _dic;
+            if ((dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(VisitType))))
             {
                 VisitTypeInfoList list = VisitTypeInfoList.GetInfoList(null);
-                _dic = new Dictionary<string, VisitTypeInfo>();
+                dic = new Dictionary<string, VisitTypeInfo>();
                 foreach (VisitTypeInfo pbsVisitType in list)
                 {
-                    if (!_dic.ContainsKey(pbsVisitType.ToString()))
+                    if (!dic.ContainsKey(pbsVisitType.ToString()))
                     {
-                        _dic.Add(pbsVisitType.ToString(), pbsVisitType);
+                        dic.Add(pbsVisitType.ToString(), pbsVisitType);
                     }
                 }
+                _dic = dic;
             }
 
-            return _dic;
+            return dic;
         }
 
      }
