@@ -398,7 +398,7 @@ namespace JALRATO.BO.RE
 				    this.TimeSlots.Add(child);
 			    }
 		    }
-		    catch (Exception)
+		    catch (Exception) when (string.IsNullOrWhiteSpace(strXMLTimeSlots))
 		    {
 		    }
 		  }
@@ -518,7 +518,7 @@ namespace JALRATO.BO.RE
 				var duration = new SmartDuration(rtnVal.GetValueByKey("Q003", "1:30"));
 				DateTime DTNow = sta_Time.Date.AddMinutes(duration.TotalMinutes);
 				int slot_No = TimeSlots.Count();
-				while (DTNow <= end_Time.Date)
+				while (duration.TotalMinutes > 0 && DTNow <= end_Time.Date)
 				{
 					slot_No++;
 					var newSlot = DataPortal.Create<TimeSlot>("T", DTNow.AddMinutes(-duration.TotalMinutes), DTNow.ToString());
