@@ -169,7 +169,6 @@ namespace JALRATO.BO.RE
         {
             lock (_lockObj)
             {
-                _DTB = criteria.DB;                 //Data Table Name to get!!
                 this.RaiseListChangedEvents = false;
                 IsReadOnly = false;
 
@@ -178,7 +177,7 @@ namespace JALRATO.BO.RE
                     using (var cmd = ctx.CreateSQLCommand())
                     {
                         cmd.CommandType = CommandType.Text;
-                        cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_APPOINTMENT_" + _DTB : criteria.SqlText;
+                        cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_APPOINTMENT_" + criteria.DB : criteria.SqlText;                 //Data Table Name to get!!
 
                         using (var dr = new SafeDataReader(cmd.ExecuteReader()))
                         {
@@ -303,7 +302,7 @@ namespace JALRATO.BO.RE
                 using (var cmd = ctx.CreateSQLCommand())
                 {
                     cmd.CommandType = CommandType.Text;
-                    cmd.CommandText = SqlText;
+                    cmd.CommandText = string.IsNullOrWhiteSpace(SqlText) ? "SELECT * FROM pbs_CRM_APPOINTMENT_" + EntityInfo.GetMasterEntityCode(typeof(APTM)) : SqlText;
 
                     using (var dr = new SafeDataReader(cmd.ExecuteReader()))
                     {
