@@ -221,19 +221,21 @@ namespace JALRATO.BO.RE {
 
         private static async Task<Dictionary<string, HOCHKInfo>> GetInfoDicAsync()
         {
-            if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(HOCHK)))
+            var _result = _dic;
+            if (_result == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(HOCHK)))
             {
                 var _dataSource = await GetInfoListAsync(null);
-                _dic = new Dictionary<string, HOCHKInfo>(StringComparer.OrdinalIgnoreCase);
+                _result = new Dictionary<string, HOCHKInfo>(StringComparer.OrdinalIgnoreCase);
                 foreach (HOCHKInfo item in _dataSource)
                 {
-                    if (!_dic.ContainsKey(item.ToString()))
+                    if (!_result.ContainsKey(item.ToString()))
                     {
-                        _dic.Add(item.ToString(), item);
+                        _result.Add(item.ToString(), item);
                     }
                 }
+                _dic = _result;
             }
-            return _dic;
+            return _result;
         }
 
         #region LocalStorage
