@@ -591,6 +591,7 @@ namespace JALRATO.BO.RE
             using (var cn = Database.SqliteProvider.GetConnection())
             {
                 obj.ExecuteFetch(cn, criteria);
+                obj.MarkOld();
             }
 
             return Task.FromResult<ISupportLocalStorage>(obj);
