@@ -311,6 +311,7 @@ namespace JALRATO.BO.RE
                 if (_list == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(BLK)))
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(BLK));
+                    _dic = null;
                     _list = await FetchInfoListAsync(pFilters);
                 }
                 return _list;
@@ -328,6 +329,7 @@ namespace JALRATO.BO.RE
                 if (_list == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(BLK)))
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(BLK));
+                    _dic = null;
                     _list = FetchInfoList(pFilters);
                 }
                 return _list;
