@@ -196,12 +196,13 @@ namespace JALRATO.BO.RE
             {
                 _DTB = EntityInfo.GetMasterEntityCode(typeof(FLR));
                 var infoList = await FetchInfoListAsync(null);
-        		_dic = new Dictionary<string, FLRInfo>(StringComparer.OrdinalIgnoreCase);//Create Lookup Dictionary
+        		var dic = new Dictionary<string, FLRInfo>(StringComparer.OrdinalIgnoreCase);//Create Lookup Dictionary
         		foreach (var info in infoList)
         		{
-        			if (!_dic.ContainsKey(info.ToString()))
-        			    _dic.Add(info.ToString(), info);
+        			if (!dic.ContainsKey(info.ToString()))
+        			    dic.Add(info.ToString(), info);
         		}
+        		_dic = dic;
             }
             return _dic;
         }
@@ -212,12 +213,13 @@ namespace JALRATO.BO.RE
             {
                 _DTB = EntityInfo.GetMasterEntityCode(typeof(FLR));
                 var infoList = FetchInfoList(null);
-        		_dic = new Dictionary<string, FLRInfo>(StringComparer.OrdinalIgnoreCase);//Create Lookup Dictionary
+        		var dic = new Dictionary<string, FLRInfo>(StringComparer.OrdinalIgnoreCase);//Create Lookup Dictionary
         		foreach (var info in infoList)
         		{
-        			if (!_dic.ContainsKey(info.ToString()))
-        			    _dic.Add(info.ToString(), info);
+        			if (!dic.ContainsKey(info.ToString()))
+        			    dic.Add(info.ToString(), info);
         		}
+        		_dic = dic;
             }
             return _dic;
         }
