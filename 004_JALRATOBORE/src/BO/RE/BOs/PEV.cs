@@ -650,13 +650,27 @@ namespace JALRATO.BO.RE
             }
         }
 
+        [NonSerialized]
+        private IDbTransaction _insertTran;
+
         // prm:pbs_bo_sa_pev_insert
         protected override void DataPortal_Insert()
         {
             using (var cn = ConnectionFactory.GetDBConnection(true))
             {
-                GetLineNo(cn);
-                ExecuteInsert(cn);
+                try
+                {
+                    using (_insertTran = cn.BeginTransaction(IsolationLevel.Serializable))
+                    {
+                        GetLineNo(cn);
+                        ExecuteInsert(cn);
+                        _insertTran.Commit();
+                    }
+                }
+                finally
+                {
+                    _insertTran = null;
+                }
             }
         }
 
@@ -664,7 +678,8 @@ namespace JALRATO.BO.RE
         {
             using (var cm = cn.CreateSQLCommand(CommandType.Text))
             {
-                cm.CommandText = "SELECT MAX(LINE_NO) FROM pbs_REM_EVENT WHERE DTB=@DTB";
+                cm.Transaction = _insertTran;
+                cm.CommandText = "SELECT MAX(LINE_NO) FROM pbs_REM_EVENT WHERE DTB=@DTB FOR UPDATE";
                 cm.Parameters.AddWithValue("@DTB", DTB);
                 int q = cm.ExecuteScalar().DNz("0").ToInteger();
                 LineNo = q + 1;
@@ -676,6 +691,7 @@ namespace JALRATO.BO.RE
             using (var cm = cn.CreateSQLCommand(CommandType.Text))
             {
                 cm.SetDBCommand(CommandType.StoredProcedure, "pbs_PEV_InsertUpdate");
+                cm.Transaction = _insertTran;
                 AddInsertParameters(cm);
                 cm.ExecuteNonQuery();
             }
