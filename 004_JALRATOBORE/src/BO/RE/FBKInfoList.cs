@@ -49,6 +49,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(FBK));
                     _list = await FetchInfoListAsync(pFilters);
+                    _dic = null;
                 }
 
                 return _list;
@@ -144,18 +145,20 @@ namespace JALRATO.BO.RE
 
         private static async Task<Dictionary<string, FBKInfo>> GetInfoDicAsync()
         {
-            if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(FBK)))
+            var dic = _dic;
+            if (dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(FBK)))
             {
                 var list = await GetInfoListAsync(null);
-                _dic = new Dictionary<string, FBKInfo>(StringComparer.OrdinalIgnoreCase);
+                dic = new Dictionary<string, FBKInfo>(StringComparer.OrdinalIgnoreCase);
                 foreach (var lk in list)
                 {
-                    if (!_dic.ContainsKey(lk.ToString()))
-                        _dic.Add(lk.ToString(), lk);
+                    if (!dic.ContainsKey(lk.ToString()))
+                        dic.Add(lk.ToString(), lk);
                 }
+                _dic = dic;
             }
 
-            return _dic;
+            return dic;
         }
         #endregion
 
