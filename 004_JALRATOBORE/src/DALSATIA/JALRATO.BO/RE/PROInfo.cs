@@ -727,6 +727,7 @@ namespace JALRATO.BO.RE
             LoadProperty(PropLocationProperty, dr.GetString("PROP_LOCATION").TrimEnd());
             LoadProperty(IsPromoteProperty, dr.GetString("IS_PROMOTE").TrimEnd());
             LoadProperty(PriceTypeProperty, dr.GetString("PRICE_TYPE").TrimEnd());
+            LoadProperty(PaymentTermProperty, dr.GetString("PAYMENT_TERM").TrimEnd());
             LoadPropertyConvert<SmartFloat, decimal>(PriceProperty, dr.GetDecimal("PRICE"));
             LoadPropertyConvert<SmartFloat, decimal>(Price1Property, dr.GetDecimal("PRICE1"));
             LoadPropertyConvert<SmartFloat, decimal>(Price2Property, dr.GetDecimal("PRICE2"));
@@ -768,6 +769,7 @@ namespace JALRATO.BO.RE
             LoadProperty(LivingAreaProperty, dr.GetInt32("LIVING_AREA"));
             LoadProperty(GaragesProperty, dr.GetInt32("GARAGES"));
             LoadPropertyConvert<SmartDate, int>(TargetClosingDateProperty, dr.GetInt32("TARGET_CLOSING_DATE"));
+            LoadPropertyConvert<SmartDate, int>(ProjectionStartDateProperty, dr.GetInt32("PROJECTION_START_DATE"));
             LoadProperty(ClosedByProperty, dr.GetString("CLOSED_BY").TrimEnd());
             LoadProperty(ContrNoProperty, dr.GetString("CONTR_NO").TrimEnd());
             LoadPropertyConvert<SmartDate, int>(ContrDateProperty, dr.GetInt32("CONTR_DATE"));
