@@ -20,6 +20,7 @@ namespace JALRATO.BO.RE
     #region Factory Methods
 
     private static string _DTB = string.Empty;
+    private static string _listDTB = string.Empty;
     [RunLocal]
     [Create]
     void Create()
@@ -31,9 +32,10 @@ namespace JALRATO.BO.RE
       {
         if (pFilters == null || pFilters.Count == 0)
         {
-          if (_list == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(CPP)))
+          if (_list == null || _listDTB != EntityInfo.GetMasterEntityCode(typeof(CPP)))
           {
             _DTB = EntityInfo.GetMasterEntityCode(typeof(CPP));
+            _listDTB = _DTB;
             _list = await CPPInfoList.FetchInfoListAsync(pFilters);
           }
           return _list;
