@@ -50,7 +50,7 @@ namespace JALRATO.BO.RE
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(HOCHI));
                     _list = await FetchInfoListAsync(pFilters);
                 }
-                return _list;
+                return DataFilter.FilterInfoList<HOCHIInfoList>(_list);
             }
             else
                 return DataFilter.FilterInfoList<HOCHIInfoList>(await FetchInfoListAsync(pFilters));
