@@ -29,6 +29,8 @@ namespace JALRATO.BO.RE
         [NonSerialized]
         private static Dictionary<string, EVTInfo> _dic;
 
+        private static string _dicDTB = string.Empty;
+
 		private static string GetDTB()
 		{
 			return EntityInfo.GetMasterEntityCode(typeof(EVT));
@@ -165,14 +167,13 @@ namespace JALRATO.BO.RE
 
         private void DataPortal_Fetch(Criteria criteria)
         {
-            _DTB = criteria.DB;
             lock (_lockObj)
             {
                 RaiseListChangedEvents = false;
                 IsReadOnly = false;
                 using (var ctx = ConnectionFactory.GetDBConnection(true))
                 {
-                    using (var cmd = ctx.Get_RFMSC_FetchAllCommand(_DTB, "PEV"))
+                    using (var cmd = ctx.Get_RFMSC_FetchAllCommand(criteria.DB, "PEV"))
                     {
                         using (var dr = new SafeDataReader(cmd.ExecuteReader()))
                         {
@@ -192,9 +193,9 @@ namespace JALRATO.BO.RE
 
 		private static Dictionary<string, EVTInfo> GetInfoDic()
 		{
-            if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(EVT)))
+            if (_dic == null || _dicDTB != EntityInfo.GetMasterEntityCode(typeof(EVT)))
             {
-                _DTB = EntityInfo.GetMasterEntityCode(typeof(EVT));
+                _dicDTB = EntityInfo.GetMasterEntityCode(typeof(EVT));
                 var list = FetchInfoList();
                 _dic = new Dictionary<string, EVTInfo>();
                 foreach (EVTInfo item in list)
