@@ -15,6 +15,7 @@ namespace JALRATO.BO.RE
         #region Static and Constructor
 
         static string _DTB = string.Empty;
+        static string _dicDTB = string.Empty;
         static PRJInfoList _list = null;
 
         [NonSerialized]
@@ -161,9 +162,10 @@ namespace JALRATO.BO.RE
 
         private static Dictionary<string, PRJInfo> GetInfoDic()
         {
-            if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(PRJ)))
+            if (_dic == null || _dicDTB != EntityInfo.GetMasterEntityCode(typeof(PRJ)))
             {
                 _DTB = EntityInfo.GetMasterEntityCode(typeof(PRJ));
+                _dicDTB = _DTB;
                 var lList = FetchInfoList(null);
 
                 _dic = new Dictionary<string, PRJInfo>();
