@@ -23,6 +23,7 @@ namespace JALRATO.BO.RE
         private static object _lockObj = new object();
         [NonSerialized]
         private static Dictionary<string, RENTCTRInfo> _dic;
+        private static string _dicDTB = string.Empty;
 
         private static string GetDTB()
         {
@@ -141,9 +142,9 @@ namespace JALRATO.BO.RE
 
         private static Dictionary<string, RENTCTRInfo> GetInfoDic()
         {
-            if (_dic == null || _DTB != JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(RENTCTR)))
+            if (_dic == null || _dicDTB != JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(RENTCTR)))
             {
-                _DTB = JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(RENTCTR));
+                _dicDTB = JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(RENTCTR));
                 RENTCTRInfoList _temp = RENTCTRInfoList.FetchInfoList(null);
                 _dic = new Dictionary<string, RENTCTRInfo>();
                 foreach (RENTCTRInfo _info in _temp)
