@@ -225,14 +225,16 @@ namespace JALRATO.BO.RE
             if (_dic == null || _DTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(FBKD)))
             {
                 FBKDInfoList list = await GetInfoListAsync(null);
-                _dic = new Dictionary<string, FBKDInfo>(StringComparer.OrdinalIgnoreCase);
+                var dic = new Dictionary<string, FBKDInfo>(StringComparer.OrdinalIgnoreCase);
                 foreach (FBKDInfo item in list)
                 {
-                    if (!_dic.ContainsKey(item.ToString()))
+                    if (!dic.ContainsKey(item.ToString()))
                     {
-                        _dic.Add(item.ToString(), item);
+                        dic.Add(item.ToString(), item);
                     }
                 }
+                _dic = dic;
+                return dic;
             }
             return _dic;
         }
