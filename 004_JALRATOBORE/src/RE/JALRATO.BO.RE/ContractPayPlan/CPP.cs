@@ -709,9 +709,6 @@ namespace JALRATO.BO.RE
         /// </summary>
         private void DataPortal_Delete(Criteria criteria)
         {
-            if (IsNew == true)
-                return;
-
             using (var cn = ConnectionFactory.GetDBConnection(true))
             {
 				using (var cm = cn.CreateSQLCommand(CommandType.Text))
