@@ -24,6 +24,8 @@ namespace JALRATO.BO.RE
 
 
         private static string _DTB = string.Empty;
+        private static string _listDTB = string.Empty;
+        private static string _dicDTB = string.Empty;
         [NonSerialized]
         private static CTRInfoList _list = null;
         [NonSerialized][NotUndoable]
@@ -41,9 +43,10 @@ namespace JALRATO.BO.RE
         {
             if (pFilters == null || pFilters.Count == 0)
             {
-                if ((_list == null) || (_DTB != EntityInfo.GetMasterEntityCode(typeof(CTR))))
+                if ((_list == null) || (_listDTB != EntityInfo.GetMasterEntityCode(typeof(CTR))))
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(CTR));
+                    _listDTB = _DTB;
                     _list = await FetchInfoListAsync(pFilters);
                 }
                 return DataFilter.FilterInfoList<CTRInfoList>(_list, "Dag", pFilters);
@@ -56,9 +59,10 @@ namespace JALRATO.BO.RE
         {
             if (pFilters == null || pFilters.Count == 0)
             {
-                if ((_list == null) || (_DTB != EntityInfo.GetMasterEntityCode(typeof(CTR))))
+                if ((_list == null) || (_listDTB != EntityInfo.GetMasterEntityCode(typeof(CTR))))
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(CTR));
+                    _listDTB = _DTB;
                     _list = FetchInfoList(pFilters);
                 }
                 return DataFilter.FilterInfoList<CTRInfoList>(_list, "Dag", pFilters);
@@ -217,9 +221,10 @@ namespace JALRATO.BO.RE
         #region Info Cache
         private async static Task<Dictionary<string, CTRInfo>> GetInfoDicAsync()
         {
-            if ((_dic == null) || (_DTB != EntityInfo.GetMasterEntityCode(typeof(CTR))))
+            if ((_dic == null) || (_dicDTB != EntityInfo.GetMasterEntityCode(typeof(CTR))))
             {
                 _DTB = EntityInfo.GetMasterEntityCode(typeof(CTR));
+                _dicDTB = _DTB;
 
                 CTRInfoList infoList = await FetchInfoListAsync(null);
                 _dic = new Dictionary<string, CTRInfo>(StringComparer.OrdinalIgnoreCase);
@@ -236,9 +241,10 @@ namespace JALRATO.BO.RE
 
         private static Dictionary<string, CTRInfo> GetInfoDic()
         {
-            if ((_dic == null) || (_DTB != EntityInfo.GetMasterEntityCode(typeof(CTR))))
+            if ((_dic == null) || (_dicDTB != EntityInfo.GetMasterEntityCode(typeof(CTR))))
             {
                 _DTB = EntityInfo.GetMasterEntityCode(typeof(CTR));
+                _dicDTB = _DTB;
 
                 CTRInfoList infoList = FetchInfoList(null);
                 _dic = new Dictionary<string, CTRInfo>(StringComparer.OrdinalIgnoreCase);
