@@ -284,6 +284,7 @@ namespace JALRATO.BO.RE
             {
 				_DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(PRO)); 
                 PROInfoList list = FetchInfoList(null);
+                _list = list;
                 _dic = new System.Collections.Generic.Dictionary<string, PROInfo>();
                 foreach (PROInfo info in list)
                 {
