@@ -130,12 +130,15 @@ namespace JALRATO.BO.RE
             {
                 _DTB = EntityInfo.GetMasterEntityCode(typeof(PEV));
                 var cachedList = FetchInfoList(null);
-                _dic = new Dictionary<string, PEVInfo>();
+                var dic = new Dictionary<string, PEVInfo>();
                 foreach (var item in cachedList)
                 {
-                    if (!_dic.ContainsKey(item.ToString()))
-                        _dic.Add(item.ToString(), item);
+                    if (!dic.ContainsKey(item.ToString()))
+                        dic.Add(item.ToString(), item);
                 }
+                _list = cachedList;
+                _dic = dic;
+                return dic;
             }
             return _dic;
 
