@@ -203,6 +203,11 @@ namespace JALRATO.BO.EAM
                             await BO.DM.DOL.CreateLinkAsync(doc, dic);
                             item.DocId = doc.Id;
                         }
+                        else
+                        {
+                            failures.Add(item.Url);
+                            continue;
+                        }
                     }
                     else
                     {
