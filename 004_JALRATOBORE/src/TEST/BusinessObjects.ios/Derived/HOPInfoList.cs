@@ -195,11 +195,13 @@ namespace JALRATO.BO.RE
 
 
 	[NonSerialized]static Dictionary<string, HOPInfo> _dic = null;
+	[NonSerialized]static HOPInfoList _dicList = null;
 	private static Dictionary<string, HOPInfo> GetInfoDic()
 	{
-		if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(HOP)))
+		var lst = GetInfoList(null);
+		if (_dic == null || _dicList != lst)
 		{
-			var lst = GetInfoList(null);
+			_dicList = lst;
 			_dic = new Dictionary<string, HOPInfo>();
 			foreach (var obj in lst)
 			{
