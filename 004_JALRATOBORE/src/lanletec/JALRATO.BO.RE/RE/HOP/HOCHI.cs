@@ -609,6 +609,14 @@ namespace JALRATO.BO.RE
                     Services.TextLogger.Log(ex);
                 }
             }
+            using (var cn = SqliteProvider.GetConnection())
+            {
+                using (var cm = cn.CreateSQLCommand(CommandType.Text))
+                {
+                    cm.CommandText = string.Format("DELETE FROM pbs_RE_HOCHKLIST_{0} WHERE LINE_NO={1} AND REC_TYPE='{2}'", Ctx.EntityInfo.CurrentBECode, pObjectId.ToInteger(), _recType);
+                    cm.ExecuteNonQuery();
+                }
+            }
 
         }
 
