@@ -262,48 +262,57 @@ namespace JALRATO.BO.RE
         #region Timetable
         [NonSerialized]
         static Dictionary<string, List<TIMETBLInfo>> _timeTables = null;
+        static string _timeTablesDTB = String.Empty;
         private static Dictionary<string, List<TIMETBLInfo>> GetTimeTableDictionary()
         {
-            if (_timeTables == null)
+            string dtb = EntityInfo.GetMasterEntityCode(typeof(TIMETBL));
+            if (_timeTables == null || _timeTablesDTB != dtb)
             {
-                _timeTables = new Dictionary<string, List<TIMETBLInfo>>(StringComparer.OrdinalIgnoreCase);
+                var timeTables = new Dictionary<string, List<TIMETBLInfo>>(StringComparer.OrdinalIgnoreCase);
                 foreach (TIMETBLInfo info in GetInfoList(new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)))
                 {
                     string key = info.GetCombinedKey();
-                    if (!_timeTables.ContainsKey(key))
+                    if (!timeTables.ContainsKey(key))
                     {
                         List<TIMETBLInfo> infos = new List<TIMETBLInfo>();
                         infos.Add(info);
-                        _timeTables.Add(key, infos);
+                        timeTables.Add(key, infos);
                     }
                     else
                     {
-                        _timeTables[key].Add(info);
+                        timeTables[key].Add(info);
                     }
                 }
+                _timeTables = timeTables;
+                _timeTablesDTB = dtb;
+                return timeTables;
             }
             return _timeTables;
         }
 
         private static async Task<Dictionary<string, List<TIMETBLInfo>>> GetTimeTableDictionaryAsync()
         {
-            if (_timeTables == null)
+            string dtb = EntityInfo.GetMasterEntityCode(typeof(TIMETBL));
+            if (_timeTables == null || _timeTablesDTB != dtb)
             {
-                _timeTables = new Dictionary<string, List<TIMETBLInfo>>(StringComparer.OrdinalIgnoreCase);
+                var timeTables = new Dictionary<string, List<TIMETBLInfo>>(StringComparer.OrdinalIgnoreCase);
                 foreach (TIMETBLInfo info in await GetInfoListAsync(new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)))
                 {
                     string key = info.GetCombinedKey();
-                    if (!_timeTables.ContainsKey(key))
+                    if (!timeTables.ContainsKey(key))
                     {
                         List<TIMETBLInfo> infos = new List<TIMETBLInfo>();
                         infos.Add(info);
-                        _timeTables.Add(key, infos);
+                        timeTables.Add(key, infos);
                     }
                     else
                     {
-                        _timeTables[key].Add(info);
+                        timeTables[key].Add(info);
                     }
                 }
+                _timeTables = timeTables;
+                _timeTablesDTB = dtb;
+                return timeTables;
             }
             return _timeTables;
         }
