@@ -22,8 +22,11 @@ namespace JALRATO.BO.Serializer
                     ?? properties.FirstOrDefault(p => p.Name.GuessFieldName().Equals(entry.Key, StringComparison.OrdinalIgnoreCase));
                 if (property == null) continue;
                 var value = entry.Value;
+                var targetType = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
                 if (value != null && !property.PropertyType.IsInstanceOfType(value))
-                    value = property.PropertyType == typeof(string) ? value.ToString() : Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture);
+                    value = property.PropertyType == typeof(string) ? value.ToString()
+                        : targetType.IsEnum ? (value is string ? Enum.Parse(targetType, (string)value) : Enum.ToObject(targetType, Convert.ChangeType(value, Enum.GetUnderlyingType(targetType), CultureInfo.InvariantCulture)))
+                        : Convert.ChangeType(value, targetType, CultureInfo.InvariantCulture);
                 property.SetValue(pObject, value);
             }
         }
