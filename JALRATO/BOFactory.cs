@@ -29,7 +29,7 @@ namespace JALRATO
             return pMethod.GetParameters().Select(p =>
             {
                 var key = pValues.Keys.FirstOrDefault(k => k.Equals(ParameterKey(p.Name), StringComparison.OrdinalIgnoreCase));
-                if (key != null) return pValues[key];
+                if (key != null) return p.ParameterType == typeof(string) ? pValues[key] : Csla.Reflection.ValueConverter.ConvertTo(pValues[key] ?? string.Empty, p.ParameterType);
                 if (p.ParameterType.IsInstanceOfType(pValues)) return pValues;
                 return p.HasDefaultValue ? p.DefaultValue : (p.ParameterType == typeof(string) ? string.Empty : null);
             }).ToArray();
