@@ -21,7 +21,7 @@ namespace JALRATO.Helper.Extension
                 case int i: return i;
                 case bool b: return b ? 1 : 0;
                 case IConvertible c when !(pValue is string):
-                    try { return Convert.ToInt32(c, CultureInfo.InvariantCulture); } catch (Exception) { return 0; }
+                    try { return c is double || c is float || c is decimal ? (int)Math.Truncate(Convert.ToDecimal(c, CultureInfo.InvariantCulture)) : Convert.ToInt32(c, CultureInfo.InvariantCulture); } catch (Exception) { return 0; }
             }
             var text = pValue.ToString().Trim();
             if (int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var v)) return v;
