@@ -30,12 +30,17 @@ namespace JALRATO.Services
             if (string.IsNullOrEmpty(pText)) return string.Empty;
             var text = pText.Trim();
             if (text.StartsWith("<")) return pText;
-            using (var input = new MemoryStream(Convert.FromBase64String(text)))
-            using (var gzip = new GZipStream(input, CompressionMode.Decompress))
-            using (var reader = new StreamReader(gzip, Encoding.UTF8))
+            try
             {
-                return reader.ReadToEnd();
+                using (var input = new MemoryStream(Convert.FromBase64String(text)))
+                using (var gzip = new GZipStream(input, CompressionMode.Decompress))
+                using (var reader = new StreamReader(gzip, Encoding.UTF8))
+                {
+                    return reader.ReadToEnd();
+                }
             }
+            catch (FormatException) { return pText; }
+            catch (InvalidDataException) { return pText; }
         }
     }
 }
