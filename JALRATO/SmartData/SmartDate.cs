@@ -100,7 +100,7 @@ namespace JALRATO.SmartData
             if (text.Equals("LM", StringComparison.OrdinalIgnoreCase)) return new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(1).AddDays(-1);
             if (text.Length <= 2 && int.TryParse(text, out var day) && day >= 1 && day <= DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month)) return new DateTime(DateTime.Today.Year, DateTime.Today.Month, day);
             if (text.Length == 8 && int.TryParse(text, out var yyyymmdd)) return FromInt(yyyymmdd);
-            if (DateTime.TryParseExact(text, new[] { ViewFormat, "d/M/yyyy", "yyyy-MM-dd", "yyyy/MM/dd", "dd/MM/yyyy HH:mm:ss" },
+            if (DateTime.TryParseExact(text, new[] { ViewFormat, "d/M/yyyy", "d/M/yy", "yyyy-MM-dd", "yyyy/MM/dd", "dd/MM/yyyy HH:mm:ss" },
                 CultureInfo.InvariantCulture, DateTimeStyles.None, out var date)) return date.Date;
             if (DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out date)) return date.Date;
             if (int.TryParse(text, out var number)) return FromInt(number);
