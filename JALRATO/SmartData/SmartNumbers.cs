@@ -134,11 +134,13 @@ namespace JALRATO.SmartData
             if (text.Length == 0) return 0;
             if (text.Equals("T", StringComparison.OrdinalIgnoreCase)) return DateTime.Today.Year * 100 + DateTime.Today.Month;
             var parts = text.Split('/');
-            if (parts.Length == 2 && int.TryParse(parts[0], out var m) && int.TryParse(parts[1], out var y)) return y * 100 + m;
+            if (parts.Length == 2 && int.TryParse(parts[0], out var m) && int.TryParse(parts[1], out var y)) return InRange(y * 100 + m);
             parts = text.Split('-');
-            if (parts.Length == 2 && int.TryParse(parts[0], out y) && int.TryParse(parts[1], out m)) return y * 100 + m;
-            return int.TryParse(text, out var v) ? v : 0;
+            if (parts.Length == 2 && int.TryParse(parts[0], out y) && int.TryParse(parts[1], out m)) return InRange(y * 100 + m);
+            return int.TryParse(text, out var v) ? InRange(v) : 0;
         }
+
+        private static int InRange(int v) => v / 100 >= 1 && v / 100 <= 9999 && v % 100 >= 1 && v % 100 <= 12 ? v : 0;
 
         public static implicit operator SmartPeriod(int pValue) => new SmartPeriod(pValue);
         public static implicit operator SmartPeriod(string pText) => new SmartPeriod(pText);
