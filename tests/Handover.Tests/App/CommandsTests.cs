@@ -225,6 +225,7 @@ namespace Handover.Tests.App
                 ButtonOf(d, "OK").SendClicked();
             }));
             Assert.Equal("", await AskAsync<JALRATO.Views.Dialog.DateSelector>(() => ValueSelector.SelectAsync("Calendar", "Date", "20261224"), d => ButtonOf(d, "Cancel").SendClicked()));
+            Assert.Equal("2026-12", await AskAsync<JALRATO.Views.Dialog.DateSelector>(() => ValueSelector.SelectAsync("Period", "Month"), d => d.FindByName<Syncfusion.SfCalendar.XForms.SfCalendar>("calendar").Text = "2026-12-24"));
 
             Assert.Equal("<<20261201..20261205|20261224..20261224", await AskAsync<JALRATO.Views.Dialog.DateMultiSelector>(() => ValueSelector.SelectAsync("Dates", "Dates"), d =>
             {
@@ -248,10 +249,11 @@ namespace Handover.Tests.App
             var input = Console.In;
             try
             {
-                Console.SetIn(new System.IO.StringReader("Flat 12\n\n"));
+                Console.SetIn(new System.IO.StringReader("Flat 12\n\nFlat\n"));
                 var text = ServicesContainer.Get<IUserInputService>();
                 Assert.Equal("Flat 12", await text.GetStringMatchRegexAsync(".+", "Unit", "Which unit?", ""));
                 Assert.Equal("", await text.GetStringMatchRegexAsync(".+", "Unit", "Which unit?", ""));
+                Assert.Equal("", await text.GetStringMatchRegexAsync("^Flat [0-9]+$", "Unit", "Which unit?", ""));
             }
             finally
             {
