@@ -55,15 +55,16 @@ namespace Handover.Tests.App
             Assert.True(ApplicationContext.User.Identity.IsAuthenticated);
         }
 
-        /// <summary>SendOTP's "Next" with the phone number typed: returns its model and the code the text message carried.</summary>
-        static async Task<(OTP_TA model, string code)> SendCodeAsync()
+        /// <summary>SendOTP's "Next" with the phone number typed (and the country code, 84 by default): returns its model and the code the text message carried.</summary>
+        static async Task<(OTP_TA model, string code)> SendCodeAsync(string pCountryCode = "84")
         {
             var model = DataPortal.Create<OTP_TA>();
+            model.CountryCode = pCountryCode;
             model.PhoneNo = Phone;
             var count = OtpServer.Messages.Count;
             await model.SendOTPAsync();
             Assert.Equal(count + 1, OtpServer.Messages.Count);
-            var match = Regex.Match(OtpServer.LastMessageTo(PhoneDigits).Text, @"code is: (\d+)$");
+            var match = Regex.Match(OtpServer.LastMessageTo((pCountryCode == "84" ? "" : "+" + pCountryCode) + PhoneDigits).Text, @"code is: (\d+)$");
             Assert.True(match.Success);
             return (model, match.Groups[1].Value);
         }
@@ -97,6 +98,9 @@ namespace Handover.Tests.App
             Assert.Contains("OTP code is OK", recorder.Messages);
             Assert.Equal(Phone, UserInfo.GetInfo("PhoneNo"));
             Assert.Equal(PhoneDigits, (await Subscriber.GetSubscriberAsync(User)).PhoneNo);
+            var (abroad, abroadCode) = await SendCodeAsync("65");
+            abroad.OtpCode = abroadCode;
+            Assert.True(await abroad.IsOTPCorrectAsync());
             var next = SignInOnTheHost();
             Assert.Contains("== Home page(DEMO) ==", next);
             Assert.DoesNotContain("== SendOTP ==", next);
