@@ -45,6 +45,7 @@ namespace JALRATO.BO.CRM
         {
           _DTB = EntityInfo.GetMasterEntityCode(typeof(MEDIA));
           _list = await FetchInfoListAsync(pFilters);
+          _dic = null;
         }
         return _list;
       }
@@ -136,7 +137,6 @@ namespace JALRATO.BO.CRM
     {
       lock (_lockObj)
       {
-        _DTB = criteria.DB;
         this.RaiseListChangedEvents = false;
         this.IsReadOnly = false;
         using (var cn = ConnectionFactory.GetDBConnection(true))
@@ -144,7 +144,7 @@ namespace JALRATO.BO.CRM
           using (var cm = cn.CreateSQLCommand(System.Data.CommandType.Text))
           {
             cm.CommandType = System.Data.CommandType.Text;
-            cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? $"SELECT * FROM pbs_CRM_MEDIA_{_DTB}" : criteria.SqlText;
+            cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? $"SELECT * FROM pbs_CRM_MEDIA_{criteria.DB}" : criteria.SqlText;
             using (var dr = new SafeDataReader(cm.ExecuteReader()))
             {
               while (dr.Read())
@@ -166,19 +166,21 @@ namespace JALRATO.BO.CRM
 
     private static async Task<Dictionary<string, MEDIAInfo>> GetInfoDicAsync()
     {
-      if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(MEDIA)))
+      var dic = _dic;
+      if (dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(MEDIA)))
       {
         var loInfoList = await GetInfoListAsync(null);
-        _dic = new Dictionary<string, MEDIAInfo>(StringComparer.OrdinalIgnoreCase);
+        dic = new Dictionary<string, MEDIAInfo>(StringComparer.OrdinalIgnoreCase);
         foreach (var lvItem in loInfoList)
         {
-          if (!_dic.ContainsKey(lvItem.ToString()))
+          if (!dic.ContainsKey(lvItem.ToString()))
           {
-            _dic.Add(lvItem.ToString(), lvItem);
+            dic.Add(lvItem.ToString(), lvItem);
           }
         }
+        _dic = dic;
       }
-      return _dic;
+      return dic;
     }
     #endregion
 
