@@ -32,6 +32,7 @@ namespace JALRATO.BO.CRM
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(LOG));
                     _list = await FetchInfoListAsync(pFilters);
+                    _dic = null;
                 }
                 return _list;
             }
@@ -120,13 +121,12 @@ namespace JALRATO.BO.CRM
             lock (_lockObj)
             {
                 this.RaiseListChangedEvents = false; this.IsReadOnly = false;
-                _DTB = criteria.DB;
                 using (IDbConnection connection = ConnectionFactory.GetDBConnection(true))
                 using (IDbCommand command = connection.CreateSQLCommand(System.Data.CommandType.Text))
                 {
                     command.CommandType = System.Data.CommandType.Text;
                     command.CommandText =
-                      string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_LOG_" + _DTB + " " : criteria.SqlText;
+                      string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_LOG_" + criteria.DB + " " : criteria.SqlText;
 
                     using (var dataReader = new Csla.Data.SafeDataReader(command.ExecuteReader()))
                     {
