@@ -60,6 +60,7 @@ namespace JALRATO.BO.CRM
             {
                 _DTB = EntityInfo.GetMasterEntityCode(typeof(VisitType));
                 _list = FetchInfoList();
+                _dic = null;
             }
             if (pFilters == null || pFilters.Count == 0)
             {
