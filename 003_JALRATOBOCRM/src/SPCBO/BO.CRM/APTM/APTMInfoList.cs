@@ -37,6 +37,7 @@ namespace JALRATO.BO.CRM
         {
           _DTB = JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(BO.CRM.APTM));
           _list = await FetchInfoListAsync(pFilters);
+          _dic = null;
         }
         return _list;
       }
@@ -95,19 +96,21 @@ namespace JALRATO.BO.CRM
     private static Dictionary<string, APTMInfo> _dic;
     private static async Task<Dictionary<string, APTMInfo>> GetInfoDicAsync()
     {
-      if (_dic == null || _DTB != JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(BO.CRM.APTM)))
+      var dic = _dic;
+      if (dic == null || _DTB != JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(BO.CRM.APTM)))
       {
         APTMInfoList lAPTMInfoList = await APTMInfoList.GetInfoListAsync(null);
-        _dic = new System.Collections.Generic.Dictionary<string, APTMInfo>(StringComparer.OrdinalIgnoreCase);
+        dic = new System.Collections.Generic.Dictionary<string, APTMInfo>(StringComparer.OrdinalIgnoreCase);
         foreach (APTMInfo lInfo in lAPTMInfoList)
         {
-          if (!_dic.ContainsKey(lInfo.ToString()))
+          if (!dic.ContainsKey(lInfo.ToString()))
           {
-            _dic.Add(lInfo.ToString(), lInfo);
+            dic.Add(lInfo.ToString(), lInfo);
           }
         }
+        _dic = dic;
       }
-      return _dic;
+      return dic;
     }
 
     internal static void InvalidateCache()
