@@ -172,16 +172,18 @@ namespace JALRATO.BO.CRM
 
         static async Task<Dictionary<string, NRSTATUSInfo>> GetInfoDicAsync()
         {
-            if (_dic == null || _dicDTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS)))
+            var dic = _dic;
+            if (dic == null || _dicDTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS)))
             {
                 _dicDTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(NRSTATUS));
                 NRSTATUSInfoList ic = await GetInfoListAsync(null);
-                _dic = new Dictionary<string, NRSTATUSInfo>(StringComparer.OrdinalIgnoreCase);
+                dic = new Dictionary<string, NRSTATUSInfo>(StringComparer.OrdinalIgnoreCase);
                 foreach (NRSTATUSInfo di in ic)
-                    if (!_dic.ContainsKey(di.ToString()))
-                        _dic.Add(di.ToString(), di);
+                    if (!dic.ContainsKey(di.ToString()))
+                        dic.Add(di.ToString(), di);
+                _dic = dic;
             }
-            return _dic;
+            return dic;
         }
 
     }
