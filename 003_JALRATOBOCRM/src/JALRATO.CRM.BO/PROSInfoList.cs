@@ -56,6 +56,7 @@ namespace JALRATO.BO.CRM
 				{
 					_DTB = EntityInfo.GetMasterEntityCode(typeof(PROS));
 					_list = await FetchInfoListAsync(pFilters);
+					_dic = null;
 				}
 				return _list;
 			}
@@ -201,17 +202,19 @@ namespace JALRATO.BO.CRM
 
 		private static async Task<Dictionary<string, PROSInfo>> GetInfoDicAsync()
 		{
-			if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(PROS)))
+			var dic = _dic;
+			if (dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(PROS)))
 			{
 				var list = await GetInfoListAsync(null);
-				_dic = new Dictionary<string, PROSInfo>(StringComparer.OrdinalIgnoreCase);
+				dic = new Dictionary<string, PROSInfo>(StringComparer.OrdinalIgnoreCase);
 				foreach (var dr in list)
 				{
-					if (!_dic.ContainsKey(dr.ToString()))
-						_dic.Add(dr.ToString(), dr);
+					if (!dic.ContainsKey(dr.ToString()))
+						dic.Add(dr.ToString(), dr);
 				}
+				_dic = dic;
 			}
-			return _dic;
+			return dic;
 		}
 	}
 }
