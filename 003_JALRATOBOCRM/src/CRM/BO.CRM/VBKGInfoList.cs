@@ -170,17 +170,19 @@ public class VBKGInfoList : ReadOnlyListBase<VBKGInfoList, VBKGInfo>
   private static Dictionary<string, VBKGInfo> _dic;
   private static async Task<Dictionary<string, VBKGInfo>> GetInfoDicAsync()
   {
-            if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(VBKG)))
+            var dic = _dic;
+            if (dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(VBKG)))
          {
     var list = await GetInfoListAsync(null);
-    _dic = new Dictionary<string, VBKGInfo>(StringComparer.OrdinalIgnoreCase);
+    dic = new Dictionary<string, VBKGInfo>(StringComparer.OrdinalIgnoreCase);
     foreach (var item in list)
     {
-      if (!_dic.ContainsKey((item.ToString())))
-                _dic.Add((item.ToString()), item);
+      if (!dic.ContainsKey((item.ToString())))
+                dic.Add((item.ToString()), item);
     }
+    _dic = dic;
          }
-    return _dic;
+    return dic;
   }
   #endregion
 }
