@@ -31,6 +31,7 @@ public class NEWSInfoList : ReadOnlyListBase<NEWSInfoList, NEWSInfo>
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(NEWS));
 
                     _list = await FetchInfoListAsync(pFilters);
+                    _dic = null;
                 }
 
                 return _list;
@@ -137,14 +138,12 @@ public class NEWSInfoList : ReadOnlyListBase<NEWSInfoList, NEWSInfo>
                 RaiseListChangedEvents = false;
                 IsReadOnly = false;
 
-                _DTB = criteria.DB;
-
                 using (IDbConnection cn = ConnectionFactory.GetDBConnection(true))
                 {
                     using (IDbCommand cm = cn.CreateSQLCommand(CommandType.Text))
                     {
                         cm.CommandType = CommandType.Text;
-                        cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_NEWS_" + _DTB + " -- WHERE '" : criteria.SqlText;
+                        cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_NEWS_" + criteria.DB + " -- WHERE '" : criteria.SqlText;
 
                         using (var dr = new SafeDataReader(cm.ExecuteReader()))
                         {
@@ -180,22 +179,24 @@ public class NEWSInfoList : ReadOnlyListBase<NEWSInfoList, NEWSInfo>
 
         private static async Task<Dictionary<string, NEWSInfo>> GetInfoDicAsync()
         {
-            if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(NEWS)))
+            var dic = _dic;
+            if (dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(NEWS)))
             {
                 var list = await GetInfoListAsync(null);
 
-                _dic = new Dictionary<string, NEWSInfo>(StringComparer.OrdinalIgnoreCase);
+                dic = new Dictionary<string, NEWSInfo>(StringComparer.OrdinalIgnoreCase);
 
                 foreach (NEWSInfo info in list)
                 {
-                    if (!_dic.ContainsKey(info.ToString()))
+                    if (!dic.ContainsKey(info.ToString()))
                     {
-                        _dic.Add(info.ToString(), info);
+                        dic.Add(info.ToString(), info);
                     }
                 }
+                _dic = dic;
             }
 
-            return _dic;
+            return dic;
         }
 
         #endregion
