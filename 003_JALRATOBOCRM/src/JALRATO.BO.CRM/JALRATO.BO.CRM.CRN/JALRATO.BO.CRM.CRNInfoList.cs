@@ -36,6 +36,7 @@ namespace JALRATO.BO.CRM
 				{
 					_DTB = EntityInfo.GetMasterEntityCode(typeof(CRN));
 					_list = await FetchInfoListAsync(pFilters);
+					_dic = null;
 				}
 				return _list;
 			}
@@ -103,14 +104,13 @@ namespace JALRATO.BO.CRM
 			{
 				this.RaiseListChangedEvents = false;
 				this.IsReadOnly = false;
-				_DTB = criteria.DB;
 
 				using (var ctx = JALRATO.Database.ConnectionFactory.GetDBConnection(true))
 				{
 					using (var cmd = ctx.CreateSQLCommand(System.Data.CommandType.Text))
 					{
 						cmd.CommandType = System.Data.CommandType.Text;
-						cmd.CommandText = (string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM " + "pbs_CRM_CRN_" + _DTB : criteria.SqlText);
+						cmd.CommandText = (string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM " + "pbs_CRM_CRN_" + criteria.DB : criteria.SqlText);
 						using (var dr = new Csla.Data.SafeDataReader(cmd.ExecuteReader()))
 						{
 							while (dr.Read())
@@ -128,17 +128,19 @@ namespace JALRATO.BO.CRM
 
 		private static async Task<Dictionary<string, CRNInfo>> GetInfoDicAsync()
 		{
-			if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(CRN)))
+			var dic = _dic;
+			if (dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(CRN)))
 			{
 				var list = await GetInfoListAsync(null);
-				_dic = new Dictionary<string, CRNInfo>(StringComparer.OrdinalIgnoreCase);
+				dic = new Dictionary<string, CRNInfo>(StringComparer.OrdinalIgnoreCase);
 				foreach (var item in list)
 				{
-					if (!_dic.ContainsKey(item.ToString()))
-						_dic.Add(item.ToString(), item);
+					if (!dic.ContainsKey(item.ToString()))
+						dic.Add(item.ToString(), item);
 				}
+				_dic = dic;
 			}
-			return _dic;
+			return dic;
 		}
 
 		#endregion
