@@ -84,14 +84,16 @@ namespace JALRATO.BO.CRM
         }
         static Dictionary<string, NewsCategoryInfo> GetNewsCategoryDic()
         {
-            if ((_NewsCategoryDic == null) || (_DTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(NewsCategory))))
+            var dic = _NewsCategoryDic;
+            if ((dic == null) || (_DTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(NewsCategory))))
             {
-                _NewsCategoryDic = new Dictionary<string, NewsCategoryInfo>();
+                dic = new Dictionary<string, NewsCategoryInfo>();
                 foreach (var m in GetInfoList())
-                    _NewsCategoryDic.Add(m.Code, m);
+                    dic.Add(m.Code, m);
+                _NewsCategoryDic = dic;
             }
 
-            return _NewsCategoryDic;
+            return dic;
         }
         #endregion //Search items
 
