@@ -56,6 +56,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(TIMETBL));
                     _list = await FetchInfoListAsync(pFilters);
+                    _dic = null;
                 }
                 return DataFilter.FilterInfoList<TIMETBLInfoList>(_list);
             }
@@ -71,6 +72,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(TIMETBL));
                     _list = FetchInfoList(pFilters);
+                    _dic = null;
                 }
                 return DataFilter.FilterInfoList<TIMETBLInfoList>(_list);
             }
@@ -128,14 +130,16 @@ namespace JALRATO.BO.RE
             if (_dic == null || TIMETBLInfoList._DTB != EntityInfo.GetMasterEntityCode(typeof(TIMETBL)))
             {
                 var infoList = await GetInfoListAsync(null);
-                _dic = new Dictionary<string, TIMETBLInfo>(StringComparer.OrdinalIgnoreCase);
+                var dic = new Dictionary<string, TIMETBLInfo>(StringComparer.OrdinalIgnoreCase);
                 foreach (TIMETBLInfo info in infoList)
                 {
-                    if (!_dic.ContainsKey(info.ToString()))
+                    if (!dic.ContainsKey(info.ToString()))
                     {
-                        _dic.Add(info.ToString(), info);
+                        dic.Add(info.ToString(), info);
                     }
                 }
+                _dic = dic;
+                return dic;
             }
             return _dic;
         }
@@ -184,7 +188,6 @@ namespace JALRATO.BO.RE
         {
             lock (_lockObj)
             {
-                _DTB = criteria.DB;
                 this.RaiseListChangedEvents = false;
                 this.IsReadOnly = false;
                 using (var cnn = ConnectionFactory.GetDBConnection(true))
@@ -192,7 +195,7 @@ namespace JALRATO.BO.RE
                     using (var cmd = cnn.CreateSQLCommand(CommandType.Text))
                     {
                         cmd.CommandType = CommandType.Text;
-                        cmd.CommandText = String.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_TIMETABLE_" + _DTB + " WHERE REC_TYPE = 'HO' " : criteria.SqlText;
+                        cmd.CommandText = String.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_TIMETABLE_" + criteria.DB + " WHERE REC_TYPE = 'HO' " : criteria.SqlText;
                         using (SafeDataReader dr = new SafeDataReader(cmd.ExecuteReader()))
                         {
                             while (dr.Read())
