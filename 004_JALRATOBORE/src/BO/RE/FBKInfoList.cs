@@ -121,14 +121,13 @@ namespace JALRATO.BO.RE
         {
             lock (_lockObj)
             {
-                _DTB = criteria.DB;
                 this.RaiseListChangedEvents = false;
                 IsReadOnly = false;
                 using (var cn = ConnectionFactory.GetDBConnection(true))
                 using (var cmd = cn.CreateSQLCommand(CommandType.Text))
                 {
                     cmd.CommandType = CommandType.Text;
-                    cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_RE_FBK_" + _DTB + " " : criteria.SqlText;
+                    cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_RE_FBK_" + criteria.DB + " " : criteria.SqlText;
                     using (var dr = new SafeDataReader(cmd.ExecuteReader()))
                     {
                         while (dr.Read())
