@@ -50,6 +50,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(PEV));
                     _list = FetchInfoList(pFilters);
+                    _dic = null;
                 }
                 return _list;
             }
@@ -189,7 +190,6 @@ namespace JALRATO.BO.RE
         {
             lock (_lockObj)
             {
-                _DTB = criteria.DB;
 
                 this.RaiseListChangedEvents = false;
                 this.IsReadOnly = false;
@@ -205,7 +205,7 @@ namespace JALRATO.BO.RE
                             com.CommandText = "SELECT * FROM pbs_REM_EVENT WHERE DTB = @DTB";
                             IDbDataParameter dtbParam = com.CreateParameter();
                             dtbParam.ParameterName = "@DTB";
-                            dtbParam.Value = (object)_DTB ?? DBNull.Value;
+                            dtbParam.Value = (object)criteria.DB ?? DBNull.Value;
                             com.Parameters.Add(dtbParam);
                         }
                         else
