@@ -69,6 +69,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(PRO)); //track DTB of cache
                     _list = await FetchInfoListAsync(pFilters); //cache it
+                    _dic = null;
                 }
                 return DataFilter.FilterInfoList(_list, "Dag", pFilters);
             }
@@ -91,6 +92,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(PRO)); //track DTB of cache
                     _list = FetchInfoList(pFilters); //cache it
+                    _dic = null;
                 }
                 return DataFilter.FilterInfoList(_list, "Dag", pFilters);
             }
@@ -243,7 +245,6 @@ namespace JALRATO.BO.RE
         {
             lock (_lockObj)
             {
-                _DTB = criteria.DB;
                 this.RaiseListChangedEvents = false;
                 this.IsReadOnly = false;
                 using (var cnn = ConnectionFactory.GetDBConnection(true))
@@ -256,7 +257,7 @@ namespace JALRATO.BO.RE
                             cmd.CommandText = "SELECT * FROM pbs_REM_PROPERTY WHERE DTB=@DTB";
                             IDbDataParameter dtbParam = cmd.CreateParameter();
                             dtbParam.ParameterName = "@DTB";
-                            dtbParam.Value = _DTB ?? string.Empty;
+                            dtbParam.Value = criteria.DB ?? string.Empty;
                             cmd.Parameters.Add(dtbParam);
                         }
                         else
@@ -285,12 +286,14 @@ namespace JALRATO.BO.RE
 				_DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(PRO)); 
                 PROInfoList list = FetchInfoList(null);
                 _list = list;
-                _dic = new System.Collections.Generic.Dictionary<string, PROInfo>();
+                var dic = new System.Collections.Generic.Dictionary<string, PROInfo>();
                 foreach (PROInfo info in list)
                 {
-                    if (!_dic.ContainsKey(info.ToString()))
-                        _dic.Add(info.ToString(), info);
+                    if (!dic.ContainsKey(info.ToString()))
+                        dic.Add(info.ToString(), info);
                 }
+                _dic = dic;
+                return dic;
             }
             return _dic;
         }
