@@ -426,7 +426,6 @@ namespace JALRATO.BO.RE
 
         private void DataPortal_Fetch(Criteria criteria)
         {
-            _DTB = criteria.DB;
             lock (_lockObj)
             {
                 // this runs on server code
@@ -438,7 +437,7 @@ namespace JALRATO.BO.RE
                     {
                         cm.CommandType = CommandType.Text;
 
-                        cm.CommandText = (String.IsNullOrWhiteSpace(criteria.SqlText)) ? "SELECT * FROM pbs_RE_BLOCK_" + _DTB : criteria.SqlText;
+                        cm.CommandText = (String.IsNullOrWhiteSpace(criteria.SqlText)) ? "SELECT * FROM pbs_RE_BLOCK_" + criteria.DB : criteria.SqlText;
 
                         using (SafeDataReader dr = new SafeDataReader(cm.ExecuteReader()))
                         {
@@ -461,14 +460,17 @@ namespace JALRATO.BO.RE
             {
                 _DTB = EntityInfo.GetMasterEntityCode(typeof(BLK));
                 var pList = FetchInfoList(null);
-                _dic = new Dictionary<string, BLKInfo>();
+                _list = pList;
+                var dic = new Dictionary<string, BLKInfo>();
                 foreach (var pr in pList)
                 {
-                    if (!_dic.ContainsKey(pr.ToString()))
+                    if (!dic.ContainsKey(pr.ToString()))
                     {
-                        _dic.Add(pr.ToString(), pr);
+                        dic.Add(pr.ToString(), pr);
                     }
                 }
+                _dic = dic;
+                return dic;
             }
             return _dic;
         }
