@@ -37,6 +37,7 @@ namespace JALRATO.BO.RE
         		    {
         		        _DTB = EntityInfo.GetMasterEntityCode(typeof(FLR));
         			    _list = await FetchInfoListAsync(pFilters);
+        			    _dic = null;
 					}
 				    return DataFilter.FilterInfoList<FLRInfoList>(_list, "", pFilters);
 				}
@@ -52,6 +53,7 @@ namespace JALRATO.BO.RE
         		    {
         		        _DTB = EntityInfo.GetMasterEntityCode(typeof(FLR));
         			    _list = FetchInfoList(pFilters);
+        			    _dic = null;
 					}
 				    return DataFilter.FilterInfoList<FLRInfoList>(_list, "", pFilters);
 				}
@@ -160,7 +162,6 @@ namespace JALRATO.BO.RE
 		}
         private void DataPortal_Fetch(Criteria criteria)
 		{
-			_DTB = criteria.DB;
 			lock (_lockObj)
 			{
 				this.RaiseListChangedEvents = false;
@@ -170,7 +171,7 @@ namespace JALRATO.BO.RE
 					using (var cm = cn.CreateSQLCommand())
 					{
 						cm.CommandType = CommandType.Text;
-						cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_RE_FLOOR_" + _DTB: criteria.SqlText; 
+						cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_RE_FLOOR_" + criteria.DB: criteria.SqlText; 
 						
 						using (var dr = new SafeDataReader(cm.ExecuteReader()))
 						{
@@ -196,6 +197,7 @@ namespace JALRATO.BO.RE
             {
                 _DTB = EntityInfo.GetMasterEntityCode(typeof(FLR));
                 var infoList = await FetchInfoListAsync(null);
+                _list = infoList;
         		var dic = new Dictionary<string, FLRInfo>(StringComparer.OrdinalIgnoreCase);//Create Lookup Dictionary
         		foreach (var info in infoList)
         		{
@@ -203,6 +205,7 @@ namespace JALRATO.BO.RE
         			    dic.Add(info.ToString(), info);
         		}
         		_dic = dic;
+        		return dic;
             }
             return _dic;
         }
@@ -213,6 +216,7 @@ namespace JALRATO.BO.RE
             {
                 _DTB = EntityInfo.GetMasterEntityCode(typeof(FLR));
                 var infoList = FetchInfoList(null);
+                _list = infoList;
         		var dic = new Dictionary<string, FLRInfo>(StringComparer.OrdinalIgnoreCase);//Create Lookup Dictionary
         		foreach (var info in infoList)
         		{
@@ -220,6 +224,7 @@ namespace JALRATO.BO.RE
         			    dic.Add(info.ToString(), info);
         		}
         		_dic = dic;
+        		return dic;
             }
             return _dic;
         }
