@@ -74,6 +74,7 @@ namespace JALRATO.BO.RE {
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(HOCHK));
                     _list = await FetchInfoListAsync(pFilters);
+                    _dic = null;
                 }
                 return _list.FilterInfoList(); 
             }
@@ -91,6 +92,7 @@ namespace JALRATO.BO.RE {
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(HOCHK));
                     _list = FetchInfoList(pFilters);
+                    _dic = null;
                 }
                 return _list.FilterInfoList(); 
             }
@@ -190,7 +192,6 @@ namespace JALRATO.BO.RE {
         
         private void DataPortal_Fetch(Criteria criteria)
         {
-            _DTB = criteria.DB;
             lock (_lockObj)
             {
                 RaiseListChangedEvents = false;
@@ -200,7 +201,7 @@ namespace JALRATO.BO.RE {
                 {
                     command.CommandType = CommandType.Text;
                     command.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText)
-                        ? "SELECT * FROM pbs_RE_HOCHKLIST_" + _DTB + " WHERE REC_TYPE='H' "
+                        ? "SELECT * FROM pbs_RE_HOCHKLIST_" + criteria.DB + " WHERE REC_TYPE='H' "
                         : criteria.SqlText;
                     using (var dr = new SafeDataReader(command.ExecuteReader()))
                     {
