@@ -54,6 +54,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(FBKD));
                     _list = await FetchInfoListAsync(pFilters);
+                    _dic = null;
                 }
                 return DataFilter.FilterInfoList<FBKDInfoList>(_list, "", null);
             }
@@ -75,6 +76,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(FBKD));
                     _list = FetchInfoList(pFilters);
+                    _dic = null;
                 }
                 return DataFilter.FilterInfoList<FBKDInfoList>(_list, "", null);
             }
@@ -195,7 +197,6 @@ namespace JALRATO.BO.RE
         {
             lock (_lockObj)
             {
-                _DTB = criteria.DB;
                 RaiseListChangedEvents = false;
                 IsReadOnly = false;
                 using (var ctx = ConnectionFactory.GetDBConnection(true))
@@ -203,7 +204,7 @@ namespace JALRATO.BO.RE
                     using (var cmd = ctx.CreateSQLCommand(CommandType.Text))
                     {
                         cmd.CommandType = CommandType.Text;
-                        cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? ($"SELECT * FROM pbs_RE_FBKD_{_DTB} ") : criteria.SqlText;
+                        cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? ($"SELECT * FROM pbs_RE_FBKD_{criteria.DB} ") : criteria.SqlText;
                         using (var dr = new SafeDataReader(cmd.ExecuteReader()))
                         {
                             while (dr.Read())
