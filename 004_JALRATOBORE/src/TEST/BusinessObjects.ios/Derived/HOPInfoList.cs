@@ -173,11 +173,10 @@ namespace JALRATO.BO.RE
         {
             lock (_lockObj)
             {
-			    _DTB = criteria.DB;
                 this.RaiseListChangedEvents = false;
                 this.IsReadOnly = false;
                 using (var cn = ConnectionFactory.GetDBConnection(true))
-                using (var cm = cn.Get_RFMSC_FetchAllCommand(_DTB, "HOP"))
+                using (var cm = cn.Get_RFMSC_FetchAllCommand(criteria.DB, "HOP"))
                 {
                     using (var dr = new SafeDataReader(cm.ExecuteReader()))
                     {
@@ -202,13 +201,15 @@ namespace JALRATO.BO.RE
 		if (_dic == null || _dicList != lst)
 		{
 			_dicList = lst;
-			_dic = new Dictionary<string, HOPInfo>();
+			var dic = new Dictionary<string, HOPInfo>();
 			foreach (var obj in lst)
 			{
-				if (!_dic.ContainsKey(obj.ToString()))
-					_dic.Add(obj.ToString(), obj);
+				if (!dic.ContainsKey(obj.ToString()))
+					dic.Add(obj.ToString(), obj);
 				 
 			}
+			_dic = dic;
+			return dic;
 		}
 		return _dic;
 	}
