@@ -49,6 +49,7 @@ namespace JALRATO.BO.RE
                 if (_list == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(HOCHI))){
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(HOCHI));
                     _list = await FetchInfoListAsync(pFilters);
+                    _dic = null;
                 }
                 return DataFilter.FilterInfoList<HOCHIInfoList>(_list);
             }
@@ -70,6 +71,7 @@ namespace JALRATO.BO.RE
                 if (_list == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(HOCHI))){
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(HOCHI));
                     _list = FetchInfoList(pFilters);
+                    _dic = null;
                 }
                 return DataFilter.FilterInfoList<HOCHIInfoList>(_list);
             }
@@ -230,7 +232,6 @@ namespace JALRATO.BO.RE
         {
             lock (_lockObj)
             {
-                _DTB = criteria.DB;
                 this.RaiseListChangedEvents = false;		
                 this.IsReadOnly = false;
                 using (IDbConnection cn = ConnectionFactory.GetDBConnection(true))
@@ -238,7 +239,7 @@ namespace JALRATO.BO.RE
                     using (IDbCommand cm = cn.CreateSQLCommand(CommandType.Text))
                     {
                         cm.CommandType = CommandType.Text;
-                        cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_RE_HOCHKLIST_" + _DTB + " WHERE REC_TYPE='D'" : criteria.SqlText;
+                        cm.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_RE_HOCHKLIST_" + criteria.DB + " WHERE REC_TYPE='D'" : criteria.SqlText;
                         using (SafeDataReader dr = new SafeDataReader(cm.ExecuteReader()))
                         {
                             while (dr.Read()) 
@@ -263,14 +264,16 @@ namespace JALRATO.BO.RE
             {
                 //11022 - Cache Dictionary
                 HOCHIInfoList list = await GetInfoListAsync(null);
-                _dic = new Dictionary<String,HOCHIInfo>(StringComparer.OrdinalIgnoreCase);
+                var dic = new Dictionary<String,HOCHIInfo>(StringComparer.OrdinalIgnoreCase);
                 foreach (HOCHIInfo info in list)
                 {
-                    if (!_dic.ContainsKey(info.ToString()))
+                    if (!dic.ContainsKey(info.ToString()))
                     {
-                        _dic.Add(info.ToString(), info);
+                        dic.Add(info.ToString(), info);
                     }
                 }
+                _dic = dic;
+                return dic;
             }
             return _dic;
         }
