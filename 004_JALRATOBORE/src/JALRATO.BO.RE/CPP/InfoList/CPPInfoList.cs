@@ -37,6 +37,7 @@ namespace JALRATO.BO.RE
             _DTB = EntityInfo.GetMasterEntityCode(typeof(CPP));
             _listDTB = _DTB;
             _list = await CPPInfoList.FetchInfoListAsync(pFilters);
+            _dic = null;
           }
           return _list;
         }
@@ -78,7 +79,6 @@ namespace JALRATO.BO.RE
 
     private void DataPortal_Fetch(Criteria criteria)
     {
-      _DTB = criteria.DB;
       lock (_lockObj)
       {
         RaiseListChangedEvents = false; IsReadOnly = false;
@@ -92,7 +92,7 @@ namespace JALRATO.BO.RE
               cmd.CommandText = "SELECT * FROM pbs_CONTRACT_PAYMENT_PLAN WHERE DTB=@DTB";
               var dtbParam = cmd.CreateParameter();
               dtbParam.ParameterName = "@DTB";
-              dtbParam.Value = _DTB ?? string.Empty;
+              dtbParam.Value = criteria.DB ?? string.Empty;
               cmd.Parameters.Add(dtbParam);
             }
             else
@@ -126,10 +126,12 @@ namespace JALRATO.BO.RE
       {
         _DTB = EntityInfo.GetMasterEntityCode(typeof(CPP));
         var fetchList = await FetchInfoListAsync(null);
-        _dic = new Dictionary<string, CPPInfo>(StringComparer.OrdinalIgnoreCase);
+        var dic = new Dictionary<string, CPPInfo>(StringComparer.OrdinalIgnoreCase);
         foreach (var item in fetchList)
-          if (!_dic.ContainsKey(item.ToString()))
-            _dic.Add(item.ToString(), item);
+          if (!dic.ContainsKey(item.ToString()))
+            dic.Add(item.ToString(), item);
+        _dic = dic;
+        return dic;
       }
       return _dic;
     }
