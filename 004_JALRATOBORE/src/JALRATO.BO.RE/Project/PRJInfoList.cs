@@ -133,7 +133,6 @@ namespace JALRATO.BO.RE
 
         private void DataPortal_Fetch(Criteria criteria)
         {
-            _DTB = criteria.DB;
             lock (_lockObj)
             {
                 RaiseListChangedEvents = false;
@@ -143,7 +142,7 @@ namespace JALRATO.BO.RE
                     using (var cmd = ctx.CreateSQLCommand(System.Data.CommandType.Text))
                     {
                         cmd.CommandType = System.Data.CommandType.Text;
-                        cmd.CommandText = String.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_RE_PROJECT_" + _DTB : criteria.SqlText;
+                        cmd.CommandText = String.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_RE_PROJECT_" + criteria.DB : criteria.SqlText;
 
                         using (var dr = new SafeDataReader(cmd.ExecuteReader()))
                         {
@@ -167,14 +166,17 @@ namespace JALRATO.BO.RE
                 _DTB = EntityInfo.GetMasterEntityCode(typeof(PRJ));
                 _dicDTB = _DTB;
                 var lList = FetchInfoList(null);
+                _list = lList;
 
-                _dic = new Dictionary<string, PRJInfo>();
+                var dic = new Dictionary<string, PRJInfo>();
 
                 foreach (PRJInfo pInf in lList)
                 {
-                    if (!_dic.ContainsKey(pInf.ToString()))
-                        _dic.Add(pInf.ToString(), pInf);
+                    if (!dic.ContainsKey(pInf.ToString()))
+                        dic.Add(pInf.ToString(), pInf);
                 }
+                _dic = dic;
+                return dic;
             }
             return _dic;
         }
