@@ -112,7 +112,6 @@ namespace JALRATO.BO.RE
 
         private void DataPortal_Fetch(Criteria criteria)
         {
-            _DTB = criteria.DB;
             lock (_lockObj)
             {
                 RaiseListChangedEvents = false;
@@ -123,7 +122,7 @@ namespace JALRATO.BO.RE
                     {
                         dbCommand.CommandType = CommandType.Text;
                         dbCommand.CommandText = String.IsNullOrWhiteSpace(criteria.SqlText) ?
-                            "SELECT * FROM pbs_RE_RENTCTR_" + _DTB + " " :
+                            "SELECT * FROM pbs_RE_RENTCTR_" + criteria.DB + " " :
                             criteria.SqlText;
                         using (var dataReader = new SafeDataReader(dbCommand.ExecuteReader()))
                         {
@@ -146,14 +145,16 @@ namespace JALRATO.BO.RE
             {
                 _dicDTB = JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(RENTCTR));
                 RENTCTRInfoList _temp = RENTCTRInfoList.FetchInfoList(null);
-                _dic = new Dictionary<string, RENTCTRInfo>();
+                var dic = new Dictionary<string, RENTCTRInfo>();
                 foreach (RENTCTRInfo _info in _temp)
                 {
-                    if (!_dic.ContainsKey(_info.ToString()))
+                    if (!dic.ContainsKey(_info.ToString()))
                     {
-                        _dic.Add(_info.ToString(), _info);
+                        dic.Add(_info.ToString(), _info);
                     }
                 }
+                _dic = dic;
+                return dic;
             }
             return _dic;
         }
