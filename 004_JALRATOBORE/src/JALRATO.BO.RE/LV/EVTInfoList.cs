@@ -197,14 +197,16 @@ namespace JALRATO.BO.RE
             {
                 _dicDTB = EntityInfo.GetMasterEntityCode(typeof(EVT));
                 var list = FetchInfoList();
-                _dic = new Dictionary<string, EVTInfo>();
+                var dic = new Dictionary<string, EVTInfo>();
                 foreach (EVTInfo item in list)
                 {
-                    if (!_dic.ContainsKey(item.ToString()))
+                    if (!dic.ContainsKey(item.ToString()))
                     {
-                        _dic.Add(item.ToString(), item);
+                        dic.Add(item.ToString(), item);
                     }
                 }
+                _dic = dic;
+                return dic;
             }
             return _dic;
 		}
