@@ -227,13 +227,15 @@ namespace JALRATO.BO.RE
                 _dicDTB = _DTB;
 
                 CTRInfoList infoList = await FetchInfoListAsync(null);
-                _dic = new Dictionary<string, CTRInfo>(StringComparer.OrdinalIgnoreCase);
+                var dic = new Dictionary<string, CTRInfo>(StringComparer.OrdinalIgnoreCase);
 
                 foreach (CTRInfo item in infoList)
                 {
-                    if (!_dic.ContainsKey(item.ToString()))
-                        _dic.Add(item.ToString(), item);
+                    if (!dic.ContainsKey(item.ToString()))
+                        dic.Add(item.ToString(), item);
                 }
+                _dic = dic;
+                return dic;
             }
 
             return CTRInfoList._dic;
@@ -247,13 +249,15 @@ namespace JALRATO.BO.RE
                 _dicDTB = _DTB;
 
                 CTRInfoList infoList = FetchInfoList(null);
-                _dic = new Dictionary<string, CTRInfo>(StringComparer.OrdinalIgnoreCase);
+                var dic = new Dictionary<string, CTRInfo>(StringComparer.OrdinalIgnoreCase);
 
                 foreach (CTRInfo item in infoList)
                 {
-                    if (!_dic.ContainsKey(item.ToString()))
-                        _dic.Add(item.ToString(), item);
+                    if (!dic.ContainsKey(item.ToString()))
+                        dic.Add(item.ToString(), item);
                 }
+                _dic = dic;
+                return dic;
             }
 
             return CTRInfoList._dic;
