@@ -41,6 +41,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(APTM));
                     _list = await FetchInfoListAsync(pFilters);
+                    _dic = null;
                 }
                 return _list;
             }
@@ -58,6 +59,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(APTM));
                     _list = FetchInfoList(pFilters);
+                    _dic = null;
                 }
                 return _list;
             }
@@ -215,12 +217,14 @@ namespace JALRATO.BO.RE
             if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(APTM)))
             {
                 var list = await GetInfoListAsync(null);
-                _dic = new Dictionary<string, APTMInfo>(StringComparer.OrdinalIgnoreCase);
+                var dic = new Dictionary<string, APTMInfo>(StringComparer.OrdinalIgnoreCase);
                 foreach (APTMInfo info in list)
                 {
-                    if (!_dic.ContainsKey(info.ToString()))
-                        _dic.Add(info.ToString(), info);
+                    if (!dic.ContainsKey(info.ToString()))
+                        dic.Add(info.ToString(), info);
                 }
+                _dic = dic;
+                return dic;
             }
             return _dic;
         }
@@ -230,12 +234,14 @@ namespace JALRATO.BO.RE
             if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(APTM)))
             {
                 var list = GetInfoList(null);
-                _dic = new Dictionary<string, APTMInfo>(StringComparer.OrdinalIgnoreCase);
+                var dic = new Dictionary<string, APTMInfo>(StringComparer.OrdinalIgnoreCase);
                 foreach (APTMInfo info in list)
                 {
-                    if (!_dic.ContainsKey(info.ToString()))
-                        _dic.Add(info.ToString(), info);
+                    if (!dic.ContainsKey(info.ToString()))
+                        dic.Add(info.ToString(), info);
                 }
+                _dic = dic;
+                return dic;
             }
             return _dic;
         }
