@@ -101,11 +101,13 @@ namespace JALRATO.BO.RE
         {
             if (_HOStatusDic == null || _DTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(HOStatus)))
             {
-                _HOStatusDic = new Dictionary<string, HOStatusInfo>();
+                var dic = new Dictionary<string, HOStatusInfo>();
                 foreach (var x in GetInfoList())
                 {
-                    _HOStatusDic.Add(x.Code, x);
+                    dic.Add(x.Code, x);
                 }
+                _HOStatusDic = dic;
+                return dic;
             }
             return _HOStatusDic;
 
