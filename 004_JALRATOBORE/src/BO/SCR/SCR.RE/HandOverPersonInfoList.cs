@@ -106,11 +106,13 @@ namespace JALRATO.BO.RE
         {
             if (_HandOverPersonDic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(HandOverPerson)))
             {
-                _HandOverPersonDic = new Dictionary<string, HandOverPersonInfo>();
+                var dic = new Dictionary<string, HandOverPersonInfo>();
                 foreach (HandOverPersonInfo item in GetInfoList())
                 {
-                    _HandOverPersonDic.Add(item.EmplCode, item);
+                    dic.Add(item.EmplCode, item);
                 }
+                _HandOverPersonDic = dic;
+                return dic;
             }
             return _HandOverPersonDic;
         }
