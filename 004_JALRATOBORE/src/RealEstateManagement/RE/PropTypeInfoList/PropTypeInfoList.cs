@@ -121,11 +121,13 @@ namespace JALRATO.BO.RE
             if (_PropTypeDic == null || _DTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(PropType)))
             {
                 var list = GetInfoList();
-                _PropTypeDic = new Dictionary<string, PropTypeInfo>();
+                var dic = new Dictionary<string, PropTypeInfo>();
                 foreach (var info in list)
                 {
-                    _PropTypeDic.Add(info.Code, info);
+                    dic.Add(info.Code, info);
                 }
+                _PropTypeDic = dic;
+                return dic;
             }
 			return _PropTypeDic;
 		}
