@@ -56,6 +56,7 @@ namespace JALRATO.BO.CRM
 				{
 					_DTB = EntityInfo.GetMasterEntityCode(typeof(PROS));
 					_list = await FetchInfoListAsync(pFilters);
+					_dic = null;
 				}
 				return _list;
 			}
@@ -145,7 +146,6 @@ namespace JALRATO.BO.CRM
 		{
 			lock (_lockObj)
 			{
-				_DTB = criteria.DB;
 				RaiseListChangedEvents = false;
 				IsReadOnly = false;
 				using (IDbConnection Cnn = ConnectionFactory.GetDBConnection(true))
@@ -153,7 +153,7 @@ namespace JALRATO.BO.CRM
 					using (var cmd = Cnn.CreateSQLCommand(CommandType.Text))
 					{
 						cmd.CommandType = CommandType.Text;
-						cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_PROSPECT_" + _DTB : criteria.SqlText;
+						cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_PROSPECT_" + EntityInfo.GetMasterEntityCode(typeof(PROS)) : criteria.SqlText;
 
 						using (var dr = new SafeDataReader(cmd.ExecuteReader()))
 						{
@@ -202,17 +202,19 @@ namespace JALRATO.BO.CRM
 
 		private static async Task<Dictionary<string, PROSInfo>> GetInfoDicAsync()
 		{
-			if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(PROS)))
+			var dic = _dic;
+			if (dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(PROS)))
 			{
 				var list = await GetInfoListAsync(null);
-				_dic = new Dictionary<string, PROSInfo>(StringComparer.OrdinalIgnoreCase);
+				dic = new Dictionary<string, PROSInfo>(StringComparer.OrdinalIgnoreCase);
 				foreach (var dr in list)
 				{
-					if (!_dic.ContainsKey(dr.ToString()))
-						_dic.Add(dr.ToString(), dr);
+					if (!dic.ContainsKey(dr.ToString()))
+						dic.Add(dr.ToString(), dr);
 				}
+				_dic = dic;
 			}
-			return _dic;
+			return dic;
 		}
 	}
 }

@@ -23,6 +23,7 @@ namespace JALRATO.BO.RE
         private static object _lockObj = new object();
         [NonSerialized]
         private static Dictionary<string, RENTCTRInfo> _dic;
+        private static string _dicDTB = string.Empty;
 
         private static string GetDTB()
         {
@@ -111,7 +112,6 @@ namespace JALRATO.BO.RE
 
         private void DataPortal_Fetch(Criteria criteria)
         {
-            _DTB = criteria.DB;
             lock (_lockObj)
             {
                 RaiseListChangedEvents = false;
@@ -122,7 +122,7 @@ namespace JALRATO.BO.RE
                     {
                         dbCommand.CommandType = CommandType.Text;
                         dbCommand.CommandText = String.IsNullOrWhiteSpace(criteria.SqlText) ?
-                            "SELECT * FROM pbs_RE_RENTCTR_" + _DTB + " " :
+                            "SELECT * FROM pbs_RE_RENTCTR_" + criteria.DB + " " :
                             criteria.SqlText;
                         using (var dataReader = new SafeDataReader(dbCommand.ExecuteReader()))
                         {
@@ -141,18 +141,20 @@ namespace JALRATO.BO.RE
 
         private static Dictionary<string, RENTCTRInfo> GetInfoDic()
         {
-            if (_dic == null || _DTB != JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(RENTCTR)))
+            if (_dic == null || _dicDTB != JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(RENTCTR)))
             {
-                _DTB = JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(RENTCTR));
+                _dicDTB = JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(RENTCTR));
                 RENTCTRInfoList _temp = RENTCTRInfoList.FetchInfoList(null);
-                _dic = new Dictionary<string, RENTCTRInfo>();
+                var dic = new Dictionary<string, RENTCTRInfo>();
                 foreach (RENTCTRInfo _info in _temp)
                 {
-                    if (!_dic.ContainsKey(_info.ToString()))
+                    if (!dic.ContainsKey(_info.ToString()))
                     {
-                        _dic.Add(_info.ToString(), _info);
+                        dic.Add(_info.ToString(), _info);
                     }
                 }
+                _dic = dic;
+                return dic;
             }
             return _dic;
         }

@@ -49,6 +49,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(FBK));
                     _list = await FetchInfoListAsync(pFilters);
+                    _dic = null;
                 }
 
                 return _list;
@@ -120,14 +121,13 @@ namespace JALRATO.BO.RE
         {
             lock (_lockObj)
             {
-                _DTB = criteria.DB;
                 this.RaiseListChangedEvents = false;
                 IsReadOnly = false;
                 using (var cn = ConnectionFactory.GetDBConnection(true))
                 using (var cmd = cn.CreateSQLCommand(CommandType.Text))
                 {
                     cmd.CommandType = CommandType.Text;
-                    cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_RE_FBK_" + _DTB + " " : criteria.SqlText;
+                    cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_RE_FBK_" + criteria.DB + " " : criteria.SqlText;
                     using (var dr = new SafeDataReader(cmd.ExecuteReader()))
                     {
                         while (dr.Read())
@@ -144,18 +144,20 @@ namespace JALRATO.BO.RE
 
         private static async Task<Dictionary<string, FBKInfo>> GetInfoDicAsync()
         {
-            if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(FBK)))
+            var dic = _dic;
+            if (dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(FBK)))
             {
                 var list = await GetInfoListAsync(null);
-                _dic = new Dictionary<string, FBKInfo>(StringComparer.OrdinalIgnoreCase);
+                dic = new Dictionary<string, FBKInfo>(StringComparer.OrdinalIgnoreCase);
                 foreach (var lk in list)
                 {
-                    if (!_dic.ContainsKey(lk.ToString()))
-                        _dic.Add(lk.ToString(), lk);
+                    if (!dic.ContainsKey(lk.ToString()))
+                        dic.Add(lk.ToString(), lk);
                 }
+                _dic = dic;
             }
 
-            return _dic;
+            return dic;
         }
         #endregion
 

@@ -20,6 +20,7 @@ namespace JALRATO.BO.RE
     #region Factory Methods
 
     private static string _DTB = string.Empty;
+    private static string _listDTB = string.Empty;
     [RunLocal]
     [Create]
     void Create()
@@ -31,10 +32,12 @@ namespace JALRATO.BO.RE
       {
         if (pFilters == null || pFilters.Count == 0)
         {
-          if (_list == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(CPP)))
+          if (_list == null || _listDTB != EntityInfo.GetMasterEntityCode(typeof(CPP)))
           {
             _DTB = EntityInfo.GetMasterEntityCode(typeof(CPP));
+            _listDTB = _DTB;
             _list = await CPPInfoList.FetchInfoListAsync(pFilters);
+            _dic = null;
           }
           return _list;
         }
@@ -76,7 +79,6 @@ namespace JALRATO.BO.RE
 
     private void DataPortal_Fetch(Criteria criteria)
     {
-      _DTB = criteria.DB;
       lock (_lockObj)
       {
         RaiseListChangedEvents = false; IsReadOnly = false;
@@ -90,7 +92,7 @@ namespace JALRATO.BO.RE
               cmd.CommandText = "SELECT * FROM pbs_CONTRACT_PAYMENT_PLAN WHERE DTB=@DTB";
               var dtbParam = cmd.CreateParameter();
               dtbParam.ParameterName = "@DTB";
-              dtbParam.Value = _DTB ?? string.Empty;
+              dtbParam.Value = criteria.DB ?? string.Empty;
               cmd.Parameters.Add(dtbParam);
             }
             else
@@ -124,10 +126,12 @@ namespace JALRATO.BO.RE
       {
         _DTB = EntityInfo.GetMasterEntityCode(typeof(CPP));
         var fetchList = await FetchInfoListAsync(null);
-        _dic = new Dictionary<string, CPPInfo>(StringComparer.OrdinalIgnoreCase);
+        var dic = new Dictionary<string, CPPInfo>(StringComparer.OrdinalIgnoreCase);
         foreach (var item in fetchList)
-          if (!_dic.ContainsKey(item.ToString()))
-            _dic.Add(item.ToString(), item);
+          if (!dic.ContainsKey(item.ToString()))
+            dic.Add(item.ToString(), item);
+        _dic = dic;
+        return dic;
       }
       return _dic;
     }

@@ -54,6 +54,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(FBKD));
                     _list = await FetchInfoListAsync(pFilters);
+                    _dic = null;
                 }
                 return DataFilter.FilterInfoList<FBKDInfoList>(_list, "", null);
             }
@@ -75,6 +76,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(FBKD));
                     _list = FetchInfoList(pFilters);
+                    _dic = null;
                 }
                 return DataFilter.FilterInfoList<FBKDInfoList>(_list, "", null);
             }
@@ -195,7 +197,6 @@ namespace JALRATO.BO.RE
         {
             lock (_lockObj)
             {
-                _DTB = criteria.DB;
                 RaiseListChangedEvents = false;
                 IsReadOnly = false;
                 using (var ctx = ConnectionFactory.GetDBConnection(true))
@@ -203,7 +204,7 @@ namespace JALRATO.BO.RE
                     using (var cmd = ctx.CreateSQLCommand(CommandType.Text))
                     {
                         cmd.CommandType = CommandType.Text;
-                        cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? ($"SELECT * FROM pbs_RE_FBKD_{_DTB} ") : criteria.SqlText;
+                        cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? ($"SELECT * FROM pbs_RE_FBKD_{criteria.DB} ") : criteria.SqlText;
                         using (var dr = new SafeDataReader(cmd.ExecuteReader()))
                         {
                             while (dr.Read())
@@ -225,14 +226,16 @@ namespace JALRATO.BO.RE
             if (_dic == null || _DTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(FBKD)))
             {
                 FBKDInfoList list = await GetInfoListAsync(null);
-                _dic = new Dictionary<string, FBKDInfo>(StringComparer.OrdinalIgnoreCase);
+                var dic = new Dictionary<string, FBKDInfo>(StringComparer.OrdinalIgnoreCase);
                 foreach (FBKDInfo item in list)
                 {
-                    if (!_dic.ContainsKey(item.ToString()))
+                    if (!dic.ContainsKey(item.ToString()))
                     {
-                        _dic.Add(item.ToString(), item);
+                        dic.Add(item.ToString(), item);
                     }
                 }
+                _dic = dic;
+                return dic;
             }
             return _dic;
         }

@@ -173,11 +173,10 @@ namespace JALRATO.BO.RE
         {
             lock (_lockObj)
             {
-			    _DTB = criteria.DB;
                 this.RaiseListChangedEvents = false;
                 this.IsReadOnly = false;
                 using (var cn = ConnectionFactory.GetDBConnection(true))
-                using (var cm = cn.Get_RFMSC_FetchAllCommand(_DTB, "HOP"))
+                using (var cm = cn.Get_RFMSC_FetchAllCommand(criteria.DB, "HOP"))
                 {
                     using (var dr = new SafeDataReader(cm.ExecuteReader()))
                     {
@@ -195,18 +194,22 @@ namespace JALRATO.BO.RE
 
 
 	[NonSerialized]static Dictionary<string, HOPInfo> _dic = null;
+	[NonSerialized]static HOPInfoList _dicList = null;
 	private static Dictionary<string, HOPInfo> GetInfoDic()
 	{
-		if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(HOP)))
+		var lst = GetInfoList(null);
+		if (_dic == null || _dicList != lst)
 		{
-			var lst = GetInfoList(null);
-			_dic = new Dictionary<string, HOPInfo>();
+			_dicList = lst;
+			var dic = new Dictionary<string, HOPInfo>();
 			foreach (var obj in lst)
 			{
-				if (!_dic.ContainsKey(obj.ToString()))
-					_dic.Add(obj.ToString(), obj);
+				if (!dic.ContainsKey(obj.ToString()))
+					dic.Add(obj.ToString(), obj);
 				 
 			}
+			_dic = dic;
+			return dic;
 		}
 		return _dic;
 	}

@@ -41,6 +41,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(APTM));
                     _list = await FetchInfoListAsync(pFilters);
+                    _dic = null;
                 }
                 return _list;
             }
@@ -58,6 +59,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(APTM));
                     _list = FetchInfoList(pFilters);
+                    _dic = null;
                 }
                 return _list;
             }
@@ -169,7 +171,6 @@ namespace JALRATO.BO.RE
         {
             lock (_lockObj)
             {
-                _DTB = criteria.DB;                 //Data Table Name to get!!
                 this.RaiseListChangedEvents = false;
                 IsReadOnly = false;
 
@@ -178,7 +179,7 @@ namespace JALRATO.BO.RE
                     using (var cmd = ctx.CreateSQLCommand())
                     {
                         cmd.CommandType = CommandType.Text;
-                        cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_APPOINTMENT_" + _DTB : criteria.SqlText;
+                        cmd.CommandText = string.IsNullOrWhiteSpace(criteria.SqlText) ? "SELECT * FROM pbs_CRM_APPOINTMENT_" + criteria.DB : criteria.SqlText;                 //Data Table Name to get!!
 
                         using (var dr = new SafeDataReader(cmd.ExecuteReader()))
                         {
@@ -216,12 +217,14 @@ namespace JALRATO.BO.RE
             if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(APTM)))
             {
                 var list = await GetInfoListAsync(null);
-                _dic = new Dictionary<string, APTMInfo>(StringComparer.OrdinalIgnoreCase);
+                var dic = new Dictionary<string, APTMInfo>(StringComparer.OrdinalIgnoreCase);
                 foreach (APTMInfo info in list)
                 {
-                    if (!_dic.ContainsKey(info.ToString()))
-                        _dic.Add(info.ToString(), info);
+                    if (!dic.ContainsKey(info.ToString()))
+                        dic.Add(info.ToString(), info);
                 }
+                _dic = dic;
+                return dic;
             }
             return _dic;
         }
@@ -231,12 +234,14 @@ namespace JALRATO.BO.RE
             if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(APTM)))
             {
                 var list = GetInfoList(null);
-                _dic = new Dictionary<string, APTMInfo>(StringComparer.OrdinalIgnoreCase);
+                var dic = new Dictionary<string, APTMInfo>(StringComparer.OrdinalIgnoreCase);
                 foreach (APTMInfo info in list)
                 {
-                    if (!_dic.ContainsKey(info.ToString()))
-                        _dic.Add(info.ToString(), info);
+                    if (!dic.ContainsKey(info.ToString()))
+                        dic.Add(info.ToString(), info);
                 }
+                _dic = dic;
+                return dic;
             }
             return _dic;
         }
@@ -303,7 +308,7 @@ namespace JALRATO.BO.RE
                 using (var cmd = ctx.CreateSQLCommand())
                 {
                     cmd.CommandType = CommandType.Text;
-                    cmd.CommandText = SqlText;
+                    cmd.CommandText = string.IsNullOrWhiteSpace(SqlText) ? "SELECT * FROM pbs_CRM_APPOINTMENT_" + EntityInfo.GetMasterEntityCode(typeof(APTM)) : SqlText;
 
                     using (var dr = new SafeDataReader(cmd.ExecuteReader()))
                     {
