@@ -446,7 +446,7 @@ END //
 
 DELIMITER ;
 
--- Issue 13 (part 003): news posts and their media links (NEWS, MEDIA), the CRM log (LOG), customer concerns (CRN),
+-- Part 003: news posts and their media links (NEWS, MEDIA), the CRM log (LOG), customer concerns (CRN),
 -- promotions (PROM), prospects (PROS) and visit bookings (VBKG): tables pbs_CRM_NEWS_DEMO, pbs_CRM_MEDIA_DEMO,
 -- pbs_CRM_LOG_DEMO, pbs_CRM_CRN_DEMO, pbs_CRM_PROM_DEMO, pbs_CRM_PROSPECT_DEMO, pbs_CRM_VISIT_BOOKING_DEMO and their
 -- _Insert/_Update procedures (PROM: the one upsert pbs_CRM_PROM1_DEMO_InsertUpdate). News categories are LOOKUP rows.
@@ -1036,7 +1036,7 @@ END //
 DELIMITER ;
 
 
--- Issue 6, hand-over set-up objects: pbs_RFMSC (settings-like objects of every entity and kind as XML rows: 004 HOP profiles,
+-- Hand-over set-up objects: pbs_RFMSC (settings-like objects of every entity and kind as XML rows: 004 HOP profiles,
 -- 004/003 Settings (PRT), 003 customer groups (CUG) and visit types (CVT)) with its procedure pbs_RFMSC_InsertUpdate;
 -- pbs_SEQ_DEMO (sequence numbers, JALRATO.BO.SEQ); pbs_CRM_TIMETABLE_DEMO (004 TIMETBL, hand-over time tables: REC_TYPE 'HO')
 -- with pbs_TIMETBL_DEMO_Insert / _Update. Hand-over statuses and persons are LOOKUP rows (HOSTATUS, CRM_RESRC).
@@ -1105,7 +1105,7 @@ END //
 
 DELIMITER ;
 
--- Issue 14 (part 004): sale contracts (CTR, table pbs_CONTRACT, all entities: DTB column) with their owners (CNT, contacts
+-- Part 004: sale contracts (CTR, table pbs_CONTRACT, all entities: DTB column) with their owners (CNT, contacts
 -- whose TITLE is the contract: pbs_CONTACT) and payment plans (CPP, pbs_CONTRACT_PAYMENT_PLAN); rental contracts (RENTCTR,
 -- pbs_RE_RENTCTR_DEMO) and their monthly prices (RentingPrice: pbs_LKU_DV_DEMO rows of CATEGORY 'RENT_PRICE'); residents'
 -- feedback (FBK, pbs_RE_FBK_DEMO) with its detail lines (FBKD, pbs_RE_FBKD_DEMO); property events (PEV, pbs_REM_EVENT, all
@@ -1806,7 +1806,7 @@ END //
 
 DELIMITER ;
 
--- Issue 8, sign-in: the entities of the connected database (JALRATO.BO.PS DB, DBInfoList: pbs_DB) and the operators,
+-- Sign-in: the entities of the connected database (JALRATO.BO.PS DB, DBInfoList: pbs_DB) and the operators,
 -- the back-end users the cloud's subscribers work as (JALRATO.BO.PS OD: pbs_OD). Not per entity.
 CREATE TABLE IF NOT EXISTS pbs_DB (
   DB_ID VARCHAR(20) NOT NULL PRIMARY KEY,
@@ -1822,7 +1822,7 @@ CREATE TABLE IF NOT EXISTS pbs_OD (
   UPDATED INT NOT NULL DEFAULT 0
 );
 
--- Issue 7 (parts 004 and 003), hand-over flow objects: check lists (004 HOCHK headers, REC_TYPE 'H', and their items HOCHI,
+-- Parts 004 and 003, hand-over flow objects: check lists (004 HOCHK headers, REC_TYPE 'H', and their items HOCHI,
 -- REC_TYPE 'D', HEADER_NO the header's LINE_NO) in pbs_RE_HOCHKLIST_DEMO with pbs_HOCHK3_DEMO_Insert / _Update;
 -- appointments (004 APTM and 003 APTM, the same rows) in pbs_CRM_APPOINTMENT_DEMO with pbs_CRM_APTM1_DEMO_Insert / _Update.
 -- Text templates (JALRATO.BO.FormatedTextInfoList) and report layouts (JALRATO.BO.RD) are pbs_RFMSC rows (PBS_TB 'FTX', 'RD').
@@ -1952,7 +1952,7 @@ END //
 
 DELIMITER ;
 
--- Issue 10 (part 004), corrective work orders (EAM): work orders (WO) and failure reports (FREP: the work orders of the
+-- Part 004, corrective work orders (EAM): work orders (WO) and failure reports (FREP: the work orders of the
 -- failure-reporting types, headers with TASK_NUM '') in pbs_EAM_WODEMO with the upsert pbs_EAM_WO1DEMO_InsertUpdate (by
 -- WO_NUM, TASK_NUM); the work-order child tables the WO's delete names (pbs_EAM_WPLDEMO, _WPMDEMO, _WPTDEMO, _WATDEMO,
 -- _WALDEMO: planned material, manpower, tools, actual tools and labour, by WO_NUM); documents (JALRATO.BO.DM DOC: pbs_DOC,
@@ -2282,7 +2282,7 @@ END //
 
 DELIMITER ;
 
--- Issue 7 (part 004), the query screens (HandOverStatus, CustomerHandover): pbs_RE_WAITAPTM_DEMO, the QD alias WAITAPTM,
+-- Part 004, the query screens (HandOverStatus, CustomerHandover): pbs_RE_WAITAPTM_DEMO, the QD alias WAITAPTM,
 -- the entity's units waiting for their hand-over appointment, each with the date of its latest appointment that is not
 -- cancelled (0 when it has none): the screens filter the units by it (Dates).
 CREATE OR REPLACE VIEW pbs_RE_WAITAPTM_DEMO AS

@@ -1,7 +1,7 @@
 -- What sign-in needs to reach the data: the demo entity DEMO (its tables are in schema.sql).
 -- Business data is entered through the program.
 
--- Issue 8, sign-in: the entity DEMO (the only one schema.sql holds tables for) and the operators of the cloud stand-in's
+-- Sign-in: the entity DEMO (the only one schema.sql holds tables for) and the operators of the cloud stand-in's
 -- subscribers (stubs/Cloud/subscribers.json: LanletecOd ANNA, BINH, CHI). The real-estate settings (pbs_RFMSC PRT) need
 -- no row: without one they take their defaults.
 INSERT INTO pbs_DB (DB_ID, DESCRIPTN, STATUS, UPDATED) VALUES ('DEMO', 'Demo entity', '', 20240101)

@@ -10,7 +10,7 @@ namespace JALRATO.QD
         {
             ["CRMNOTI"] = "pbs_CRM_NOTIFICATION_{0}",
             ["NRSTATUS"] = "pbs_CRM_NREADSTATUS_{0}",
-            // 003 news and media, CRM log, concerns, promotions, prospects, visit bookings (issue 13)
+            // 003 news and media, CRM log, concerns, promotions, prospects, visit bookings
             ["NEWS"] = "pbs_CRM_NEWS_{0}",
             ["MEDIA"] = "pbs_CRM_MEDIA_{0}",
             ["LOG"] = "pbs_CRM_LOG_{0}",
@@ -18,31 +18,31 @@ namespace JALRATO.QD
             ["PROM"] = "pbs_CRM_PROM_{0}",
             ["PROS"] = "pbs_CRM_PROSPECT_{0}",
             ["VBKG"] = "pbs_CRM_VISIT_BOOKING_{0}",
-            // 004 units (one table for all entities: its DTB column), projects, blocks, floors; 003 customers (issue 5)
+            // 004 units (one table for all entities: its DTB column), projects, blocks, floors; 003 customers
             ["PRO"] = "pbs_REM_PROPERTY",
             ["PRJ"] = "pbs_RE_PROJECT_{0}",
             ["BLK"] = "pbs_RE_BLOCK_{0}",
             ["FLR"] = "pbs_RE_FLOOR_{0}",
             ["CUS"] = "pbs_CRM_CUSTOMER_{0}",
-            // 004 hand-over time tables (issue 6)
+            // 004 hand-over time tables
             ["HOTIMETBL"] = "pbs_CRM_TIMETABLE_{0}",
             // 004 sale contracts and payment plans (one table each for all entities: DTB column), rental contracts,
-            // feedback and its detail lines, property events (all entities: DTB column) (issue 14)
+            // feedback and its detail lines, property events (all entities: DTB column)
             ["CTR"] = "pbs_CONTRACT",
             ["CPP"] = "pbs_CONTRACT_PAYMENT_PLAN",
             ["RENTCTR"] = "pbs_RE_RENTCTR_{0}",
             ["REFBK"] = "pbs_RE_FBK_{0}",
             ["REFBKD"] = "pbs_RE_FBKD_{0}",
             ["PEV"] = "pbs_REM_EVENT",
-            // 004 work orders and failure reports (the work orders of the failure-reporting types) (issue 10)
+            // 004 work orders and failure reports (the work orders of the failure-reporting types)
             ["WO"] = "pbs_EAM_WO{0}",
             ["FREP"] = "pbs_EAM_WO{0}",
-            // 004 hand-over check lists (headers and their items share one table) and appointments; 003 appointments (issue 7)
+            // 004 hand-over check lists (headers and their items share one table) and appointments; 003 appointments
             ["HOCHK"] = "pbs_RE_HOCHKLIST_{0}",
             ["HOCHI"] = "pbs_RE_HOCHKLIST_{0}",
             ["HOAPTM"] = "pbs_CRM_APPOINTMENT_{0}",
             ["APTM"] = "pbs_CRM_APPOINTMENT_{0}",
-            // 004 the units waiting for their hand-over appointment, with its date (a view) (issue 7, the query screens)
+            // 004 the units waiting for their hand-over appointment, with its date (a view) (the query screens)
             ["WAITAPTM"] = "pbs_RE_WAITAPTM_{0}",
         };
 
@@ -57,7 +57,7 @@ namespace JALRATO.QD
         internal static readonly Dictionary<string, string> Joins = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
             ["CRMNOTI\\NRSTATUS"] = "NRSTATUS.NOTIFICATION_ID = CRMNOTI.LINE_NO",
-            // issue 7, the query screens: units, their hand-over check lists and appointments, buyers
+            // the query screens: units, their hand-over check lists and appointments, buyers
             ["PRO\\WAITAPTM"] = "WAITAPTM.PROPERTY_ID = PRO.PROPERTY_ID",
             ["HOCHK\\WAITAPTM"] = "WAITAPTM.PROPERTY_ID = HOCHK.PROPERTY_CODE",
             ["HOCHK\\PRO"] = "PRO.PROPERTY_ID = HOCHK.PROPERTY_CODE",

@@ -21,7 +21,7 @@ using UnitHandOver = JALRATO.BO.RE.HandOverStatus.UnitHandOver;
 
 namespace Handover.Tests.App
 {
-    /// <summary>Issue 9: the apartment lists, the schedule's confirm/decline, buyer info, customers and notifications, as staff use them through the host.</summary>
+    /// <summary>The apartment lists, the schedule's confirm/decline, buyer info, customers and notifications, as staff use them through the host.</summary>
     public class ApartmentPagesTests : IDisposable
     {
         private readonly string _s = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();

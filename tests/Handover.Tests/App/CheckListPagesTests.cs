@@ -16,7 +16,7 @@ using UnitHandOver = JALRATO.BO.RE.HandOverStatus.UnitHandOver;
 
 namespace Handover.Tests.App
 {
-    /// <summary>Issue 11: the check list pages (internal round, round with the buyer, defects with photos, done pages, pending work orders) run in the app through the host.</summary>
+    /// <summary>The check list pages (internal round, round with the buyer, defects with photos, done pages, pending work orders) run in the app through the host.</summary>
     public class CheckListPagesTests : IDisposable
     {
         private readonly string _s = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();

@@ -22,7 +22,7 @@ using Xunit;
 namespace Handover.Tests.App
 {
     /// <summary>
-    /// Issue 16: the command page, the tile dashboard, the dialogs and the remaining views. First the jobs through the app's
+    /// The command page, the tile dashboard, the dialogs and the remaining views. First the jobs through the app's
     /// own classes, then the rules they rest on.
     /// </summary>
     public class CommandsTests : IDisposable

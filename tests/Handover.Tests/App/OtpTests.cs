@@ -15,7 +15,7 @@ using static JALRATO.Ctx;
 namespace Handover.Tests.App
 {
     /// <summary>
-    /// Phone verification by a one-time code (issue 15), through OTP_TA as the pages SendOTP and VerifyOTP call it, with
+    /// Phone verification by a one-time code, through OTP_TA as the pages SendOTP and VerifyOTP call it, with
     /// the SMS gateway and OTP service stand-in (stubs/Otp) and the cloud stand-in's chi@partner.example, who has no phone
     /// number. Each test has a data folder of its own (and so its own copy of the cloud's data).
     /// </summary>

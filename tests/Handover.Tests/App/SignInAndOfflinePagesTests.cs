@@ -15,7 +15,7 @@ using Settings = JALRATO.BO.RE.Settings;
 
 namespace Handover.Tests.App
 {
-    /// <summary>Issues 8, 12 and 13 through the host: sign-in, profile and passwords, the home tiles, the offline pages, the command page.</summary>
+    /// <summary>Through the host: sign-in, profile and passwords, the home tiles, the offline pages, the command page.</summary>
     public class SignInAndOfflinePagesTests : IDisposable
     {
         private readonly string _s = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();

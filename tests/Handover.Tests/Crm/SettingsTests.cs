@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Handover.Tests.Crm
 {
-    /// <summary>Issue 6: the CRM settings, customer groups and visit types (rows of pbs_RFMSC).</summary>
+    /// <summary>The CRM settings, customer groups and visit types (rows of pbs_RFMSC).</summary>
     public class SettingsTests
     {
         private readonly string _s = Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Handover.Tests.RealEstate
 {
-    /// <summary>Part 004's contracts, rental contracts, feedback, property events and ledger settings (issue 14).</summary>
+    /// <summary>Part 004's contracts, rental contracts, feedback, property events and ledger settings.</summary>
     public class ContractsTests
     {
         private static readonly string Run = Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant();

@@ -19,7 +19,7 @@ using Settings = JALRATO.BO.RE.Settings;
 
 namespace Handover.Tests.RealEstate
 {
-    /// <summary>Issue 7: check lists, appointments and their commands, hand-over persons.</summary>
+    /// <summary>Check lists, appointments and their commands, hand-over persons.</summary>
     public class HandOverFlowTests
     {
         private readonly string _s = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();

@@ -21,7 +21,7 @@ using UnitHandOver = JALRATO.BO.RE.HandOverStatus.UnitHandOver;
 
 namespace Handover.Tests.RealEstate
 {
-    /// <summary>Issue 7, the query screens (and issue 10's pending work orders): hand-over status, customers, check list, bookings, planning.</summary>
+    /// <summary>The query screens (and the pending work orders): hand-over status, customers, check list, bookings, planning.</summary>
     public class HandOverQueryTests
     {
         private readonly string _s = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();

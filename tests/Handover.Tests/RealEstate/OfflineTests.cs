@@ -27,7 +27,7 @@ using UnitHandOver = JALRATO.BO.RE.HandOverStatus.UnitHandOver;
 namespace Handover.Tests.RealEstate
 {
     /// <summary>
-    /// Issue 12, offline work: the local database's set-up, a hand-over pinned offline, the offline sign-in, the offline
+    /// Offline work: the local database's set-up, a hand-over pinned offline, the offline sign-in, the offline
     /// hand-overs walked and uploaded. Each test has its own app data folder (HANDOVER_DATA), so its own local database.
     /// </summary>
     public class OfflineTests : IDisposable

@@ -13,7 +13,7 @@ using static Handover.Tests.Scripts;
 
 namespace Handover.Tests.RealEstate
 {
-    /// <summary>Issue 6: hand-over profiles, statuses, time tables and the RE settings.</summary>
+    /// <summary>Hand-over profiles, statuses, time tables and the RE settings.</summary>
     public class SetUpTests
     {
         private readonly string _s = Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -19,7 +19,7 @@ using Convert = JALRATO.Helper.Transform.Convert;
 
 namespace Handover.Tests.RealEstate
 {
-    /// <summary>Issue 10: corrective work orders (EAM): failure reports with photos, work orders, work-order types.</summary>
+    /// <summary>Corrective work orders (EAM): failure reports with photos, work orders, work-order types.</summary>
     public class WorkOrderTests
     {
         private readonly string _s = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();
