@@ -62,7 +62,7 @@ namespace JALRATO.BO.CRM
 		}
 		private void DataPortal_Fetch(Criteria criteria)
 		{
-			this._DTB = ((CRB<Criteria>)criteria).DB;
+			this._DTB = criteria.DB;
 
 			lock (_lockObj)
 			{

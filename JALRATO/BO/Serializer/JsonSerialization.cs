@@ -25,7 +25,7 @@ namespace JALRATO.BO.Serializer
                 var targetType = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
                 if (value != null && !property.PropertyType.IsInstanceOfType(value))
                     value = property.PropertyType == typeof(string) ? value.ToString()
-                        : targetType.IsEnum ? (value is string ? Enum.Parse(targetType, (string)value) : Enum.ToObject(targetType, Convert.ChangeType(value, Enum.GetUnderlyingType(targetType), CultureInfo.InvariantCulture)))
+                        : targetType.IsEnum ? (value is string text ? Enum.Parse(targetType, text) : Enum.ToObject(targetType, Convert.ChangeType(value, Enum.GetUnderlyingType(targetType), CultureInfo.InvariantCulture)))
                         : Convert.ChangeType(value, targetType, CultureInfo.InvariantCulture);
                 property.SetValue(pObject, value);
             }
