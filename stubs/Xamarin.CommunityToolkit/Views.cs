@@ -1,6 +1,6 @@
 // Stand-in for the Xamarin.CommunityToolkit.UI.Views the Handover app uses (BadgeView, UniformGrid, DockLayout with
 // the attached DockLayout.Dock, Expander, TabView / TabViewItem), written from the app's XAML and C#
-// (EApartment, Home, HomeLocal, SystemSetup, SignIn, SExpander, VocaExtension). They keep their children and
+// (EApartment, Home, HomeLocal, SystemSetup, SignIn, SExpander, TranslateUIExtensions). They keep their children and
 // properties; nothing is measured or drawn. The text host walks their logical children:
 //  - BadgeView prints its Text ("[badgeview badge] 3") then its Content;
 //  - UniformGrid and DockLayout are layouts: their children in order;
