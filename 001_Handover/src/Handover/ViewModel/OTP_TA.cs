@@ -77,16 +77,7 @@ namespace Handover.ViewModel
                     return;
                 }
 
-                string toPhoneNo = "";
-                string countryCode = CountryCode.Trim().Replace("+", "");
-                if (countryCode == "84")
-                {
-                    toPhoneNo = PhoneNo.Replace(" ", String.Empty);
-                }
-                else
-                {
-                    toPhoneNo = "+" + countryCode + PhoneNo.Replace(" ", String.Empty);
-                }
+                string toPhoneNo = GetToPhoneNo();
                 var sentMsg = JALRATO.Helper.Voca.Translate("Your OTP code is: {0}");
 
                 string otp, result;
@@ -111,11 +102,23 @@ namespace Handover.ViewModel
             }
 
         }
+
+        /// <summary>The number the code is sent to and kept under: the bare number in Vietnam (84), else +country code and number.</summary>
+        private string GetToPhoneNo()
+        {
+            string countryCode = CountryCode.Trim().Replace("+", "");
+            if (countryCode == "84")
+            {
+                return PhoneNo.Replace(" ", String.Empty);
+            }
+            return "+" + countryCode + PhoneNo.Replace(" ", String.Empty);
+        }
+
         public async Task<Boolean> IsOTPCorrectAsync()
         {
             string endpoint = AppConfig.GetAppConfigInfo("HANDOVER_OTP_SERVICE").Nz("https://otp-services.example/api/VerifyOTPService");
             var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            headers.Add("phoneno", CountryCode.Trim().Replace("+", "") == "84" ? PhoneNo.Replace(" ", String.Empty) : "+" + CountryCode.Trim().Replace("+", "") + PhoneNo.Replace(" ", String.Empty));
+            headers.Add("phoneno", GetToPhoneNo());
             headers.Add("otp", OtpCode.Replace(" ", String.Empty));
             HttpRequestMessage request = BuildRequest(HttpMethod.Get, endpoint, headers);
             var client = new HttpClient();
