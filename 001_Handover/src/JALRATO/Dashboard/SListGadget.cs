@@ -79,9 +79,7 @@ namespace JALRATO.Dashboard
                         _searchCloudLayout = args.GetSystemKey("$CloudLayout", "");
                     }
 
-                    query = Regex.Replace(query, "\\[Q[0-9]+\\]", "<ALL>");
-                    query = Regex.Replace(query, "<ALL>..<ALL>", "<ALL>");
-                    query = Regex.Replace(query, "<<<ALL>", "<ALL>");
+                    query = AllForUnansweredQuestions(query);
 
                     CmdArg q = new CmdArg(query);
 
@@ -194,6 +192,15 @@ namespace JALRATO.Dashboard
             }
         }
 
+        /// <summary>The data url with each question placeholder left unfilled ([Qn]) taken as all values.</summary>
+        private static string AllForUnansweredQuestions(string query)
+        {
+            query = Regex.Replace(query, "\\[Q[0-9]+\\]", "<ALL>");
+            query = Regex.Replace(query, "<ALL>..<ALL>", "<ALL>");
+            query = Regex.Replace(query, "<<<ALL>", "<ALL>");
+            return query;
+        }
+
         private async Task ReloadGadgetDataAsync()
         {
             var query = this.DataUrl;
@@ -206,9 +213,7 @@ namespace JALRATO.Dashboard
             {
                 return;
             }
-            query = Regex.Replace(query, "\\[Q[0-9]+\\]", "<ALL>");
-            query = Regex.Replace(query, "<ALL>..<ALL>", "<ALL>");
-            query = Regex.Replace(query, "<<<ALL>", "<ALL>");
+            query = AllForUnansweredQuestions(query);
 
             CmdArg q = new CmdArg(query);
 
