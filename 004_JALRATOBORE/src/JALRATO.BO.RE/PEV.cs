@@ -650,35 +650,25 @@ namespace JALRATO.BO.RE
             }
         }
 
-        [NonSerialized]
-        private IDbTransaction _insertTran;
-
         // prm:pbs_bo_sa_pev_insert
         protected override void DataPortal_Insert()
         {
             using (var cn = ConnectionFactory.GetDBConnection(true))
             {
-                try
+                using (var tran = cn.BeginTransaction(IsolationLevel.Serializable))
                 {
-                    using (_insertTran = cn.BeginTransaction(IsolationLevel.Serializable))
-                    {
-                        GetLineNo(cn);
-                        ExecuteInsert(cn);
-                        _insertTran.Commit();
-                    }
-                }
-                finally
-                {
-                    _insertTran = null;
+                    GetLineNo(cn, tran);
+                    ExecuteInsert(cn, tran);
+                    tran.Commit();
                 }
             }
         }
 
-        private void GetLineNo(IDbConnection cn)
+        private void GetLineNo(IDbConnection cn, IDbTransaction pTran)
         {
             using (var cm = cn.CreateSQLCommand(CommandType.Text))
             {
-                cm.Transaction = _insertTran;
+                cm.Transaction = pTran;
                 cm.CommandText = "SELECT MAX(LINE_NO) FROM pbs_REM_EVENT WHERE DTB=@DTB FOR UPDATE";
                 cm.Parameters.AddWithValue("@DTB", DTB);
                 int q = cm.ExecuteScalar().DNz("0").ToInteger();
@@ -686,12 +676,12 @@ namespace JALRATO.BO.RE
             }
         }
 
-        private void ExecuteInsert(IDbConnection cn)
+        private void ExecuteInsert(IDbConnection cn, IDbTransaction pTran = null)
         {
             using (var cm = cn.CreateSQLCommand(CommandType.Text))
             {
                 cm.SetDBCommand(CommandType.StoredProcedure, "pbs_PEV_InsertUpdate");
-                cm.Transaction = _insertTran;
+                cm.Transaction = pTran;
                 AddInsertParameters(cm);
                 cm.ExecuteNonQuery();
             }
