@@ -59,10 +59,8 @@ namespace JALRATO.Services.UI
                 waitHandle.Set();
             };
 
-            //沒有可顯示的頁面時直接回傳取消結果
-            if ((Xamarin.Forms.Application.Current as JALRATO.Interfaces.IMainApp)?.GetCurrentPage() == default) return null;
             //顯示此volatile的對話盒
-            await ShowDialogAsync(dlg);
+            if (!await ShowDialogAsync(dlg)) return null; //沒有可顯示的頁面時直接回傳取消結果
             await Task.Run(() =>
             {
                 return waitHandle.WaitOne();//進入暫停狀況，等待訊號回傳
@@ -77,9 +75,9 @@ namespace JALRATO.Services.UI
         /// </summary>
         /// <param name="page"></param>
         /// <returns></returns>
-        private static async Task ShowDialogAsync(MemoInput page)
+        private static async Task<bool> ShowDialogAsync(MemoInput page)
         {
-            if (page == default) return;
+            if (page == default) return false;
 
             Page currentPage = (Xamarin.Forms.Application.Current as JALRATO.Interfaces.IMainApp)?.GetCurrentPage(); ;
             if (currentPage != default)
@@ -93,6 +91,7 @@ namespace JALRATO.Services.UI
                     })
                     .TaskFireAndAlertIfError();
             }
+            return currentPage != default;
         }
     }
 }

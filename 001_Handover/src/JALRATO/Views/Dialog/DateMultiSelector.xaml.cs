@@ -59,9 +59,8 @@ namespace JALRATO.Views.Dialog
                 waitHandle.Set();
             };
 
-            if ((Application.Current as IMainApp)?.GetCurrentPage() == null)
+            if (!await ShowDialogAsync(dlg))
                 return dlg._selected;
-            await ShowDialogAsync(dlg);
             await Task.Run(() => waitHandle.WaitOne());
             return dlg._selected;
         }
@@ -69,9 +68,9 @@ namespace JALRATO.Views.Dialog
         /// <summary>
         /// Shows the specified page as a modal dialog on top of the current page.
         /// </summary>       
-        static async Task ShowDialogAsync(DateMultiSelector page)
+        static async Task<bool> ShowDialogAsync(DateMultiSelector page)
         {
-            if (page == null) return;
+            if (page == null) return false;
 
             var CPage = (Application.Current as IMainApp)?.GetCurrentPage();
             if (CPage != null)
@@ -81,6 +80,7 @@ namespace JALRATO.Views.Dialog
                 else
                     Device.InvokeOnMainThreadAsync(() => CPage.Navigation.PushModalAsync(page)).TaskFireAndAlertIfError();
             }
+            return CPage != null;
         }
     }
 }

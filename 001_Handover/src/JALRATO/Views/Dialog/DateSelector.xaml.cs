@@ -158,17 +158,16 @@ namespace JALRATO.Views.Dialog
                 waitHandle.Set();
             };
 
-            if ((Application.Current as IMainApp)?.GetCurrentPage() == null)
+            if (!await ShowDialogAsync(dlg))
                 return string.Empty;
-            await ShowDialogAsync(dlg);
 
             await Task.Run(() => waitHandle.WaitOne());
             return dlg._selected;
         }
 
-        private static async Task ShowDialogAsync(DateSelector page)
+        private static async Task<bool> ShowDialogAsync(DateSelector page)
         {
-            if (page == null) return;
+            if (page == null) return false;
             IMainApp vCurApp = Application.Current as IMainApp;
             Page vPage = vCurApp?.GetCurrentPage();
 
@@ -187,7 +186,7 @@ namespace JALRATO.Views.Dialog
                     }).TaskFireAndAlertIfError();
                 }
             }
-            return;
+            return vPage != null;
         }
 
         private void calendar_OnViewModeChanged(object sender, ViewModeChangedEventArgs e)
