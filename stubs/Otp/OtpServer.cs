@@ -1,5 +1,5 @@
 // Stands in for the two outside services of the phone verification (Handover.ViewModel.OTP_TA), which can't be had here:
-//  - the SMS gateway (http://sms.example/apismsservice): POST, Basic authorization, form fields Src, Des, Message;
+//  - the SMS gateway (https://sms.example/apismsservice): POST, Basic authorization, form fields Src, Des, Message;
 //    answers {"status":"1"} when it took the message. Each message is printed ("[sms] to=DES TEXT") and kept: in
 //    Messages, and as a line "time<TAB>to<TAB>text" in <app data>/sms/messages.txt.
 //  - the OTP verification service (https://otp-services.example/api/VerifyOTPService): GET, headers phoneno and otp;

@@ -166,7 +166,7 @@ namespace Handover.ViewModel
         private static class SMSService_TA
         {
 
-            public static string EndPoint => AppConfig.GetAppConfigInfo("HANDOVER_SMS_GATEWAY").Nz("http://sms.example/apismsservice");
+            public static string EndPoint => AppConfig.GetAppConfigInfo("HANDOVER_SMS_GATEWAY").Nz("https://sms.example/apismsservice");
             public const string Source = "DEMO SENDER";
             public const string userName = "<sms-username>";
             public const string password = "<sms-password>";
