@@ -209,6 +209,10 @@ namespace Handover.Tests.RealEstate
             var mine = (await customers.GetBOListAsync()).Cast<CustomerHandover.CustomerHO>().Single(c => c.CustomerId == "C" + _s);
             Assert.Equal(("Buyer " + _s, 2), (mine.Customer, mine.Handovers));
             Assert.Equal(new[] { "U1" + _s, "U2" + _s }, mine.Units.Split(',').OrderBy(u => u));
+            var page = new Handover.ViewModel.CustomerHOVM();
+            var indicator = page.AI;
+            await page.ReloadDataAsync(new Dictionary<string, string>());
+            Assert.False(indicator.IsRunning); // the indicator the page showed while loading stops
 
             var checkList = new HandOverCheckList();
             checkList.SetParameters(F("LineNo", ho.LineNo));

@@ -42,7 +42,8 @@ namespace Handover.ViewModel
 		{
 
 			if (Customers == null) { Customers = new ObservableCollection<CustomerHandover.CustomerHO>(); }
-			AI.Wait(JALRATO.Helper.ResStrConst.LoadingItem("Customers"), "...");
+			var waiting = AI;
+			waiting.Wait(JALRATO.Helper.ResStrConst.LoadingItem("Customers"), "...");
 			var customerHandover = new CustomerHandover();
 			_AI = customerHandover.AI;
 			customerHandover.SetParameters(pFilters);
@@ -85,6 +86,7 @@ namespace Handover.ViewModel
 				}
 			}
 
+			waiting.Done();
 			AI.Done();
 		}
 		private Dictionary<string, CustomerHandover.CustomerHO> GetDic(ICollection pList)
