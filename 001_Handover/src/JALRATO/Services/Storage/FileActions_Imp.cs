@@ -33,6 +33,9 @@ namespace JALRATO.Services.Storage
                 fileType = FilePickerFileType.Images;
             else if (pGroupName.MatchesRegExp("videos", true))
                 fileType = FilePickerFileType.Videos;
+            else if (pExtention.MatchesRegExp("png", true)) fileType = FilePickerFileType.Png;
+            else if (pExtention.MatchesRegExp("pdf", true)) fileType = FilePickerFileType.Pdf;
+            else if (pExtention.MatchesRegExp("jpeg", true)) fileType = FilePickerFileType.Jpeg;
             else if (!string.IsNullOrEmpty(pExtention))
                 fileType = new FilePickerFileType(
                     new Dictionary<DevicePlatform, IEnumerable<string>>
@@ -42,9 +45,6 @@ namespace JALRATO.Services.Storage
                     { DevicePlatform.UWP, new[] { pExtention } },
                     { DevicePlatform.macOS, new[] { pExtention } }
                     });
-            else if (pExtention.MatchesRegExp("png", true)) fileType = FilePickerFileType.Png;
-            else if (pExtention.MatchesRegExp("pdf", true)) fileType = FilePickerFileType.Pdf;
-            else if (pExtention.MatchesRegExp("jpeg", true)) fileType = FilePickerFileType.Jpeg;
 
             return fileType;
         }
