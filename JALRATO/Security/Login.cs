@@ -43,20 +43,22 @@ namespace JALRATO.Security
             }
         }
 
-        /// <summary>A salted hash of the password ("sha256$salt$hex"), as the local copy keeps it.</summary>
+        /// <summary>A salted, stretched hash of the password ("pbkdf2$salt$hex": PBKDF2-SHA256 of the password, 100000 rounds), as the local copy keeps it.</summary>
         public static string HashPassword(string pPassword, string pSalt = null)
         {
             pSalt ??= Convert.ToHexString(RandomNumberGenerator.GetBytes(8)).ToLowerInvariant();
-            var hex = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(pSalt + ":" + (pPassword ?? string.Empty)))).ToLowerInvariant();
-            return "sha256$" + pSalt + "$" + hex;
+            var hex = Convert.ToHexString(Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(pPassword ?? string.Empty), Encoding.UTF8.GetBytes(pSalt), 100000, HashAlgorithmName.SHA256, 32)).ToLowerInvariant();
+            return "pbkdf2$" + pSalt + "$" + hex;
         }
 
-        /// <summary>Whether the password is the one <paramref name="pHash"/> was made from (an empty hash matches none).</summary>
+        /// <summary>Whether the password is the one <paramref name="pHash"/> was made from (an empty hash matches none);
+        /// a hash kept before ("sha256$salt$hex": SHA-256 of "salt:password") is still read.</summary>
         public static bool CheckPassword(string pPassword, string pHash)
         {
             var parts = (pHash ?? string.Empty).Split('$');
-            if (parts.Length != 3 || parts[0] != "sha256" || pPassword == null) return false;
-            return pHash == HashPassword(pPassword, parts[1]);
+            if (parts.Length != 3 || pPassword == null) return false;
+            if (parts[0] == "sha256") return parts[2] == Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(parts[1] + ":" + pPassword))).ToLowerInvariant();
+            return parts[0] == "pbkdf2" && pHash == HashPassword(pPassword, parts[1]);
         }
     }
 }

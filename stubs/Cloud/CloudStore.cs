@@ -15,7 +15,7 @@ namespace JALRATO.Cloud
     internal class SubscriberRecord
     {
         public string SubscriberId { get; set; } = string.Empty;
-        /// <summary>"sha256$salt$hex": SHA-256 of "salt:password" (JALRATO.Security.Login.HashPassword).</summary>
+        /// <summary>"pbkdf2$salt$hex" (JALRATO.Security.Login.HashPassword), or "sha256$salt$hex" as the shipped file keeps it (Login.CheckPassword reads both).</summary>
         public string PasswordHash { get; set; } = string.Empty;
         public string Name { get; set; } = string.Empty;
         public string Description { get; set; } = string.Empty;

@@ -335,6 +335,12 @@ namespace Handover.Tests.App
             await NewBuyer();
             await NewUnit("U1");
             Run("tap Exit", "quit");                                   // Anna has signed in on this device once
+            using (var cn = SqliteProvider.GetConnection())            // and the device keeps a stretched hash of her password
+            using (var cm = cn.CreateSQLCommand())
+            {
+                cm.CommandText = "SELECT PASSWORD_HASH FROM pbs_OD WHERE OD_CODE = 'ANNA'";
+                Assert.StartsWith("pbkdf2$", (string)cm.ExecuteScalar());
+            }
             var screen = new HandOverStatus();                         // and pinned the hand-over to work offline
             screen.SetParameters(new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { ["Purchaser"] = "C" + _s });
             await screen.LoadAsync();
