@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -77,6 +78,11 @@ namespace Handover.Tests.Cache
             Assert.Empty(Directory.GetFiles(CacheFolder, "*.lanleteccache"));
             ModuleRegister.RemoveMemoryCache();
             Assert.Equal(7, files.GetOrCreate("F:t.file", () => 7));
+
+            ModuleRegister.RemoveMemoryCache();
+            using (var file = File.Create(Path.Combine(CacheFolder, "F_t.file.lanleteccache")))
+                new BinaryFormatter().Serialize(file, new Version(1, 2));  // a file holding a type the cache does not keep is not read
+            Assert.Equal(5, files.GetOrCreate<object>("F:t.file", () => 5));
         }
 
         [Fact]

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Threading.Tasks;
@@ -71,7 +73,7 @@ namespace JALRATO.Cache.LocalFile
                     {
                         using (FileStream reader = new FileStream(path1, FileMode.Open))
                         {
-                            BinaryFormatter bf = new BinaryFormatter();
+                            BinaryFormatter bf = new BinaryFormatter { Binder = new CachedTypes() };
                             Value = bf.Deserialize(reader);
                             return Value != null;
                         }
@@ -248,5 +250,26 @@ namespace JALRATO.Cache.LocalFile
         }
 
         private object _lock = new object();
+
+        /// <summary>The types a cache file is read back as: the program's own, and .NET's values and generic collections of them.
+        /// Any other type in a file stops the read (the entry is then made again).</summary>
+        private sealed class CachedTypes : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName, true);
+                return IsCached(type) ? type : throw new SerializationException("A cache file holds a type the cache does not keep: " + type);
+            }
+
+            private static bool IsCached(Type t)
+            {
+                if (t.IsArray) return IsCached(t.GetElementType());
+                if (t.IsGenericType && !t.GetGenericArguments().All(IsCached)) return false;
+                var assembly = t.Assembly.GetName().Name;
+                var dotNet = t.Assembly == typeof(object).Assembly || t.Assembly == typeof(ObservableCollection<>).Assembly;
+                return t == typeof(string) || (dotNet && (t.IsValueType || t.Namespace == "System.Collections.Generic" || t.Namespace == "System.Collections.ObjectModel"))
+                    || assembly.StartsWith("JALRATO") || assembly == "Handover" || assembly == "Csla";
+            }
+        }
     }
 }
