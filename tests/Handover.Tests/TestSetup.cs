@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using JALRATO;
+using JALRATO.Database;
 using JALRATO.Interfaces;
 using JALRATO.Services.UI;
 using Xunit;
@@ -56,6 +57,20 @@ namespace Handover.Tests
         {
             var task = pBO.GetScriptDictionary()[pScript].GetEntryTask();
             await task.RunMethodAsync(new CmdArg("callmethod?$id=" + new CmdArg(task.URLCommand).GetShortCutSegment(0)));
+        }
+    }
+
+    internal static class LocalDatabase
+    {
+        /// <summary>The first value a query gives on the device's local database.</summary>
+        internal static object Local(string pSql)
+        {
+            using (var cn = SqliteProvider.GetConnection())
+            using (var cm = cn.CreateSQLCommand())
+            {
+                cm.CommandText = pSql;
+                return cm.ExecuteScalar();
+            }
         }
     }
 }

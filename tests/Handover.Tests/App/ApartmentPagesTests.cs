@@ -15,6 +15,7 @@ using JALRATO.Interfaces;
 using JALRATO.SmartData;
 using Xunit;
 using static Handover.Tests.Scripts;
+using static Handover.Tests.LocalDatabase;
 using APTM = JALRATO.BO.RE.APTM;
 using Settings = JALRATO.BO.RE.Settings;
 using UnitHandOver = JALRATO.BO.RE.HandOverStatus.UnitHandOver;
@@ -335,12 +336,7 @@ namespace Handover.Tests.App
             await NewBuyer();
             await NewUnit("U1");
             Run("tap Exit", "quit");                                   // Anna has signed in on this device once
-            using (var cn = SqliteProvider.GetConnection())            // and the device keeps a stretched hash of her password
-            using (var cm = cn.CreateSQLCommand())
-            {
-                cm.CommandText = "SELECT PASSWORD_HASH FROM pbs_OD WHERE OD_CODE = 'ANNA'";
-                Assert.StartsWith("pbkdf2$", (string)cm.ExecuteScalar());
-            }
+            Assert.StartsWith("pbkdf2$", (string)Local("SELECT PASSWORD_HASH FROM pbs_OD WHERE OD_CODE = 'ANNA'")); // and the device keeps a stretched hash of her password
             var screen = new HandOverStatus();                         // and pinned the hand-over to work offline
             screen.SetParameters(new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { ["Purchaser"] = "C" + _s });
             await screen.LoadAsync();

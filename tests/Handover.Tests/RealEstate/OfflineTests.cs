@@ -20,6 +20,7 @@ using JALRATO.ViewModel;
 using Microsoft.Data.Sqlite;
 using Xunit;
 using static Handover.Tests.Filters;
+using static Handover.Tests.LocalDatabase;
 using APTM = JALRATO.BO.RE.APTM;
 using APTMInfoList = JALRATO.BO.RE.APTMInfoList;
 using UnitHandOver = JALRATO.BO.RE.HandOverStatus.UnitHandOver;
@@ -54,16 +55,6 @@ namespace Handover.Tests.RealEstate
             SqliteConnection.ClearAllPools();
             Environment.SetEnvironmentVariable("HANDOVER_DATA", _oldData);
             try { Directory.Delete(_data, true); } catch (IOException) { }
-        }
-
-        private static object Local(string pSql)
-        {
-            using (var cn = SqliteProvider.GetConnection())
-            using (var cm = cn.CreateSQLCommand())
-            {
-                cm.CommandText = pSql;
-                return cm.ExecuteScalar();
-            }
         }
 
         /// <summary>Working offline or back online, as the sign-in switches the connection (and the app drops what it cached).</summary>
